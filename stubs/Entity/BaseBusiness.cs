@@ -1,0 +1,110 @@
+// Replaces Cloud.Public.Entity's business base class, request parameters and page table.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using Cloud.Public;
+
+namespace Cloud.Public.Entity
+{
+    /// <summary>One request parameter; a missing one reads as "".</summary>
+    public class CloudParamItem
+    {
+        public string Value { get; }
+
+        public CloudParamItem(string value) { Value = value ?? ""; }
+
+        public int ToInt32()
+        {
+            return decimal.TryParse(Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal d) ? (int)d : 0;
+        }
+
+        public int AsInt32 => ToInt32();
+        public string AsString => Value;
+        public bool AsBoolean => Value == "1" || Value.Equals("true", StringComparison.OrdinalIgnoreCase);
+
+        public DateTime ToDateTime()
+        {
+            return DateTime.TryParse(Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : DateTime.MinValue;
+        }
+    }
+
+    /// <summary>The request: its parameters, its body (Data) and the signed-in user.</summary>
+    public class CloudParamEntity
+    {
+        public Dictionary<string, string> Parameters { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public string Data { get; set; }
+        public string UserId { get; set; }
+        public string UserName { get; set; }
+
+        public bool CheckParameter(string name) { return Parameters.ContainsKey(name); }
+
+        public CloudParamItem Get(string name)
+        {
+            Parameters.TryGetValue(name, out string value);
+            return new CloudParamItem(value);
+        }
+
+        public CloudParamItem this[string name] => Get(name);
+    }
+
+    /// <summary>The base of every BL class: the request, the user, ids, dates, connections and checks.</summary>
+    public class BaseBusiness
+    {
+        private static long lastId;
+        private DbObject dbObject;
+
+        protected BaseBusiness self => this;
+        protected BaseBusiness Self => this;
+
+        public CloudParamEntity Params { get; set; }
+
+        public CloudParamItem Get(string name) { return Params.Get(name); }
+
+        /// <summary>The request body as an object; empty when there is none.</summary>
+        public DbObject GetDbObject => dbObject ?? (dbObject = Params.Data.JsonToDbObject() ?? new DbObject());
+
+        public string UserName => Params.UserName;
+        public string UserId => Params.UserId;
+        public DateTime GetDate => DateTime.Now;
+
+        /// <summary>A new 19-digit id on each read: 10^18 plus milliseconds since 2020 shifted left, kept rising.</summary>
+        public string NewId
+        {
+            get
+            {
+                long candidate = 1000000000000000000L + ((long)(DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalMilliseconds << 22);
+                long last, next;
+                do
+                {
+                    last = Interlocked.Read(ref lastId);
+                    next = Math.Max(candidate, last + 1);
+                } while (Interlocked.CompareExchange(ref lastId, next, last) != last);
+                return next.ToString(CultureInfo.InvariantCulture);
+            }
+        }
+
+        public DbBase GetDbBase() { return new DbBase(); }
+
+        public void CheckStringParams(string name, string value, bool required = true, int code = 301)
+        {
+            if (required && string.IsNullOrEmpty(value))
+            {
+                throw new ResultException(name + "不能为空！", code);
+            }
+        }
+    }
+
+    /// <summary>A page of a query: PageIndex counts from 1 (0 reads as 1), ordered by PrimaryKey.</summary>
+    public class DbPageTable
+    {
+        public int PageIndex { get; set; }
+        public int PageSize { get; set; } = 20;
+        public int RecordCount { get; set; }
+        public string Sql { get; set; }
+        public string PrimaryKey { get; set; }
+        public DbArray Data { get; set; } = new DbArray();
+
+        public string ToJson() { return JsonHelper.ModelToJson(Data); }
+    }
+}

@@ -1,0 +1,211 @@
+// Replaces Cloud.Public's SQL Server database layer (DbFactory, DbBase, ...) with one over PostgreSQL through Npgsql.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Cloud.Public.Entity;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace Cloud.Public
+{
+    /// <summary>
+    /// One connection. Each T-SQL text is rewritten for PostgreSQL (TSqlRewriter) and its @names are bound,
+    /// ignoring case, from the objects passed; values go untyped so the server types them from context.
+    /// Disposing without Commit rolls back.
+    /// </summary>
+    public class DbFactory : IDisposable
+    {
+        private readonly NpgsqlConnection connection;
+        private NpgsqlTransaction transaction;
+
+        public DbFactory(string settingName)
+        {
+            connection = new NpgsqlConnection(ConfigHelper.GetValue(settingName));
+            connection.Open();
+        }
+
+        public void BeginTransaction() { transaction = connection.BeginTransaction(); }
+
+        public void Commit()
+        {
+            transaction.Commit();
+            transaction = null;
+        }
+
+        public void Dispose()
+        {
+            transaction?.Rollback();
+            connection.Dispose();
+        }
+
+        public int Execute(string sql, params object[] param)
+        {
+            using (NpgsqlCommand cmd = Command(sql, param))
+            {
+                return Math.Max(cmd.ExecuteNonQuery(), 0);
+            }
+        }
+
+        public bool ExistsSql(string sql, object param = null)
+        {
+            using (NpgsqlCommand cmd = Command(sql, param))
+            using (NpgsqlDataReader reader = cmd.ExecuteReader())
+            {
+                do
+                {
+                    if (reader.FieldCount > 0) return reader.Read();
+                } while (reader.NextResult());
+                return false;
+            }
+        }
+
+        /// <summary>The rows of the first statement that returns rows; empty when none does.</summary>
+        public DbArray Query(string sql, object param = null)
+        {
+            DbArray rows = new DbArray();
+            using (NpgsqlCommand cmd = Command(sql, param))
+            using (NpgsqlDataReader reader = cmd.ExecuteReader())
+            {
+                do
+                {
+                    if (reader.FieldCount == 0) continue;
+                    while (reader.Read())
+                    {
+                        DbObject row = new DbObject();
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                        }
+                        rows.Add(row);
+                    }
+                    break;
+                } while (reader.NextResult());
+            }
+            return rows;
+        }
+
+        /// <summary>The first row, or an empty object.</summary>
+        public DbObject QueryItem(string sql, object param)
+        {
+            return Query(sql, param).FirstOrDefault() ?? new DbObject();
+        }
+
+        public int Insert(string table, object data)
+        {
+            List<KeyValuePair<string, object>> values = Values(data);
+            string sql = "insert into " + table + " (" + string.Join(",", values.Select(v => v.Key))
+                + ") values (" + string.Join(",", values.Select((v, i) => "@p" + i)) + ")";
+            return Raw(sql, values.Select(v => v.Value));
+        }
+
+        public int Update(string table, object data, object where)
+        {
+            List<KeyValuePair<string, object>> set = Values(data), keys = Values(where);
+            string sql = "update " + table + " set " + string.Join(",", set.Select((v, i) => v.Key + "=@p" + i))
+                + " where " + string.Join(" and ", keys.Select((v, i) => v.Key + "=@p" + (set.Count + i)));
+            return Raw(sql, set.Concat(keys).Select(v => v.Value));
+        }
+
+        public int Delete(string table, object where)
+        {
+            List<KeyValuePair<string, object>> keys = Values(where);
+            string sql = "delete from " + table + " where " + string.Join(" and ", keys.Select((v, i) => v.Key + "=@p" + i));
+            return Raw(sql, keys.Select(v => v.Value));
+        }
+
+        /// <summary>Fills pt.RecordCount and pt.Data with page pt.PageIndex of pt.Sql, ordered by pt.PrimaryKey.</summary>
+        public DbPageTable PageQuery(DbPageTable pt, object param = null)
+        {
+            pt.RecordCount = Convert.ToInt32(Query("select count(1) as n from (" + pt.Sql + ") t", param)[0]["n"]);
+            int index = Math.Max(pt.PageIndex, 1);
+            string order = string.IsNullOrWhiteSpace(pt.PrimaryKey) ? "" : " order by " + pt.PrimaryKey;
+            pt.Data = Query("select * from (" + pt.Sql + ") t" + order + " limit " + pt.PageSize + " offset " + (index - 1) * pt.PageSize, param);
+            return pt;
+        }
+
+        private int Raw(string sql, IEnumerable<object> values)
+        {
+            using (NpgsqlCommand cmd = new NpgsqlCommand(sql, connection, transaction))
+            {
+                int i = 0;
+                foreach (object v in values) cmd.Parameters.Add(Parameter("p" + i++, v));
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
+        private NpgsqlCommand Command(string sql, params object[] sources)
+        {
+            string text = TSqlRewriter.Rewrite(sql);
+            Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (object source in Flatten(sources))
+            {
+                foreach (KeyValuePair<string, object> v in Values(source)) values[v.Key] = v.Value;
+            }
+            NpgsqlCommand cmd = new NpgsqlCommand(text, connection, transaction);
+            foreach (string name in TSqlRewriter.ParameterNames(text))
+            {
+                if (!values.TryGetValue(name, out object value))
+                {
+                    cmd.Dispose();
+                    throw new InvalidOperationException("Must declare the scalar variable \"@" + name + "\".");
+                }
+                cmd.Parameters.Add(Parameter(name, value));
+            }
+            return cmd;
+        }
+
+        private static IEnumerable<object> Flatten(object[] sources)
+        {
+            if (sources == null) yield break;
+            foreach (object s in sources)
+            {
+                if (s is object[] inner)
+                {
+                    foreach (object o in Flatten(inner)) yield return o;
+                }
+                else if (s != null)
+                {
+                    yield return s;
+                }
+            }
+        }
+
+        /// <summary>The named values of an anonymous object, a dictionary (DbObject) or any object's properties.</summary>
+        private static List<KeyValuePair<string, object>> Values(object source)
+        {
+            List<KeyValuePair<string, object>> list = new List<KeyValuePair<string, object>>();
+            if (source is IDictionary dict)
+            {
+                foreach (DictionaryEntry e in dict) list.Add(new KeyValuePair<string, object>(e.Key.ToString(), e.Value));
+            }
+            else if (source != null)
+            {
+                foreach (PropertyInfo p in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    if (p.GetIndexParameters().Length == 0) list.Add(new KeyValuePair<string, object>(p.Name, p.GetValue(source)));
+                }
+            }
+            return list;
+        }
+
+        private static NpgsqlParameter Parameter(string name, object value)
+        {
+            object text;
+            if (value == null || value is DBNull) text = DBNull.Value;
+            else if (value is bool b) text = b ? "1" : "0";
+            else if (value is DateTime d) text = d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            else text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = text };
+        }
+    }
+
+    /// <summary>The tenant's business database (schema dbo).</summary>
+    public class DbBase : DbFactory
+    {
+        public DbBase() : base("DbBase") { }
+    }
+}
