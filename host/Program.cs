@@ -34,7 +34,8 @@ namespace GARLAVEX.Archives.Host
             {
                 Data = bodyJson,
                 UserId = ConfigHelper.GetValue("User:UserId"),
-                UserName = ConfigHelper.GetValue("User:UserName")
+                UserName = ConfigHelper.GetValue("User:UserName"),
+                UserType = Enum.Parse<EnumUserType>(ConfigHelper.GetValue("User:UserType"))
             };
             if (!string.IsNullOrWhiteSpace(paramsJson))
             {

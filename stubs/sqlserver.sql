@@ -16,3 +16,18 @@ BEGIN
         CREATE OPERATOR dbo.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = dbo.tsql_concat);
     END IF;
 END $$;
+
+-- Text converts to numbers and dates where a value is assigned to a column (INSERT, UPDATE SET), as in T-SQL.
+DO $$
+DECLARE
+    s text;
+    d text;
+BEGIN
+    FOREACH s IN ARRAY ARRAY['text', 'varchar'] LOOP
+        FOREACH d IN ARRAY ARRAY['integer', 'bigint', 'numeric', 'timestamp', 'date'] LOOP
+            IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = s::regtype AND casttarget = d::regtype) THEN
+                EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, d);
+            END IF;
+        END LOOP;
+    END LOOP;
+END $$;

@@ -24,7 +24,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var entity = new
                 {
                     id=o.GetString("id"),
-                    _states =0,
+                    states =0,
                     name=o.GetString("name"),
                     d_type=o.GetValue("d_type"),
                     showorder=o.GetInt32("showorder"),
@@ -36,10 +36,10 @@ namespace GARLAVEX.Archives.BusinessLogic
                 self.CheckStringParams("ID", entity.id, true);
                 self.CheckStringParams("标签组名称", entity.name, true);
                 
-                // Checkdata receives the id as i_id along with the name. It runs before the
+                // Checkdata receives the id along with the name. It runs before the
                 // insert, so any conflict it raises stops the add.
                 da.Checkdata(dbBase, new {
-                    i_id=entity.id,
+                    id=entity.id,
                     name=entity.name
                 });
 
@@ -75,7 +75,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // update.
                 da.Checkdata(dbBase, new
                 {
-                    i_id = id,
+                    id = id,
                     name = entity.name
                 });
                 da.Edit(dbBase, entity, id);

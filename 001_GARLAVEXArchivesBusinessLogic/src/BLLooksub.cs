@@ -53,7 +53,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var entity = new
                 {
                     id = o.GetString("id"),
-                    _states = 0,
+                    states = 0,
                     code = o.GetString("code"),
                     lookid = o.GetString("lookid"),
                     name = o.GetString("name"),
@@ -181,9 +181,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                 string name = obj.GetString("name");
                 string code =obj.GetString("code");
                 string lookid = obj.GetString("lookid");
-                // id, name, lookid and code are passed together to updateDefaultLook to mark the
+                // id, name (as the value), lookid and code are passed together to updateDefaultLook to mark the
                 // default entry.
-                da.updateDefaultLook(dbBase, new { id = id, name = name,lookid=lookid,code=code});
+                da.updateDefaultLook(dbBase, new { id = id, value = name,lookid=lookid,code=code});
             }//end using
         }
         #endregion

@@ -44,7 +44,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var sgsList = new
                 {
                     id = self.NewId,
-                    sizegroup_id = sg_id,
+                    code = sg_id,
                     size_id = dbo.GetString("id"),
                     comment = dbo.GetValue("comment"),
                     pm_nums = dbo.GetInt32("pm_nums"),
@@ -73,7 +73,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     throw new ResultException("齐码参考值不能小于零！");
                 }
 
-                da.UpdateStates(dbb, sgsList, states, new { sizegroup_id = sg_id, size_id = sgsList.size_id });
+                da.UpdateStates(dbb, sgsList, states, new { code = sg_id, size_id = sgsList.size_id });
                 da.Edit(dbb, new { sizes = sizestr }, sg_id);
                 // The status write and the sizes refresh commit together.
                 dbb.Commit();

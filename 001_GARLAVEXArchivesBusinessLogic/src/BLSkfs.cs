@@ -105,13 +105,13 @@ namespace GARLAVEX.Archives.BusinessLogic
                     self.ShowRaiseMessage("不允许建立系统内置编号范围！");
                 }
 
-                // New items always start with states 0 and parent 2001; the incoming bysys flag is
+                // New items always start with states 0 and code 2001; the incoming bysys flag is
                 // stored as by_set.
                 var item = new
                 {
                     id = obj.GetString("id"),
                     states = 0,
-                    parentid = "2001",
+                    code = "2001",
                     lookid = obj.GetString("lookid"),
                     name = obj.GetString("name"),
                     showorder = obj.GetInt32("showorder"),

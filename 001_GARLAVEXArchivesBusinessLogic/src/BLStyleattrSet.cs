@@ -5,8 +5,8 @@ using Cloud.Public;
 namespace GARLAVEX.Archives.BusinessLogic
 {
     /// <summary>
-    /// Handlers for the extended style attribute definitions. The detail and state endpoints have
-    /// empty bodies and change nothing.
+    /// Handlers for the extended style attribute definitions. The detail endpoints have empty
+    /// bodies and change nothing.
     /// </summary>
     [ApiAttr("档案管理-款式属性设置-业务处理")]
     public class BLStyleattrSet : BaseBusiness
@@ -23,7 +23,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DbObject dboarguments = self.GetDbObject;
                 // The data-access object serves both for the check and for the insert.
                 var arg = new DataAccess.DAStyleattrSet();
-                arg.checkData(db, dboarguments.GetString("code"), dboarguments.GetString("name"), dboarguments.GetString("id"));
+                arg.checkData(db, dboarguments.GetString("code"), dboarguments.GetString("name"), dboarguments.GetString("id") ?? "");
                 // sys is always 0 here, whatever the request sends. Creator and updater fields
                 // share the same user and timestamp.
                 var obj = new
@@ -95,7 +95,14 @@ namespace GARLAVEX.Archives.BusinessLogic
         [ApiAttr("archives.styleattset.item.states.edit", "修改款式扩展属性状态")]
         public void EditStates()
         {
-
+            string id = self.Get("id").Value;
+            int states = self.Get("states").ToInt32();
+            self.CheckStringParams("属性编号", id, true, 301);
+            using (DbBase db = self.GetDbBase())
+            {
+                DataAccess.DAStyleattrSet das = new DataAccess.DAStyleattrSet();
+                das.edit(db, new { states = states }, id);
+            }
         }
 
         [ApiAttr("archives.stylearrset.sub.add", "添加款式扩展性明细")]

@@ -29,10 +29,10 @@ namespace GARLAVEX.Archives.BusinessLogic
                     byedit = dbItem.GetValue("byedit"),
                     byvisible = dbItem.GetValue("byvisible"),
                     bynotnull = dbItem.GetValue("bynotnull"),
-                    created_by = self.UserName,
-                    created_at = self.GetDate,
-                    edited_by = self.UserName,
-                    edited_at = self.GetDate
+                    cr_name = self.UserName,
+                    cr_date = self.GetDate,
+                    update_name = self.UserName,
+                    update_date = self.GetDate
                 });
             }
         }

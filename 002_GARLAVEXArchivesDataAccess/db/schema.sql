@@ -109,3 +109,131 @@ CREATE TABLE IF NOT EXISTS b_clothing (
     update_name varchar(50),
     update_date timestamp
 );
+
+-- New ids, one per call (and per row): 19 digits, text.
+CREATE SEQUENCE IF NOT EXISTS seq_newid;
+CREATE OR REPLACE FUNCTION func_newid() RETURNS varchar LANGUAGE sql VOLATILE
+    AS $$SELECT (4000000000000000000 + nextval('dbo.seq_newid'))::varchar$$;
+CREATE OR REPLACE FUNCTION func_id() RETURNS varchar LANGUAGE sql VOLATILE AS 'SELECT dbo.func_newid()';
+
+-- Size groups
+CREATE TABLE IF NOT EXISTS b_sizegroup (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    name varchar(100),
+    states int DEFAULT 0,
+    showorder int,
+    comment varchar(500),
+    sizes varchar(1000),
+    used int,
+    update_user varchar(50),
+    update_time timestamp
+);
+
+-- Label groups
+CREATE TABLE IF NOT EXISTS b_labelgroup (
+    id varchar(50) PRIMARY KEY,
+    name varchar(100),
+    states int DEFAULT 0,
+    d_type int,
+    showorder int,
+    comment varchar(500),
+    updator varchar(50),
+    d_updated timestamp
+);
+
+-- Lookup categories
+CREATE TABLE IF NOT EXISTS b_look (
+    id varchar(50) PRIMARY KEY,
+    code int,
+    name varchar(100),
+    states int DEFAULT 0,
+    showorder int,
+    comment varchar(500),
+    updator varchar(50),
+    d_updated timestamp
+);
+
+-- Lookup entries (brands are code 1000, payment methods code 2001)
+CREATE TABLE IF NOT EXISTS b_looksub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    lookid varchar(50),
+    name varchar(100),
+    states int DEFAULT 0,
+    showorder int,
+    value_str varchar(500),
+    value_int int,
+    value_float numeric(18, 4),
+    value_date timestamp,
+    value_bit int,
+    by_default int,
+    by_filter int,
+    by_shortcut varchar(10),
+    bysys int,
+    by_set int,
+    byout int,
+    by_set2 int,
+    by_set3 int,
+    by_not_vsb int,
+    byfcalc int,
+    byfacc int,
+    d_type int,
+    comment varchar(500),
+    updator varchar(50),
+    d_updated timestamp,
+    username varchar(50),
+    opdate timestamp,
+    cr_name varchar(50),
+    cr_date timestamp,
+    update_name varchar(50),
+    update_date timestamp
+);
+
+-- The default entry of each lookup code
+CREATE TABLE IF NOT EXISTS b_lookdef (
+    code varchar(50) PRIMARY KEY,
+    default_look_id varchar(50),
+    default_code varchar(50),
+    default_value varchar(100)
+);
+
+-- Payment methods, and the built-in ones (cash is 2001)
+CREATE OR REPLACE VIEW view_skfs AS SELECT * FROM b_looksub WHERE code = '2001';
+CREATE OR REPLACE VIEW view_skfs_sys (code, name, byout) AS VALUES
+    ('2001', '现金', 0), ('2002', '微信支付', 0), ('2003', '支付宝', 0), ('2004', '刷卡支付', 0),
+    ('2005', '储值支付', 0), ('2006', '储值抵扣', 0), ('2007', '优惠券', 0), ('2008', '促销优惠', 0),
+    ('2009', '订金支付', 0), ('2010', '积分抵扣', 0), ('2011', '抹零', 0), ('2012', '商场促销', 0);
+
+-- Extended style-attribute definitions
+CREATE TABLE IF NOT EXISTS b_styleattrset (
+    id varchar(50) PRIMARY KEY DEFAULT dbo.func_id(),
+    sys int,
+    code varchar(50),
+    name varchar(50) NOT NULL,
+    d_type varchar(50),
+    d_size text,
+    d_text text,
+    d_defval text,
+    showorder int,
+    states int DEFAULT 0,
+    comment text,
+    cr_name varchar(50),
+    cr_date timestamp,
+    up_name varchar(50),
+    up_date timestamp
+);
+
+-- Field rules per table code: editable, visible, not null
+CREATE TABLE IF NOT EXISTS s_tabledit (
+    id varchar(50) PRIMARY KEY,
+    code int,
+    fieldname varchar(100),
+    byedit int,
+    byvisible int,
+    bynotnull int,
+    cr_name varchar(50),
+    cr_date timestamp,
+    update_name varchar(50),
+    update_date timestamp
+);

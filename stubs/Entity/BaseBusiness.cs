@@ -7,6 +7,14 @@ using Cloud.Public;
 
 namespace Cloud.Public.Entity
 {
+    /// <summary>The kinds of signed-in user.</summary>
+    public enum EnumUserType
+    {
+        管理员,
+        加盟商,
+        Depot
+    }
+
     /// <summary>One request parameter; a missing one reads as "".</summary>
     public class CloudParamItem
     {
@@ -36,6 +44,7 @@ namespace Cloud.Public.Entity
         public string Data { get; set; }
         public string UserId { get; set; }
         public string UserName { get; set; }
+        public EnumUserType UserType { get; set; }
 
         public bool CheckParameter(string name) { return Parameters.ContainsKey(name); }
 
@@ -92,6 +101,22 @@ namespace Cloud.Public.Entity
             {
                 throw new ResultException(name + "不能为空！", code);
             }
+        }
+
+        /// <summary>An int always holds a value (0 is a legal state), so there is nothing empty to refuse.</summary>
+        public void CheckIntParams(string name, int value, bool required = true, int code = 301)
+        {
+        }
+
+        public void CheckObjectParams(string name, object value, bool required = true, int code = 301)
+        {
+            CheckStringParams(name, value?.ToString(), required, code);
+        }
+
+        /// <summary>Stops the request with a message to the user.</summary>
+        public void ShowRaiseMessage(string message)
+        {
+            throw new ResultException(message);
         }
     }
 

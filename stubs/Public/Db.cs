@@ -14,7 +14,7 @@ namespace Cloud.Public
 {
     /// <summary>
     /// One connection. Each T-SQL text is rewritten for PostgreSQL (TSqlRewriter) and its @names are bound,
-    /// ignoring case, from the objects passed; values go untyped so the server types them from context.
+    /// ignoring case, from the objects passed. Insert leaves out null values, so columns keep their defaults.
     /// Disposing without Commit rolls back.
     /// </summary>
     public class DbFactory : IDisposable
@@ -42,12 +42,43 @@ namespace Cloud.Public
             connection.Dispose();
         }
 
+        /// <summary>Runs a batch and returns the rows it changed; a batch with IF or DECLARE runs step by step.</summary>
         public int Execute(string sql, params object[] param)
         {
-            using (NpgsqlCommand cmd = Command(sql, param))
+            if (!TSqlRewriter.IsScript(sql))
             {
-                return Math.Max(cmd.ExecuteNonQuery(), 0);
+                using (NpgsqlCommand cmd = Command(sql, param))
+                {
+                    return Math.Max(cmd.ExecuteNonQuery(), 0);
+                }
             }
+            Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            return Run(TSqlRewriter.Split(sql), param.Append(variables).ToArray(), variables);
+        }
+
+        private int Run(List<TSqlRewriter.Step> steps, object[] param, Dictionary<string, object> variables)
+        {
+            int count = 0;
+            foreach (TSqlRewriter.Step step in steps)
+            {
+                if (step.Condition != null)
+                {
+                    if (Convert.ToInt32(Query("select case when " + step.Condition + " then 1 else 0 end as ok", param)[0]["ok"]) == 1)
+                    {
+                        count += Run(step.Body, param, variables);
+                    }
+                }
+                else if (step.Variable != null)
+                {
+                    DbObject row = Query(step.Sql, param).FirstOrDefault();
+                    variables[step.Variable] = row?.Values.First();
+                }
+                else
+                {
+                    count += Execute(step.Sql, param);
+                }
+            }
+            return count;
         }
 
         public bool ExistsSql(string sql, object param = null)
@@ -88,6 +119,17 @@ namespace Cloud.Public
             return rows;
         }
 
+        public DataTable QueryTable(string sql, object param)
+        {
+            DataTable table = new DataTable();
+            using (NpgsqlCommand cmd = Command(sql, param))
+            using (NpgsqlDataReader reader = cmd.ExecuteReader())
+            {
+                table.Load(reader);
+            }
+            return table;
+        }
+
         /// <summary>The first row, or an empty object.</summary>
         public DbObject QueryItem(string sql, object param)
         {
@@ -96,7 +138,7 @@ namespace Cloud.Public
 
         public int Insert(string table, object data)
         {
-            List<KeyValuePair<string, object>> values = Values(data);
+            List<KeyValuePair<string, object>> values = Values(data).Where(v => v.Value != null).ToList();
             string sql = "insert into " + table + " (" + string.Join(",", values.Select(v => v.Key))
                 + ") values (" + string.Join(",", values.Select((v, i) => "@p" + i)) + ")";
             return Raw(sql, values.Select(v => v.Value));
@@ -192,14 +234,14 @@ namespace Cloud.Public
             return list;
         }
 
+        /// <summary>Strings and nulls go untyped, so the server types them from context; bools as int 0/1.</summary>
         private static NpgsqlParameter Parameter(string name, object value)
         {
-            object text;
-            if (value == null || value is DBNull) text = DBNull.Value;
-            else if (value is bool b) text = b ? "1" : "0";
-            else if (value is DateTime d) text = d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-            else text = Convert.ToString(value, CultureInfo.InvariantCulture);
-            return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = text };
+            if (value == null || value is DBNull || value is string)
+            {
+                return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = value ?? DBNull.Value };
+            }
+            return new NpgsqlParameter(name, value is bool b ? (b ? 1 : 0) : value);
         }
     }
 

@@ -8,10 +8,24 @@ namespace Cloud.Public
 {
     /// <summary>
     /// Token-level T-SQL to PostgreSQL rewriting; string literals and comments pass untouched.
-    /// Rules: [name] to name; (nolock) dropped; TOP n to LIMIT n at the end of its (sub)query.
+    /// Rules: [name] to name; (nolock) dropped; TOP n to LIMIT n at the end of its (sub)query;
+    /// CAST(x AS BIT) to int; MERGE gets INTO and loses the alias of its SET targets;
+    /// UPDATE alias SET … FROM table alias … to UPDATE table alias SET … FROM … WHERE ….
+    /// A batch with IF or DECLARE is split into steps (Split) that DbFactory runs one by one.
     /// </summary>
     public static class TSqlRewriter
     {
+        /// <summary>One step of a batch: a statement, an assignment SELECT @var = …, or IF cond with its body.</summary>
+        public class Step
+        {
+            public string Sql;
+            public string Variable;
+            public string Condition;
+            public List<Step> Body;
+        }
+
+        private static readonly string[] statementWords = { "select", "insert", "update", "delete", "merge", "if", "declare", "drop", "truncate", "create", "exec", "execute", "with", "begin", "end", "set" };
+
         private enum Kind { Space, Comment, String, Quoted, Word, Number, Symbol }
 
         private class Token
@@ -29,7 +43,108 @@ namespace Cloud.Public
             Brackets(t);
             NoLock(t);
             Top(t);
+            CastBit(t);
+            Merge(t);
+            UpdateFrom(t);
             return string.Concat(t);
+        }
+
+        /// <summary>Whether the text is a batch that needs Split: it has IF or DECLARE outside parentheses.</summary>
+        public static bool IsScript(string sql)
+        {
+            int depth = 0;
+            foreach (Token x in Tokenize(sql))
+            {
+                if (x.Text == "(") depth++;
+                else if (x.Text == ")") depth--;
+                else if (depth == 0 && (x.Is("if") || x.Is("declare"))) return true;
+            }
+            return false;
+        }
+
+        /// <summary>Splits a T-SQL batch into steps; each step's text is still T-SQL.</summary>
+        public static List<Step> Split(string sql)
+        {
+            List<Token> t = Tokenize(sql);
+            int i = 0;
+            return Steps(t, ref i, false);
+        }
+
+        private static List<Step> Steps(List<Token> t, ref int i, bool block)
+        {
+            List<Step> steps = new List<Step>();
+            while (true)
+            {
+                while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment || t[i].Text == ";")) i++;
+                if (i >= t.Count) return steps;
+                if (t[i].Is("end") && block)
+                {
+                    i++;
+                    return steps;
+                }
+                Step step = new Step();
+                if (t[i].Is("if"))
+                {
+                    int start = ++i;
+                    i = StatementEnd(t, i, true);
+                    step.Condition = Text(t, start, i);
+                    int body = Next(t, i - 1);
+                    if (body < t.Count && t[body].Is("begin"))
+                    {
+                        i = body + 1;
+                        step.Body = Steps(t, ref i, true);
+                    }
+                    else
+                    {
+                        int end = StatementEnd(t, i, false);
+                        step.Body = new List<Step> { new Step { Sql = Text(t, i, end) } };
+                        i = end;
+                    }
+                }
+                else if (t[i].Is("declare"))
+                {
+                    i = StatementEnd(t, i + 1, false);
+                    continue;
+                }
+                else
+                {
+                    int start = i, end = StatementEnd(t, i + 1, false);
+                    int v = Next(t, start), eq = Next(t, v);
+                    if (t[start].Is("select") && v < end && t[v].Text.StartsWith("@") && eq < end && t[eq].Text == "=")
+                    {
+                        step.Variable = t[v].Text.Substring(1);
+                        step.Sql = "select " + Text(t, eq + 1, end);
+                    }
+                    else
+                    {
+                        step.Sql = Text(t, start, end);
+                    }
+                    i = end;
+                }
+                steps.Add(step);
+            }
+        }
+
+        /// <summary>Where a statement (or an IF condition) that starts at i ends: at ";" or the next statement word, outside parentheses.</summary>
+        private static int StatementEnd(List<Token> t, int i, bool condition)
+        {
+            int depth = 0;
+            for (; i < t.Count; i++)
+            {
+                if (t[i].Text == "(") depth++;
+                else if (t[i].Text == ")") depth--;
+                else if (depth == 0 && t[i].Text == ";") return i;
+                else if (depth == 0 && t[i].Kind == Kind.Word && Array.IndexOf(statementWords, t[i].Text.ToLowerInvariant()) >= 0)
+                {
+                    if (condition || t[i].Is("if") || t[i].Is("end") || t[i].Is("declare") || t[i].Is("begin")) return i;
+                }
+            }
+            return i;
+        }
+
+        private static string Text(List<Token> t, int from, int to)
+        {
+            return string.Concat(t.Skip(from).Take(to - from));
         }
 
         /// <summary>The distinct @names a text binds (not @@names).</summary>
@@ -107,6 +222,166 @@ namespace Cloud.Public
         {
             i++;
             while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++;
+            return i;
+        }
+
+        /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1.</summary>
+        private static void CastBit(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int b = Next(t, i);
+                if (t[i].Is("as") && b < t.Count && t[b].Is("bit")) t[b].Text = "int";
+            }
+        }
+
+        /// <summary>MERGE target … becomes MERGE INTO target …; "UPDATE SET a.col =" loses the alias.</summary>
+        private static void Merge(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("merge")) continue;
+                int n = Next(t, i);
+                if (n < t.Count && !t[n].Is("into")) t[i].Text += " into";
+                for (int k = n; k < t.Count && t[k].Text != ";"; k++)
+                {
+                    if (t[k].Is("merge")) break;
+                    int set = Next(t, k);
+                    if (t[k].Is("update") && set < t.Count && t[set].Is("set")) StripSetAliases(t, set, null);
+                }
+            }
+        }
+
+        /// <summary>In the SET list that starts at set, "alias.col =" becomes "col =" (any alias when alias is null).</summary>
+        private static void StripSetAliases(List<Token> t, int set, string alias)
+        {
+            int depth = 0;
+            bool target = true;
+            for (int k = set + 1; k < t.Count; k++)
+            {
+                string x = t[k].Text;
+                if (x == "(") depth++;
+                else if (x == ")" && --depth < 0) return;
+                else if (depth > 0) continue;
+                else if (x == ";" || t[k].Is("from") || t[k].Is("where") || t[k].Is("when")) return;
+                else if (x == ",") target = true;
+                else if (target && t[k].Kind == Kind.Word)
+                {
+                    int dot = Next(t, k);
+                    if (dot < t.Count && t[dot].Text == "." && (alias == null || t[k].Text.Equals(alias, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        t[k].Text = "";
+                        t[dot].Text = "";
+                    }
+                    target = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// UPDATE a SET … FROM t a [, …| JOIN …] WHERE … becomes UPDATE t a SET … [FROM …] WHERE …: the target
+        /// leaves the FROM list, and its join condition, if any, joins the WHERE.
+        /// </summary>
+        private static void UpdateFrom(List<Token> t)
+        {
+            for (int u = 0; u < t.Count; u++)
+            {
+                if (!t[u].Is("update")) continue;
+                int a = Next(t, u), set = Next(t, a);
+                if (set >= t.Count || !t[set].Is("set") || t[a].Kind != Kind.Word) continue;
+                int from = -1, where = -1, end = set + 1, depth = 0;
+                for (; end < t.Count; end++)
+                {
+                    if (t[end].Text == "(") depth++;
+                    else if (t[end].Text == ")" && --depth < 0) break;
+                    else if (depth > 0) continue;
+                    else if (t[end].Text == ";" || (end > set + 1 && t[end].Kind == Kind.Word && Array.IndexOf(statementWords, t[end].Text.ToLowerInvariant()) >= 0 && !t[end].Is("select") && !t[end].Is("set"))) break;
+                    else if (t[end].Is("from") && from < 0) from = end;
+                    else if (t[end].Is("where") && from >= 0 && where < 0) where = end;
+                }
+                if (from < 0) continue;
+                string alias = t[a].Text;
+                int stop = where < 0 ? end : where;
+                // Find "table alias", "table AS alias" or the bare table named as the target, outside parentheses.
+                int item = -1, itemEnd = -1;
+                depth = 0;
+                for (int k = from + 1; k < stop; k++)
+                {
+                    if (t[k].Text == "(") depth++;
+                    else if (t[k].Text == ")") depth--;
+                    if (depth != 0 || t[k].Kind != Kind.Word && t[k].Kind != Kind.Quoted) continue;
+                    int start = k;
+                    while (Next(t, k) < stop && t[Next(t, k)].Text == ".") k = Next(t, Next(t, k));
+                    int n = Next(t, k);
+                    if (n < stop && t[n].Is("as")) n = Next(t, n);
+                    bool named = n < stop && t[n].Text.Equals(alias, StringComparison.OrdinalIgnoreCase);
+                    bool bare = !named && t[k].Text.Equals(alias, StringComparison.OrdinalIgnoreCase) && (n >= stop || t[n].Text == "," || t[n].Is("inner") || t[n].Is("join") || t[n].Is("left"));
+                    if (named || bare)
+                    {
+                        item = start;
+                        itemEnd = named ? n + 1 : k + 1;
+                        break;
+                    }
+                    k = n - 1;
+                }
+                if (item < 0) continue;
+                string target = Text(t, item, itemEnd);
+                string condition = null;
+                int before = item - 1;
+                while (t[before].Kind == Kind.Space) before--;
+                int after = Next(t, itemEnd - 1);
+                List<int> blank = Enumerable.Range(item, itemEnd - item).ToList();
+                if (t[before].Text == ",")
+                {
+                    blank.Add(before);
+                }
+                else if (after < stop && t[after].Text == ",")
+                {
+                    blank.Add(after);
+                }
+                else if (t[before].Is("join"))
+                {
+                    // … JOIN t a ON cond: the join and its condition leave; the condition goes to WHERE.
+                    int j = before;
+                    while (j > from && !(t[j].Is("inner") || (t[j].Text == "," ) || t[j].Is("from"))) j--;
+                    int on = Next(t, itemEnd - 1), condEnd = JoinEnd(t, on + 1, stop);
+                    condition = Text(t, on + 1, condEnd);
+                    blank.AddRange(Enumerable.Range(t[j].Is("inner") ? j : before, condEnd - (t[j].Is("inner") ? j : before)));
+                }
+                else if (after < stop && (t[after].Is("inner") || t[after].Is("join")))
+                {
+                    // FROM t a JOIN o b ON cond: "t a JOIN" leaves, "o b" stays first, the condition goes to WHERE.
+                    int join = t[after].Is("join") ? after : Next(t, after);
+                    int other = Next(t, join), on = other;
+                    while (on < stop && !t[on].Is("on")) on++;
+                    int condEnd = JoinEnd(t, on + 1, stop);
+                    condition = Text(t, on + 1, condEnd);
+                    blank.AddRange(Enumerable.Range(itemEnd, join + 1 - itemEnd));
+                    blank.AddRange(Enumerable.Range(on, condEnd - on));
+                }
+                bool emptyFrom = t.Skip(from + 1).Take(stop - from - 1).Select((x, k) => blank.Contains(from + 1 + k) || x.Kind == Kind.Space || x.Kind == Kind.Comment).All(b => b);
+                foreach (int k in blank) t[k].Text = "";
+                if (emptyFrom) t[from].Text = "";
+                if (condition != null)
+                {
+                    if (where >= 0) t[where].Text = "where (" + condition + ") and";
+                    else t.Insert(end, new Token(Kind.Space, " where " + condition + " "));
+                }
+                StripSetAliases(t, set, alias);
+                t[a].Text = target;
+            }
+        }
+
+        /// <summary>Where a join condition that starts at i ends: at the next JOIN keyword, WHERE or stop.</summary>
+        private static int JoinEnd(List<Token> t, int i, int stop)
+        {
+            int depth = 0;
+            for (; i < stop; i++)
+            {
+                if (t[i].Text == "(") depth++;
+                else if (t[i].Text == ")") depth--;
+                else if (depth == 0 && (t[i].Is("inner") || t[i].Is("left") || t[i].Is("join") || t[i].Is("where") || t[i].Is("cross"))) return i;
+            }
             return i;
         }
 

@@ -1,6 +1,6 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
-namespace GARLAVEX.Archives.BusinessLogic
+namespace GARLAVEX.Archives.DataAccess
 {
     /// <summary>
     /// Data access for b_styleattrset. Uniqueness is checked separately in checkData, so add and
