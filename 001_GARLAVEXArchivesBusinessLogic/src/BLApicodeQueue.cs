@@ -162,8 +162,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     s_type_txt = "每月执行，";
                 }
 
-                // Unlike Add, the one-off branch still computes job_date here but the entity
-                // stores DateTime.Now as last_run_date, so job_date has no effect on edits.
+                // As in Add, a one-off task's last run date is pushed back one day.
                 if (item.GetString("run_type_name") == "执行1次")
                 {
                     // Same five-character cut as in Add; a short or missing run_time throws before
@@ -212,7 +211,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 
 
                     //执行时间用于引导服务启动时的运行时间。
-                    last_run_date = DateTime.Now,
+                    last_run_date = job_date,
                     last_run_states = "任务已重置",
 
                     run_count=0,

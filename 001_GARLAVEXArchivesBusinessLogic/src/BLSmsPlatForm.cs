@@ -61,14 +61,14 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DASmsPlatForm da = new DASmsPlatForm();
                 da.AddSmsParamInfo(db, new
                 {
-                    code = self.NewId,
+                    id = self.NewId,
                     d_type = dbObj.GetInt32("d_type"),
                     accesskeyid = dbObj.GetString("accesskeyid"),
                     accesskeysecret = dbObj.GetString("accesskeysecret"),
                     signname = dbObj.GetString("signname"),
                     templatecode = dbObj.GetString("templatecode"),
-                    created_on = self.GetDate,
-                    created_by = self.UserName
+                    cr_date = self.GetDate,
+                    cr_name = self.UserName
                 });
             }
             return en;
@@ -92,9 +92,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                     accesskeysecret = dbObj.GetString("accesskeysecret"),
                     signname = dbObj.GetString("signname"),
                     templatecode = dbObj.GetString("templatecode"),
-                    updated_on = self.GetDate,
-                    updated_by = self.UserName
-                }, new { code = id });
+                    up_date = self.GetDate,
+                    up_name = self.UserName
+                }, new { id = id });
             }
             return en;
         }
@@ -117,8 +117,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                     code = code,
                     param_name = dbObj.GetString("param_name"),
                     comment = dbObj.GetString("comment"),
-                    created_on = self.GetDate,
-                    created_by = self.UserName
+                    cr_date = self.GetDate,
+                    cr_name = self.UserName
                 });
             }
             return en;
@@ -141,8 +141,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     param_name = dbObj.GetString("param_name"),
                     comment = dbObj.GetString("comment"),
-                    updated_on = self.GetDate,
-                    updated_by = self.UserName
+                    up_date = self.GetDate,
+                    up_name = self.UserName
                 }, new { id = id });
             }
             return en;

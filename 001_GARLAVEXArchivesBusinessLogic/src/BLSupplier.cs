@@ -50,15 +50,15 @@ namespace GARLAVEX.Archives.BusinessLogic
                     st_acc_name = dbItem.GetValue("st_acc_name"),
                     st_draw_bill = dbItem.GetValue("st_draw_bill"),
 
-                    created_by = self.UserName,
-                    created_at = self.GetDate
+                    cr_name = self.UserName,
+                    cr_date = self.GetDate
                 };
 
                 // The check runs before the insert and gets only the id, supplier code and short
                 // name. The data access layer decides what counts as a conflict.
                 da.CheckData(db, new { data.id, data.supplierid, data.s_name });
 
-                // The record also carries created_by and created_at, which are taken from the
+                // The record also carries cr_name and cr_date, which are taken from the
                 // session and not from the request.
                 da.Add(db, data);
 

@@ -237,3 +237,119 @@ CREATE TABLE IF NOT EXISTS s_tabledit (
     update_name varchar(50),
     update_date timestamp
 );
+
+-- The signed-in users' data rights: which suppliers, styles, depots and merchants each may see
+CREATE TABLE IF NOT EXISTS plat_user_data (
+    user_id varchar(50),
+    data_type varchar(20),
+    data_id varchar(50),
+    PRIMARY KEY (user_id, data_type, data_id)
+);
+
+-- System parameters: each row's params_value is a JSON object keyed by P-code
+CREATE TABLE IF NOT EXISTS s_sysparams (
+    code int PRIMARY KEY,
+    params_value text
+);
+
+-- Suppliers
+CREATE TABLE IF NOT EXISTS b_supplier (
+    id varchar(50) PRIMARY KEY,
+    supplierid varchar(50),
+    s_name varchar(100),
+    f_name varchar(200),
+    helpid varchar(50),
+    states int DEFAULT 0,
+    st_area varchar(100),
+    st_phone varchar(50),
+    st_tel varchar(50),
+    st_fax varchar(50),
+    st_add varchar(200),
+    st_bank varchar(100),
+    st_lx_name varchar(50),
+    st_type varchar(50),
+    st_mail varchar(100),
+    st_bank_name varchar(100),
+    st_bank_account varchar(100),
+    st_scale varchar(50),
+    st_acc_name varchar(100),
+    st_draw_bill varchar(50),
+    comment varchar(500),
+    cr_name varchar(50),
+    cr_date timestamp,
+    edited_by varchar(50),
+    edited_at timestamp
+);
+
+-- SMS platform settings and their parameters
+CREATE TABLE IF NOT EXISTS u_smsparam (
+    id varchar(50) PRIMARY KEY,
+    d_type int,
+    accesskeyid varchar(200),
+    accesskeysecret varchar(200),
+    signname varchar(100),
+    templatecode varchar(100),
+    cr_name varchar(50),
+    cr_date timestamp,
+    up_name varchar(50),
+    up_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_smsparamsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    param_name varchar(100),
+    comment varchar(500),
+    cr_name varchar(50),
+    cr_date timestamp,
+    up_name varchar(50),
+    up_date timestamp
+);
+
+-- Form plug-in buttons
+CREATE TABLE IF NOT EXISTS s_formplugin (
+    id varchar(50) PRIMARY KEY,
+    formtype int,
+    code varchar(50),
+    states int DEFAULT 0,
+    name varchar(100),
+    form_pos varchar(50),
+    button_type varchar(50),
+    param_type varchar(50),
+    param_url varchar(500),
+    form_states varchar(50),
+    showorder int,
+    comment varchar(500)
+);
+
+-- The platform's master database: the background API queue
+CREATE SCHEMA IF NOT EXISTS master;
+CREATE TABLE IF NOT EXISTS master.plat_api_queue (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    states int,
+    comment varchar(500),
+    api_code varchar(200),
+    api_params text,
+    s_week_1 int, s_week_2 int, s_week_3 int, s_week_4 int, s_week_5 int, s_week_6 int, s_week_7 int,
+    run_order int,
+    run_type int,
+    run_type_name varchar(50),
+    run_type_txt varchar(200),
+    run_time varchar(20),
+    run_interval varchar(20),
+    run_interval_unit int,
+    run_interval_unit_name varchar(20),
+    run_beg_date timestamp,
+    run_end_date timestamp,
+    run_beg_time varchar(20),
+    run_end_time varchar(20),
+    run_count int,
+    run_states int,
+    last_run_date timestamp,
+    last_run_states varchar(100),
+    sys_user varchar(50),
+    sys_date timestamp,
+    s_type int,
+    s_day varchar(100),
+    d_type int
+);

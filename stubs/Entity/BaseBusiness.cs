@@ -94,6 +94,7 @@ namespace Cloud.Public.Entity
         }
 
         public DbBase GetDbBase() { return new DbBase(); }
+        public DbMaster GetDbMaster() { return new DbMaster(); }
 
         public void CheckStringParams(string name, string value, bool required = true, int code = 301)
         {

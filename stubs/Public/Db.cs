@@ -250,4 +250,10 @@ namespace Cloud.Public
     {
         public DbBase() : base("DbBase") { }
     }
+
+    /// <summary>The platform's master database (schema master).</summary>
+    public class DbMaster : DbFactory
+    {
+        public DbMaster() : base("DbMaster") { }
+    }
 }

@@ -1,0 +1,62 @@
+// Replaces Cloud.Public.BusinessLogic.system and .param: the user's data rights and the system parameter set.
+using Cloud.Public;
+using Cloud.Public.BusinessLogic.param;
+using Cloud.Public.Entity;
+
+namespace Cloud.Public.BusinessLogic.system
+{
+    /// <summary>
+    /// The signed-in user's data rights (plat_user_data: user, kind, id), which the permission
+    /// helpers read. Applying an entity gives the user rights on it.
+    /// </summary>
+    public class BLUserDataPower
+    {
+        private readonly CloudParamEntity p;
+
+        public BLUserDataPower(CloudParamEntity p) { this.p = p; }
+
+        public void ApplySupplier(DbFactory db, string id) { Apply(db, "supplier", id); }
+
+        private void Apply(DbFactory db, string kind, string id)
+        {
+            db.Execute(@"insert into plat_user_data (user_id, data_type, data_id)
+select cast(@user_id as varchar(50)), cast(@data_type as varchar(20)), cast(@data_id as varchar(50))
+where not exists (select 1 from plat_user_data where user_id = @user_id and data_type = @data_type and data_id = @data_id)",
+                new { user_id = p.UserId, data_type = kind, data_id = id });
+        }
+    }
+}
+
+namespace Cloud.Public.BusinessLogic.param
+{
+    /// <summary>A parameter set keyed by P-code: the JSON objects of its rows' params_value merged into one.</summary>
+    public class ParamsEntity : DbObject
+    {
+        public static ParamsEntity Load(DbFactory db, string sql, object param = null)
+        {
+            ParamsEntity all = new ParamsEntity();
+            foreach (DbObject row in db.Query(sql, param))
+            {
+                DbObject values = row.GetString("params_value").JsonToDbObject();
+                if (values == null) continue;
+                foreach (var v in values) all[v.Key] = v.Value;
+            }
+            return all;
+        }
+    }
+}
+
+namespace Cloud.Public.Entity
+{
+    public static class SystemParamsHelper
+    {
+        /// <summary>The system parameters, from s_sysparams in the base database.</summary>
+        public static ParamsEntity GetParams()
+        {
+            using (DbBase db = new DbBase())
+            {
+                return ParamsEntity.Load(db, "select params_value from s_sysparams");
+            }
+        }
+    }
+}
