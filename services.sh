@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the services the archives module needs on this machine (PostgreSQL, Redis) and loads its database.
+# Starts the services the archives module needs on this machine (PostgreSQL, Redis, RabbitMQ) and loads its database.
 # Installs them from Debian when missing. Safe to run twice: the database is made anew only when
 # it is missing, when stubs/sqlserver.sql or db/schema.sql changed since it was loaded, or with --fresh.
 set -euo pipefail
@@ -10,11 +10,16 @@ SQL_FILES="stubs/sqlserver.sql 002_GARLAVEXArchivesDataAccess/db/schema.sql"
 missing=""
 ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1 || missing="$missing postgresql"
 command -v redis-server >/dev/null || missing="$missing redis-server"
+command -v rabbitmq-server >/dev/null || missing="$missing rabbitmq-server"
 if [ -n "$missing" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --bind 127.0.0.1 >/dev/null
+if ! rabbitmq-diagnostics -q check_port_connectivity >/dev/null 2>&1; then
+    rabbitmq-server -detached >/dev/null 2>&1 || true
+    for _ in $(seq 60); do rabbitmq-diagnostics -q check_port_connectivity >/dev/null 2>&1 && break; sleep 1; done
+fi
 ver=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$ver main" || pg_createcluster "$ver" main >/dev/null
 pg_lsclusters -h | grep -q "^$ver main .* online" || pg_ctlcluster "$ver" main start

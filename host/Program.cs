@@ -34,6 +34,8 @@ namespace GARLAVEX.Archives.Host
             {
                 Data = bodyJson,
                 UserId = ConfigHelper.GetValue("User:UserId"),
+                User_Id = ConfigHelper.GetValue("User:User_Id"),
+                Merchant_Id = ConfigHelper.GetValue("User:Merchant_Id"),
                 UserName = ConfigHelper.GetValue("User:UserName"),
                 UserType = Enum.Parse<EnumUserType>(ConfigHelper.GetValue("User:UserType"))
             };

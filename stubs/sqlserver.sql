@@ -31,3 +31,19 @@ BEGIN
         END LOOP;
     END LOOP;
 END $$;
+
+-- A prefix '+' on text, as in a.styleid+a.colorid+ + RTRIM(x).
+CREATE OR REPLACE FUNCTION dbo.tsql_uplus(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';
+DO $$
+BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_operator o JOIN pg_namespace n ON n.oid = o.oprnamespace
+                   WHERE n.nspname = 'dbo' AND o.oprname = '+' AND o.oprleft = 0 AND o.oprright = 'text'::regtype) THEN
+        CREATE OPERATOR dbo.+ (RIGHTARG = text, FUNCTION = dbo.tsql_uplus);
+    END IF;
+END $$;
+
+-- OBJECT_ID('tempdb..#x') or OBJECT_ID('name'): the table's oid, or null when there is none.
+CREATE OR REPLACE FUNCTION dbo.object_id(name text) RETURNS int LANGUAGE sql STABLE AS $$
+    SELECT CASE WHEN name LIKE 'tempdb.%#%' THEN to_regclass(quote_ident(substr(name, strpos(name, '#'))))::oid::int
+                ELSE to_regclass(name)::oid::int END
+$$;

@@ -88,8 +88,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                     st_ec3 = p.GetValue("st_ec3"),
                     st_weight = p.GetValue("st_weight"),
                     st_deser = p.GetValue("st_deser"),
-                    user_name = this.UserName,
-                    add_date = GetDate,
+                    cr_name = this.UserName,
+                    cr_date = GetDate,
                     update_date = GetDate,
                     rptsizegrp_id = p.GetValue("rptsizegrp_id"),
                     st_htdate = p.GetValue("st_htdate"),
@@ -289,7 +289,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     st_sup_styprice = p.GetValue("st_sup_styprice"),
                     st_sup_stydis = p.GetValue("st_sup_stydis"),
                     st_sup_stycard = p.GetValue("st_sup_stycard"),
-                    user_name = this.UserName,
+                    update_name = this.UserName,
                     update_date = GetDate,
                     rptsizegrp_id = p.GetValue("rptsizegrp_id")
                 };
@@ -446,7 +446,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     da.ApplyStyle(db, new { id = item.GetString("id") });
                     // State 1 is written alongside the apply, so an applied style leaves the draft
                     // list.
-                    da.Edit(db, new { state = 1, update_date = GetDate }, item.GetString("id"));
+                    da.Edit(db, new { states = 1, update_date = GetDate }, item.GetString("id"));
                     db.Commit();
 
                     if(ok)
@@ -643,7 +643,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     px_price = p.GetValue("px_price"),
                     k_price = p.GetValue("k_price"),
                     update_date = GetDate,
-                    user_name = UserName
+                    update_name = UserName
                 };
 
                 string id = p.GetString("id");
@@ -815,7 +815,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                         // For "A123_3", iIndex is 3 and the lookup code becomes "A123", so the URL
                         // is stored as image slot 3 of style A123. The user name goes in as
                         // update_user.
-                        ret = da.editImageIndex(db, new { image_index = iIndex, styleid = styleid.Substring(0, styleid.Length - 2), image_url = imageurl, update_user = base.UserName });
+                        ret = da.editImageIndex(db, new { imageindex = iIndex, styleid = styleid.Substring(0, styleid.Length - 2), image_url = imageurl, username = base.UserName });
                     }
                     else
                     {

@@ -34,8 +34,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                     looksub_id = dboarguments.GetString("looksub_id"),
                     cr_name = self.UserName,
                     cr_date = self.GetDate,
-                    up_name = self.UserName,
-                    up_date = self.GetDate
+                    update_name = self.UserName,
+                    update_date = self.GetDate
                 };
                 self.CheckStringParams("款式编码", arg.style_id, true, 301);
                 self.CheckStringParams("款式名称", arg.look_id, true, 301);

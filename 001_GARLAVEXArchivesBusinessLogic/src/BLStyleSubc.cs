@@ -33,7 +33,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     // The creation date and modified date both come from GetDate, so a new row
                     // starts with equal timestamps.
-                    var data = new { Id = self.NewId, StyleId = style_id, ColorId = color_id, CreateName = self.UserName, CDate = self.GetDate, MDate = self.GetDate };
+                    var data = new { Id = self.NewId, style_id = style_id, color_id = color_id, cr_name = self.UserName, cr_date = self.GetDate, update_date = self.GetDate };
 
                     da.Add(db, data);
                 }
@@ -83,9 +83,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                 int states = self.Get("states").ToInt32();
                 if (states == (int)EnumStates.启用)
                 {
-                    da.checkStyleStates(db, new { StyleId = self.Get("style_id").Value, ColorId = self.Get("color_id").Value, SizeId = "", Type = 2 });
+                    da.checkStyleStates(db, new { style_id = self.Get("style_id").Value, color_id = self.Get("color_id").Value, size_id = "", is_style = 2 });
                 }
-                da.editColor(db, new { States = states, MDate = self.GetDate }, new { Id = id });
+                da.editColor(db, new { States = states, update_date = self.GetDate }, new { Id = id });
             }
         }
 
@@ -169,7 +169,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 //售价
                 if (addSell.Equals("1"))
                 {
-                    blspt.AddSellPricefixSty(db, sellId);
+                    da.addSellPricefixSty(db, sellId, self.UserName);
                 }
                 // Commit comes last; an exception before it leaves the transaction uncommitted
                 // when the connection is disposed.

@@ -30,7 +30,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // insert.
                 if (da.CheckData(db, style_id, size_id))
                 {
-                    var data = new { Id = self.NewId, StyleId = style_id, SizeId = size_id, CreateName = self.UserName, CDate = self.GetDate, MDate = self.GetDate };
+                    var data = new { Id = self.NewId, style_id = style_id, size_id = size_id, cr_name = self.UserName, cr_date = self.GetDate, update_date = self.GetDate };
 
                     da.Add(db, data);
                 }
@@ -82,11 +82,11 @@ namespace GARLAVEX.Archives.BusinessLogic
                 int states = self.Get("states").ToInt32();
                 if (states == (int)EnumStates.启用)
                 {
-                    // Type 3 with an empty ColorId runs the enable check for a size; only the
+                    // is_style 3 with an empty color_id runs the enable check for a size; only the
                     // enabled state triggers it.
-                    da.checkStyleStates(db, new { StyleId = self.Get("style_id").Value, ColorId = "", SizeId = self.Get("size_id").Value, Type = 3 });
+                    da.checkStyleStates(db, new { style_id = self.Get("style_id").Value, color_id = "", size_id = self.Get("size_id").Value, is_style = 3 });
                 }
-                da.editSize(db, new { States = states, MDate = self.GetDate }, new { Id = id });
+                da.editSize(db, new { States = states, update_date = self.GetDate }, new { Id = id });
             }
         }
     }

@@ -64,10 +64,13 @@ CREATE TABLE IF NOT EXISTS b_stylesubc (
     style_id varchar(50),
     color_id varchar(50),
     states int DEFAULT 0,
+    stylecolor varchar(100),
     image_url varchar(500),
     dj_states int,
     cz_color_id varchar(50),
     comment varchar(500),
+    sys_user varchar(50),
+    sys_date timestamp,
     cr_name varchar(50),
     cr_date timestamp,
     update_name varchar(50),
@@ -80,6 +83,8 @@ CREATE TABLE IF NOT EXISTS b_stylesubs (
     style_id varchar(50),
     size_id varchar(50),
     states int DEFAULT 0,
+    sys_user varchar(50),
+    sys_date timestamp,
     cr_name varchar(50),
     cr_date timestamp,
     update_name varchar(50),
@@ -353,3 +358,305 @@ CREATE TABLE IF NOT EXISTS master.plat_api_queue (
     s_day varchar(100),
     d_type int
 );
+
+-- Styles
+CREATE TABLE IF NOT EXISTS b_style (
+    id varchar(50) PRIMARY KEY,
+    styleid varchar(50),
+    s_name varchar(200),
+    helpid varchar(50),
+    states int DEFAULT 0,
+    state int,
+    sub_id int,
+    brand_id varchar(50),
+    rptsizegrp_id varchar(50),
+    supplier_id varchar(50),
+    st_brand varchar(100),
+    st_year varchar(100),
+    st_month varchar(100),
+    st_dl varchar(100),
+    st_xl varchar(100),
+    st_cloth varchar(100),
+    st_xz varchar(100),
+    st_type varchar(100),
+    st_sex varchar(100),
+    st_pitch varchar(100),
+    st_patern varchar(100),
+    st_bd varchar(100),
+    st_selltype varchar(100),
+    st_form varchar(100),
+    st_stylist varchar(100),
+    st_price varchar(100),
+    st_material varchar(100),
+    style_label varchar(100),
+    st_template varchar(100),
+    st_element varchar(100),
+    st_colour varchar(100),
+    st_clothlen varchar(100),
+    st_outside varchar(100),
+    st_thickness varchar(100),
+    st_dh_month varchar(100),
+    st_dh_type varchar(100),
+    st_dh_date varchar(100),
+    st_attribute varchar(100),
+    st_color_system varchar(100),
+    st_color_block varchar(100),
+    st_buyer varchar(100),
+    st_ages varchar(100),
+    st_mbtype varchar(100),
+    st_sell_label varchar(100),
+    st_produces varchar(100),
+    st_sup_stycode varchar(100),
+    st_sup_styprice varchar(100),
+    st_sup_stydis varchar(100),
+    st_sup_stycard varchar(100),
+    st_weight varchar(100),
+    st_deser varchar(100),
+    st_htdate varchar(100),
+    st_supplier1 varchar(100),
+    st_supplier2 varchar(100),
+    st_supplier3 varchar(100),
+    st_supplier4 varchar(100),
+    j_price numeric(18, 2),
+    x_price numeric(18, 2),
+    pj_price numeric(18, 2),
+    px_price numeric(18, 2),
+    j_cost numeric(18, 2),
+    h_cost numeric(18, 2),
+    k_price numeric(18, 2),
+    unit varchar(20),
+    comment varchar(500),
+    image_url varchar(500),
+    st_ec1 int,
+    st_ec2 int,
+    st_ec3 int,
+    ec_next_set int,
+    stock_share_flag int,
+    by_notbi_sync int,
+    st_no_back int,
+    st_wl int,
+    cr_name varchar(50),
+    cr_date timestamp,
+    update_name varchar(50),
+    update_date timestamp
+);
+
+-- A style's value for each attribute category
+CREATE TABLE IF NOT EXISTS b_styleattr (
+    style_id varchar(50),
+    look_id varchar(50),
+    looksub_id varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp,
+    update_name varchar(50),
+    update_date timestamp,
+    PRIMARY KEY (style_id, look_id)
+);
+
+-- A style's images by slot
+CREATE TABLE IF NOT EXISTS b_styleimage (
+    style_id varchar(50),
+    image_index int,
+    image_url varchar(500),
+    style_code varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- A style's and a SKU's tag-label values
+CREATE TABLE IF NOT EXISTS b_style_tmlabel (
+    style_id varchar(50) PRIMARY KEY,
+    label_1 varchar(200),
+    label_2 varchar(200),
+    label_3 varchar(200),
+    label_4 varchar(200),
+    label_5 varchar(200),
+    label_6 varchar(200),
+    label_7 varchar(200),
+    label_8 varchar(200),
+    label_9 varchar(200),
+    label_10 varchar(200),
+    label_11 varchar(200),
+    label_12 varchar(200),
+    label_13 varchar(200),
+    label_14 varchar(200),
+    label_15 varchar(200),
+    label_16 varchar(200),
+    label_17 varchar(200),
+    label_18 varchar(200),
+    label_19 varchar(200),
+    label_20 varchar(200),
+    label_21 varchar(200),
+    label_22 varchar(200),
+    label_23 varchar(200),
+    label_24 varchar(200),
+    label_25 varchar(200),
+    label_26 varchar(200),
+    label_27 varchar(200),
+    label_28 varchar(200),
+    label_29 varchar(200),
+    label_30 varchar(200),
+    label_31 varchar(200),
+    label_32 varchar(200),
+    label_33 varchar(200),
+    label_34 varchar(200),
+    label_35 varchar(200),
+    label_36 varchar(200),
+    label_37 varchar(200),
+    label_38 varchar(200),
+    label_39 varchar(200),
+    label_40 varchar(200),
+    label_41 varchar(200),
+    label_42 varchar(200),
+    label_43 varchar(200),
+    label_44 varchar(200),
+    label_45 varchar(200),
+    label_46 varchar(200),
+    label_47 varchar(200),
+    label_48 varchar(200),
+    label_49 varchar(200),
+    label_50 varchar(200),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_clothing_tmlabel (
+    clothing_id varchar(50) PRIMARY KEY,
+    label_1 varchar(200),
+    label_2 varchar(200),
+    label_3 varchar(200),
+    label_4 varchar(200),
+    label_5 varchar(200),
+    label_6 varchar(200),
+    label_7 varchar(200),
+    label_8 varchar(200),
+    label_9 varchar(200),
+    label_10 varchar(200),
+    label_11 varchar(200),
+    label_12 varchar(200),
+    label_13 varchar(200),
+    label_14 varchar(200),
+    label_15 varchar(200),
+    label_16 varchar(200),
+    label_17 varchar(200),
+    label_18 varchar(200),
+    label_19 varchar(200),
+    label_20 varchar(200),
+    label_21 varchar(200),
+    label_22 varchar(200),
+    label_23 varchar(200),
+    label_24 varchar(200),
+    label_25 varchar(200),
+    label_26 varchar(200),
+    label_27 varchar(200),
+    label_28 varchar(200),
+    label_29 varchar(200),
+    label_30 varchar(200),
+    label_31 varchar(200),
+    label_32 varchar(200),
+    label_33 varchar(200),
+    label_34 varchar(200),
+    label_35 varchar(200),
+    label_36 varchar(200),
+    label_37 varchar(200),
+    label_38 varchar(200),
+    label_39 varchar(200),
+    label_40 varchar(200),
+    label_41 varchar(200),
+    label_42 varchar(200),
+    label_43 varchar(200),
+    label_44 varchar(200),
+    label_45 varchar(200),
+    label_46 varchar(200),
+    label_47 varchar(200),
+    label_48 varchar(200),
+    label_49 varchar(200),
+    label_50 varchar(200),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- Style prices: per-depot sell prices and the price-change log
+CREATE TABLE IF NOT EXISTS b_style_sellprice (
+    style_id varchar(50),
+    depot_id varchar(50),
+    s_price numeric(18, 2)
+);
+CREATE TABLE IF NOT EXISTS b_style_price_log (
+    xuhao serial PRIMARY KEY,
+    style_id varchar(50),
+    old_jcost numeric(18, 2), old_hcost numeric(18, 2), old_jprice numeric(18, 2), old_xprice numeric(18, 2),
+    old_pjprice numeric(18, 2), old_pxprice numeric(18, 2), old_kprice numeric(18, 2),
+    new_jcost numeric(18, 2), new_hcost numeric(18, 2), new_jprice numeric(18, 2), new_xprice numeric(18, 2),
+    new_pjprice numeric(18, 2), new_pxprice numeric(18, 2), new_kprice numeric(18, 2),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- Barcodes of the SKUs
+CREATE TABLE IF NOT EXISTS b_clothingsub (
+    id varchar(50) PRIMARY KEY DEFAULT dbo.func_newid(),
+    tmid varchar(100),
+    code varchar(50),
+    clothingid varchar(100),
+    styleid varchar(50),
+    colorid varchar(50),
+    sizeid varchar(50),
+    states int,
+    update_date timestamp
+);
+
+-- Stock per depot and SKU
+CREATE TABLE IF NOT EXISTS b_stock (
+    depot_id varchar(50),
+    clothing_id varchar(50),
+    k_num int,
+    PRIMARY KEY (depot_id, clothing_id)
+);
+CREATE OR REPLACE VIEW view_b_stock AS SELECT depot_id, clothing_id, k_num FROM b_stock;
+
+-- The brands each user may see
+CREATE TABLE IF NOT EXISTS plat_user_brand (
+    user_id varchar(50),
+    brand_id varchar(50),
+    PRIMARY KEY (user_id, brand_id)
+);
+
+-- Brands are the enabled lookup entries of code 1000
+CREATE OR REPLACE VIEW view_brand AS SELECT id, name FROM b_looksub WHERE code = '1000' AND states = 1;
+
+-- The b_style column that holds each attribute lookup code (1000, the brand, is handled apart)
+CREATE OR REPLACE VIEW view_style_type (look_code, field_name) AS VALUES
+    ('1001', 'st_year'), ('1002', 'st_month'), ('1003', 'st_dl'), ('1004', 'st_xl'), ('1007', 'st_type'),
+    ('1017', 'st_price'), ('1032', 'st_color_system');
+
+-- A style-location header's seats
+CREATE TABLE IF NOT EXISTS b_seatstylesub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    seat_id varchar(50),
+    seatnums int
+);
+
+-- Work tables that outlive a request (@@temptable)
+CREATE SCHEMA IF NOT EXISTS tempdb;
+
+-- Refuses, with an error, a change to a style (is_style 1), a style colour (2) or a style size (3)
+-- whose SKUs have stock or appear in a document.
+CREATE OR REPLACE FUNCTION proc_check_stylestates(p_style_id text, p_color_id text, p_size_id text, p_is_style text)
+RETURNS void LANGUAGE plpgsql AS $$
+DECLARE
+    t text;
+    used boolean;
+BEGIN
+    FOREACH t IN ARRAY ARRAY['b_stock', 'u_indentsub', 'u_plansub', 'u_indepotplansub', 'u_indepotsub', 'u_outdepotplansub',
+        'u_outdepotsub', 'u_quotasub', 'u_sellsub', 'u_outindentsqsub', 'u_outindentsetsub', 'u_moveplansub', 'u_movesub', 'u_msellsub'] LOOP
+        CONTINUE WHEN to_regclass('dbo.' || t) IS NULL;
+        EXECUTE format('SELECT EXISTS(SELECT 1 FROM dbo.%I d JOIN dbo.b_clothing c ON c.id = d.clothing_id
+            WHERE c.style_id = $1 AND ($4 <> ''2'' OR c.color_id = $2) AND ($4 <> ''3'' OR c.size_id = $3)%s)',
+            t, CASE WHEN t = 'b_stock' THEN ' AND d.k_num <> 0' ELSE '' END)
+            INTO used USING p_style_id, p_color_id, p_size_id, p_is_style;
+        IF used THEN
+            RAISE EXCEPTION '款式已有库存或单据，不允许此操作！';
+        END IF;
+    END LOOP;
+END $$;

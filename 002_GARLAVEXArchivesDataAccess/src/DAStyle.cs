@@ -328,11 +328,11 @@ WHERE EXISTS(SELECT 1 FROM dbo.b_stylesubc t1 WHERE t1.style_id=tb.id)
             }
             return db.Query(sb.ToString(),new 
             {
-                brand_id = p.Get("filter_brand").Value,
-                st_year = p.Get("filter_year").Value,
+                filter_brand = p.Get("filter_brand").Value,
+                filter_year = p.Get("filter_year").Value,
                 filter_value = p.Get("filter_value").Value,
                 search_text = p.Get("search_text").Value,
-                states = p.Get("filter_states").Value
+                filter_states = p.Get("filter_states").Value
             });
         }
 
@@ -388,12 +388,12 @@ where 1=1");
             pt.Sql = sb.ToString(); 
             return db.PageQuery(pt,new 
             {
-                brand_id = p.Get("filter_brand").Value,
-                st_year = p.Get("filter_year").Value,
+                filter_brand = p.Get("filter_brand").Value,
+                filter_year = p.Get("filter_year").Value,
                 filter_value = p.Get("filter_value").Value,
                 search_text = p.Get("search_text").Value,
-                states = p.Get("filter_states").Value,
-                username = p.UserName,
+                filter_states = p.Get("filter_states").Value,
+                filter_username = p.UserName,
                 user_id = p.User_Id
             });
         }

@@ -17,6 +17,16 @@ namespace Cloud.Public.BusinessLogic.system
 
         public void ApplySupplier(DbFactory db, string id) { Apply(db, "supplier", id); }
 
+        /// <summary>Gives the user the style and its enabled sizes.</summary>
+        public void ApplyStyle(DbFactory db, string id)
+        {
+            Apply(db, "style", id);
+            foreach (DbObject size in db.Query("select size_id from b_stylesubs where style_id = @id and states = 1", new { id }))
+            {
+                Apply(db, "size", size.GetString("size_id"));
+            }
+        }
+
         private void Apply(DbFactory db, string kind, string id)
         {
             db.Execute(@"insert into plat_user_data (user_id, data_type, data_id)

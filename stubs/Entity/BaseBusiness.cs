@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Cloud.Public;
 
@@ -43,7 +44,9 @@ namespace Cloud.Public.Entity
         public Dictionary<string, string> Parameters { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public string Data { get; set; }
         public string UserId { get; set; }
+        public string User_Id { get; set; }
         public string UserName { get; set; }
+        public string Merchant_Id { get; set; }
         public EnumUserType UserType { get; set; }
 
         public bool CheckParameter(string name) { return Parameters.ContainsKey(name); }
@@ -55,6 +58,36 @@ namespace Cloud.Public.Entity
         }
 
         public CloudParamItem this[string name] => Get(name);
+
+        /// <summary>
+        /// The user's styles as an exists(…) subquery on field: those the user may see, and with mode 1
+        /// only those the request's filter_style selects.
+        /// </summary>
+        public string GetStyle(int mode, string field)
+        {
+            return "select 1 from " + PowerRows("b_style", "style", "filter_style") + " t where t.id = " + field
+                + " and t.access = 1" + (mode == 1 ? " and t.selection = 1" : "");
+        }
+
+        /// <summary>
+        /// The rows of a table as (id, selection, access): access when the user is an admin or holds a
+        /// right on the row (plat_user_data); selection when the parameter (a JSON array of ids) names the
+        /// row, or when the request has no such parameter. The ids are quoted into the text.
+        /// </summary>
+        public string PowerRows(string table, string kind, string filter)
+        {
+            string selection = "1";
+            if (CheckParameter(filter))
+            {
+                string[] ids = Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(Get(filter).Value) ?? new string[0];
+                selection = ids.Length == 0 ? "0" : "case when s.id in (" + string.Join(",", ids.Select(Quote)) + ") then 1 else 0 end";
+            }
+            string access = UserType == EnumUserType.管理员 ? "1"
+                : "case when exists(select 1 from plat_user_data d where d.user_id = " + Quote(UserId) + " and d.data_type = '" + kind + "' and d.data_id = s.id) then 1 else 0 end";
+            return "(select s.id, " + selection + " as selection, " + access + " as access from " + table + " s)";
+        }
+
+        private static string Quote(string value) { return "'" + (value ?? "").Replace("'", "''") + "'"; }
     }
 
     /// <summary>The base of every BL class: the request, the user, ids, dates, connections and checks.</summary>
@@ -73,8 +106,12 @@ namespace Cloud.Public.Entity
         /// <summary>The request body as an object; empty when there is none.</summary>
         public DbObject GetDbObject => dbObject ?? (dbObject = Params.Data.JsonToDbObject() ?? new DbObject());
 
+        /// <summary>The request body as an array; empty when it is not one.</summary>
+        public DbArray GetDbArray => Params.Data.JsonToDbArray() ?? new DbArray();
+
         public string UserName => Params.UserName;
         public string UserId => Params.UserId;
+        public string Merchant_Id => Params.Merchant_Id;
         public DateTime GetDate => DateTime.Now;
 
         /// <summary>A new 19-digit id on each read: 10^18 plus milliseconds since 2020 shifted left, kept rising.</summary>
@@ -95,6 +132,9 @@ namespace Cloud.Public.Entity
 
         public DbBase GetDbBase() { return new DbBase(); }
         public DbMaster GetDbMaster() { return new DbMaster(); }
+
+        /// <summary>The name of the tenant's base database.</summary>
+        public string DbNameBase() { return CloudHelper.BaseDB(); }
 
         public void CheckStringParams(string name, string value, bool required = true, int code = 301)
         {

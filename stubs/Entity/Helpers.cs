@@ -1,4 +1,5 @@
 // Replaces Cloud.Public.Entity's string helper and SQL builder.
+using System;
 using System.Linq;
 using System.Text;
 using Cloud.Public;
@@ -14,18 +15,72 @@ namespace Cloud.Public.Entity
         }
     }
 
-    /// <summary>Builds a SQL text on one connection.</summary>
+    /// <summary>
+    /// Builds a SQL text on one connection. In the text, @@temptable stands for a new table in schema tempdb
+    /// (it outlives the request; TableName names it) and ##power@sty for the user's styles as rows
+    /// (id, selection, access). AddPowerStyle fills the session's #sty with the styles the user may see,
+    /// narrowed to the request's selection.
+    /// </summary>
     public class SqlBuilderEntity
     {
         private readonly DbFactory db;
+        private readonly CloudParamEntity p;
 
         public StringBuilder Sql { get; } = new StringBuilder();
+        public string TableName { get; private set; }
 
-        public SqlBuilderEntity(DbFactory db) { this.db = db; }
+        public SqlBuilderEntity(DbFactory db, CloudParamEntity p = null)
+        {
+            this.db = db;
+            this.p = p;
+        }
+
+        public void Append(string text) { Sql.Append(text); }
 
         public void AppendLine(string text) { Sql.AppendLine(text); }
 
-        public string ToSql() { return Sql.ToString(); }
+        public void AppendFormat(string format, params object[] args) { Sql.AppendFormat(format, args); }
+
+        public void AddPowerStyle(CloudParamEntity p)
+        {
+            db.Execute("drop table if exists #sty;\nselect t.id into #sty from " + p.PowerRows("b_style", "style", "filter_style") + " t where t.access = 1 and t.selection = 1;");
+        }
+
+        public string ToSql()
+        {
+            string sql = Sql.ToString();
+            if (sql.Contains("@@temptable"))
+            {
+                TableName = TableName ?? "tempdb.tmp_" + Guid.NewGuid().ToString("N");
+                sql = sql.Replace("@@temptable", TableName);
+            }
+            return p == null ? sql : sql.Replace("##power@sty", p.PowerRows("b_style", "style", "filter_style"));
+        }
+
+        public int Execute(object param = null) { return db.Execute(ToSql(), param); }
+
+        public DbArray Query(object param = null) { return db.Query(ToSql(), param); }
+    }
+
+    /// <summary>Refuses a request that leaves empty a field that s_tabledit marks not null for the table code.</summary>
+    public class TableCheckEmpty
+    {
+        public void CheckEmpty(DbFactory db, int code, DbObject data)
+        {
+            foreach (DbObject rule in db.Query("select fieldname from s_tabledit where code = @code and bynotnull = 1 order by fieldname", new { code }))
+            {
+                if (data.IsNullOrEmpty(rule.GetString("fieldname")))
+                {
+                    throw new ResultException(rule.GetString("fieldname") + "不能为空！");
+                }
+            }
+        }
+    }
+
+    /// <summary>Record states: 1 is enabled.</summary>
+    public enum EnumStates
+    {
+        启用 = 1
     }
 }
 

@@ -49,7 +49,15 @@ namespace Cloud.Public
             {
                 using (NpgsqlCommand cmd = Command(sql, param))
                 {
-                    return Math.Max(cmd.ExecuteNonQuery(), 0);
+                    try
+                    {
+                        return Math.Max(cmd.ExecuteNonQuery(), 0);
+                    }
+                    catch (PostgresException e) when (e.SqlState == "P0001")
+                    {
+                        // A message a procedure raises goes to the user, as SQL Server's RAISERROR does.
+                        throw new ResultException(e.MessageText);
+                    }
                 }
             }
             Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -167,6 +175,12 @@ namespace Cloud.Public
             string order = string.IsNullOrWhiteSpace(pt.PrimaryKey) ? "" : " order by " + pt.PrimaryKey;
             pt.Data = Query("select * from (" + pt.Sql + ") t" + order + " limit " + pt.PageSize + " offset " + (index - 1) * pt.PageSize, param);
             return pt;
+        }
+
+        /// <summary>The number of rows of a table.</summary>
+        public int GetRowsCount(string table)
+        {
+            return Convert.ToInt32(Query("select count(1) as n from " + table)[0]["n"]);
         }
 
         private int Raw(string sql, IEnumerable<object> values)

@@ -10,7 +10,9 @@ namespace Cloud.Public
     /// Token-level T-SQL to PostgreSQL rewriting; string literals and comments pass untouched.
     /// Rules: [name] to name; (nolock) dropped; TOP n to LIMIT n at the end of its (sub)query;
     /// CAST(x AS BIT) to int; MERGE gets INTO and loses the alias of its SET targets;
-    /// UPDATE alias SET … FROM table alias … to UPDATE table alias SET … FROM … WHERE ….
+    /// UPDATE alias SET … FROM table alias … to UPDATE table alias SET … FROM … WHERE …;
+    /// DELETE t WHERE … and DELETE alias FROM … to DELETE FROM … [USING …]; #temp tables quoted, and made
+    /// TEMP by SELECT … INTO and CREATE TABLE; a bare or EXEC procedure call to SELECT proc(cast(arg as text), …).
     /// A batch with IF or DECLARE is split into steps (Split) that DbFactory runs one by one.
     /// </summary>
     public static class TSqlRewriter
@@ -42,10 +44,13 @@ namespace Cloud.Public
             List<Token> t = Tokenize(sql);
             Brackets(t);
             NoLock(t);
+            Separate(t);
+            Procedures(t);
             Top(t);
             CastBit(t);
             Merge(t);
             UpdateFrom(t);
+            TempTables(t);
             return string.Concat(t);
         }
 
@@ -53,13 +58,51 @@ namespace Cloud.Public
         public static bool IsScript(string sql)
         {
             int depth = 0;
+            string previous = "";
             foreach (Token x in Tokenize(sql))
             {
                 if (x.Text == "(") depth++;
                 else if (x.Text == ")") depth--;
-                else if (depth == 0 && (x.Is("if") || x.Is("declare"))) return true;
+                else if (depth == 0 && ((x.Is("if") && previous != "table") || x.Is("declare"))) return true;
+                if (x.Kind == Kind.Word) previous = x.Text.ToLowerInvariant();
             }
             return false;
+        }
+
+        /// <summary>Puts ";" between statements that T-SQL lets follow each other without one.</summary>
+        private static void Separate(List<Token> t)
+        {
+            int depth = 0, cases = 0;
+            bool with = false, first = true;
+            string previous = "";
+            for (int i = 0; i < t.Count; i++)
+            {
+                Token x = t[i];
+                if (x.Text == "(") depth++;
+                else if (x.Text == ")") depth--;
+                else if (x.Text == ";") first = true;
+                else if (x.Is("case")) cases++;
+                else if (x.Is("end") && cases > 0) cases--;
+                else if (depth == 0 && x.Kind == Kind.Word)
+                {
+                    bool dml = x.Is("insert") || x.Is("update") || x.Is("delete") || x.Is("merge");
+                    if (first)
+                    {
+                        with = x.Is("with");
+                        first = false;
+                    }
+                    else if (dml && with)
+                    {
+                        with = false;
+                    }
+                    else if ((dml && previous != "then") || x.Is("drop") || x.Is("create") || x.Is("truncate"))
+                    {
+                        t.Insert(i++, new Token(Kind.Symbol, ";"));
+                        with = false;
+                    }
+                }
+                if (x.Kind == Kind.Word) previous = x.Text.ToLowerInvariant();
+            }
         }
 
         /// <summary>Splits a T-SQL batch into steps; each step's text is still T-SQL.</summary>
@@ -125,19 +168,32 @@ namespace Cloud.Public
             }
         }
 
-        /// <summary>Where a statement (or an IF condition) that starts at i ends: at ";" or the next statement word, outside parentheses.</summary>
+        /// <summary>
+        /// Where a statement (or an IF condition) that starts at i ends: at ";" or, outside parentheses, at the next
+        /// statement word (T-SQL needs no ";"), except INSERT/UPDATE/DELETE after THEN (MERGE) and the statement a WITH leads to.
+        /// </summary>
         private static int StatementEnd(List<Token> t, int i, bool condition)
         {
-            int depth = 0;
+            int depth = 0, cases = 0, start = i - 1;
+            while (start > 0 && t[start].Kind == Kind.Space) start--;
+            bool with = start >= 0 && t[start].Is("with");
+            string previous = "";
             for (; i < t.Count; i++)
             {
                 if (t[i].Text == "(") depth++;
                 else if (t[i].Text == ")") depth--;
                 else if (depth == 0 && t[i].Text == ";") return i;
+                else if (t[i].Is("case")) cases++;
+                else if (t[i].Is("end") && cases > 0) cases--;
                 else if (depth == 0 && t[i].Kind == Kind.Word && Array.IndexOf(statementWords, t[i].Text.ToLowerInvariant()) >= 0)
                 {
+                    bool dml = t[i].Is("insert") || t[i].Is("update") || t[i].Is("delete") || t[i].Is("merge");
+                    if (t[i].Is("if") && previous == "table") continue;
                     if (condition || t[i].Is("if") || t[i].Is("end") || t[i].Is("declare") || t[i].Is("begin")) return i;
+                    if (dml && with) with = false;
+                    else if ((dml && previous != "then") || t[i].Is("drop") || t[i].Is("create") || t[i].Is("truncate") || t[i].Is("exec")) return i;
                 }
+                if (t[i].Kind == Kind.Word) previous = t[i].Text.ToLowerInvariant();
             }
             return i;
         }
@@ -225,13 +281,15 @@ namespace Cloud.Public
             return i;
         }
 
-        /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1.</summary>
+        /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1; a column alias AS 'x' becomes AS "x".</summary>
         private static void CastBit(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
             {
                 int b = Next(t, i);
-                if (t[i].Is("as") && b < t.Count && t[b].Is("bit")) t[b].Text = "int";
+                if (!t[i].Is("as") || b >= t.Count) continue;
+                if (t[b].Is("bit")) t[b].Text = "int";
+                else if (t[b].Kind == Kind.String && t[b].Text.StartsWith("'")) t[b].Text = "\"" + t[b].Text.Trim('\'') + "\"";
             }
         }
 
@@ -286,15 +344,31 @@ namespace Cloud.Public
         {
             for (int u = 0; u < t.Count; u++)
             {
-                if (!t[u].Is("update")) continue;
+                bool delete = t[u].Is("delete");
+                if (!t[u].Is("update") && !delete) continue;
                 int a = Next(t, u), set = Next(t, a);
-                if (set >= t.Count || !t[set].Is("set") || t[a].Kind != Kind.Word) continue;
-                int from = -1, where = -1, end = set + 1, depth = 0;
+                if (delete && a < t.Count && t[a].Kind == Kind.Word && !t[a].Is("from"))
+                {
+                    // DELETE t WHERE …: T-SQL's FROM is optional.
+                    if (set >= t.Count || !t[set].Is("from"))
+                    {
+                        t[u].Text += " from";
+                        continue;
+                    }
+                }
+                else if (delete)
+                {
+                    continue;
+                }
+                if (set >= t.Count || !(t[set].Is("set") || delete) || t[a].Kind != Kind.Word) continue;
+                int from = delete ? set : -1, where = -1, end = set + 1, depth = 0, cases = 0;
                 for (; end < t.Count; end++)
                 {
                     if (t[end].Text == "(") depth++;
                     else if (t[end].Text == ")" && --depth < 0) break;
                     else if (depth > 0) continue;
+                    else if (t[end].Is("case")) cases++;
+                    else if (t[end].Is("end") && cases > 0) cases--;
                     else if (t[end].Text == ";" || (end > set + 1 && t[end].Kind == Kind.Word && Array.IndexOf(statementWords, t[end].Text.ToLowerInvariant()) >= 0 && !t[end].Is("select") && !t[end].Is("set"))) break;
                     else if (t[end].Is("from") && from < 0) from = end;
                     else if (t[end].Is("where") && from >= 0 && where < 0) where = end;
@@ -362,15 +436,78 @@ namespace Cloud.Public
                 bool emptyFrom = t.Skip(from + 1).Take(stop - from - 1).Select((x, k) => blank.Contains(from + 1 + k) || x.Kind == Kind.Space || x.Kind == Kind.Comment).All(b => b);
                 foreach (int k in blank) t[k].Text = "";
                 if (emptyFrom) t[from].Text = "";
+                else if (delete) t[from].Text = "using";
                 if (condition != null)
                 {
                     if (where >= 0) t[where].Text = "where (" + condition + ") and";
                     else t.Insert(end, new Token(Kind.Space, " where " + condition + " "));
                 }
+                if (delete)
+                {
+                    t[a].Text = "from " + target;
+                    continue;
+                }
                 StripSetAliases(t, set, alias);
                 t[a].Text = target;
             }
         }
+
+        /// <summary>#name becomes "#name"; SELECT … INTO #name and CREATE TABLE #name make a TEMP table.</summary>
+        private static void TempTables(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Kind != Kind.Word || !t[i].Text.StartsWith("#")) continue;
+                int before = i - 1;
+                while (before >= 0 && (t[before].Kind == Kind.Space || t[before].Kind == Kind.Comment)) before--;
+                int word = before - 1;
+                while (word >= 0 && (t[word].Kind == Kind.Space || t[word].Kind == Kind.Comment)) word--;
+                bool into = before >= 0 && t[before].Is("into") && !(word >= 0 && (t[word].Is("insert") || t[word].Is("merge")));
+                bool create = before >= 0 && t[before].Is("table") && word >= 0 && t[word].Is("create");
+                if (into) t[before].Text += " temp";
+                if (create) t[word].Text += " temp";
+                t[i].Text = "\"" + t[i].Text.ToLowerInvariant() + "\"";
+            }
+        }
+
+        /// <summary>
+        /// A statement that is a bare procedure name, or EXEC name, with its arguments becomes
+        /// SELECT name(cast(arg as text), …): the procedures are PostgreSQL functions taking text.
+        /// </summary>
+        private static void Procedures(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment) continue;
+                int name = t[i].Is("exec") || t[i].Is("execute") ? Next(t, i) : i;
+                bool procedure = name < t.Count && t[name].Kind == Kind.Word && !t[name].Text.StartsWith("@")
+                    && (name != i || Array.IndexOf(keywords, t[name].Text.ToLowerInvariant()) < 0);
+                int end = i;
+                while (end < t.Count && t[end].Text != ";") end++;
+                if (procedure)
+                {
+                    List<string> args = new List<string>();
+                    int depth = 0, start = name + 1;
+                    for (int k = name + 1; k <= end; k++)
+                    {
+                        if (k < end && t[k].Text == "(") depth++;
+                        else if (k < end && t[k].Text == ")") depth--;
+                        else if (k == end || (depth == 0 && t[k].Text == ","))
+                        {
+                            string arg = Text(t, start, k).Trim();
+                            if (arg != "") args.Add("cast(" + arg + " as text)");
+                            start = k + 1;
+                        }
+                    }
+                    string call = "select " + t[name].Text + "(" + string.Join(", ", args) + ")";
+                    for (int k = i; k < end; k++) t[k].Text = "";
+                    t[i].Text = call;
+                }
+                i = end;
+            }
+        }
+
+        private static readonly string[] keywords = { "select", "insert", "update", "delete", "merge", "with", "if", "declare", "drop", "truncate", "create", "alter", "set", "begin", "end" };
 
         /// <summary>Where a join condition that starts at i ends: at the next JOIN keyword, WHERE or stop.</summary>
         private static int JoinEnd(List<Token> t, int i, int stop)
