@@ -660,3 +660,113 @@ BEGIN
         END IF;
     END LOOP;
 END $$;
+
+-- Settlement parties and depots
+CREATE TABLE IF NOT EXISTS b_merchant (
+    id varchar(50) PRIMARY KEY,
+    parentid varchar(50)
+);
+CREATE TABLE IF NOT EXISTS b_depot (
+    id varchar(50) PRIMARY KEY,
+    merchant_id varchar(50)
+);
+
+-- Retail and sell price bills, their depots and styles
+CREATE TABLE IF NOT EXISTS u_retailpricefollow (
+    id varchar(50) PRIMARY KEY,
+    code varchar(100),
+    bill varchar(100),
+    states int,
+    d_type int,
+    selltype varchar(100),
+    set_date timestamp,
+    set_text varchar(300),
+    cr_name varchar(100),
+    cr_date timestamp,
+    chk_sure int,
+    chk_user varchar(100),
+    chk_name varchar(100),
+    chk_date timestamp,
+    chk_comment varchar(300),
+    sure int,
+    sure_user varchar(100),
+    sure_name varchar(100),
+    sure_date timestamp,
+    sure_comment varchar(300),
+    comment varchar(300),
+    update_name varchar(100),
+    update_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_retailpricefollowdpt (id varchar(50) PRIMARY KEY, code varchar(50), depot_id varchar(50));
+CREATE TABLE IF NOT EXISTS u_retailpricefollowsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    style_id varchar(50),
+    color_id varchar(50),
+    j_price numeric(18, 2),
+    x_price numeric(18, 2),
+    discount numeric(18, 4),
+    s_price numeric(18, 2),
+    update_name varchar(100),
+    update_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_sellpricefollow (
+    id varchar(50) PRIMARY KEY,
+    code varchar(100),
+    bill varchar(100),
+    states int,
+    d_type int,
+    selltype varchar(100),
+    set_date timestamp,
+    set_text varchar(300),
+    cr_name varchar(100),
+    cr_date timestamp,
+    chk_sure int,
+    chk_user varchar(100),
+    chk_name varchar(100),
+    chk_date timestamp,
+    chk_comment varchar(300),
+    sure int,
+    sure_user varchar(100),
+    sure_name varchar(100),
+    sure_date timestamp,
+    sure_comment varchar(300),
+    comment varchar(300),
+    update_name varchar(100),
+    update_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_sellpricefollowdpt (id varchar(50) PRIMARY KEY, code varchar(50), depot_id varchar(50));
+CREATE TABLE IF NOT EXISTS u_sellpricefollowsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    style_id varchar(50),
+    j_price numeric(18, 2),
+    x_price numeric(18, 2),
+    discount numeric(18, 4),
+    s_price numeric(18, 2),
+    update_name varchar(100),
+    update_date timestamp
+);
+
+-- The prices that follow from posted price bills, per kind (0 retail, 1 sell), depot and style
+CREATE TABLE IF NOT EXISTS s_followpricesty (
+    d_type int,
+    depot_id varchar(50),
+    style_id varchar(50),
+    begdate timestamp,
+    enddate timestamp,
+    j_price numeric(18, 2),
+    x_price numeric(18, 2),
+    discount numeric(18, 4),
+    s_price numeric(18, 2),
+    code varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp,
+    PRIMARY KEY (d_type, depot_id, style_id)
+);
+
+-- The last serial of each bill-number prefix (type, user, day)
+CREATE TABLE IF NOT EXISTS s_billno (
+    prefix varchar(100) PRIMARY KEY,
+    num int
+);

@@ -123,7 +123,7 @@ ORDER BY b.colorid;	");
         public int SaveColor(DbBase db,  string addRetail, string addSell, string style_id, string subc_id, string colorid, decimal x_price, string userid, string username, string merchant_id,string id1,string id2,string code1,string code2)
         {
             // Everything below runs as one batch. #sub holds only sizes whose item code is not in
-            // b_clothing yet, so a rerun creates no items twice.
+            // b_clothing yet, so a rerun creates no items twice, and no colour or bill lines when #sub is empty.
             string strSql = @"
   --DECLARE @style_id VARCHAR(50)='4670690972767046475'
   --DECLARE @subc_id VARCHAR(50)='4783308679584667196'
@@ -195,7 +195,7 @@ ORDER BY b.colorid;	");
       ,[comment]
       ,[dj_states]
       ,[cz_color_id])
-  SELECT dbo.func_newid(),1,@style_id,MAX(S.color_id),MAX(s.styleid+s.colorid),NULL,@username,GETDATE(),GETDATE(),@username,'拆色',1,MAX(S.subc_id) FROM #sub S;
+  SELECT dbo.func_newid(),1,@style_id,MAX(S.color_id),MAX(s.styleid+s.colorid),NULL,@username,GETDATE(),GETDATE(),@username,'拆色',1,MAX(S.subc_id) FROM #sub S HAVING COUNT(1) > 0;
   
   --插入b_clothing表数据
   MERGE INTO dbo.b_clothing AS t
@@ -304,7 +304,7 @@ ORDER BY b.colorid;	");
       ,[s_price]
       ,[update_name]
       ,[update_date])
-  SELECT dbo.func_newid(),@id1,@style_id,MAX(s.color_id),MAX(s.j_price),MAX(s.price),1,MAX(s.price),@username,GETDATE() FROM (SELECT t1.*,t2.j_price,t2.x_price,t2.pj_price,t2.px_price,t2.j_cost,t2.h_cost FROM #sub t1 LEFT JOIN b_style t2 ON t1.styleid=t2.styleid) s;
+  SELECT dbo.func_newid(),@id1,@style_id,MAX(s.color_id),MAX(s.j_price),MAX(s.price),1,MAX(s.price),@username,GETDATE() FROM (SELECT t1.*,t2.j_price,t2.x_price,t2.pj_price,t2.px_price,t2.j_cost,t2.h_cost FROM #sub t1 LEFT JOIN b_style t2 ON t1.styleid=t2.styleid) s HAVING COUNT(1) > 0;
   END
   
   IF @addSell='1'
@@ -370,7 +370,7 @@ ORDER BY b.colorid;	");
       ,[s_price]
       ,[update_name]
       ,[update_date])
-  SELECT dbo.func_newid(),@id2,@style_id,MAX(s.j_price),MAX(s.price),1,MAX(s.price),@username,GETDATE() FROM (SELECT t1.*,t2.j_price,t2.x_price,t2.pj_price,t2.px_price,t2.j_cost,t2.h_cost FROM #sub t1 LEFT JOIN b_style t2 ON t1.styleid=t2.styleid) s;
+  SELECT dbo.func_newid(),@id2,@style_id,MAX(s.j_price),MAX(s.price),1,MAX(s.price),@username,GETDATE() FROM (SELECT t1.*,t2.j_price,t2.x_price,t2.pj_price,t2.px_price,t2.j_cost,t2.h_cost FROM #sub t1 LEFT JOIN b_style t2 ON t1.styleid=t2.styleid) s HAVING COUNT(1) > 0;
   END
 ";
             // The return value is whatever db.Execute reports for the whole batch.

@@ -49,8 +49,10 @@ namespace Cloud.Public.DataAccess.system
         public string GetID(DbFactory db, EnumFormType type, string userId, string billId)
         {
             string prefix = (type == EnumFormType.款式零售价 ? "RJ" : "FJ") + userId + "-" + DateTime.Today.ToString("yyyyMMdd");
-            DbObject row = db.QueryItem(@"insert into s_billno (prefix, num) values (cast(@prefix as varchar(100)), 1)
-on conflict (prefix) do update set num = s_billno.num + 1 returning num", new { prefix });
+            db.Execute(@"update s_billno set num = num + 1 where prefix = cast(@prefix as varchar(100));
+insert into s_billno (prefix, num) select cast(@prefix as varchar(100)), 1
+where not exists (select 1 from s_billno where prefix = cast(@prefix as varchar(100)));", new { prefix });
+            DbObject row = db.QueryItem("select num from s_billno where prefix = @prefix", new { prefix });
             return prefix + "-" + row.GetInt32("num").ToString("000000");
         }
     }

@@ -139,7 +139,7 @@ namespace Cloud.Public
                     }
                     else
                     {
-                        int end = StatementEnd(t, i, false);
+                        int end = StatementEnd(t, i + 1, false);
                         step.Body = new List<Step> { new Step { Sql = Text(t, i, end) } };
                         i = end;
                     }

@@ -135,5 +135,33 @@ namespace GARLAVEX.Archives.Tests
             }
             Assert.Equal("i2", new RedisHelper().GetString("cloudstore.system.params:database." + CloudHelper.BaseDB() + ".style:style_image_S" + u + "_2"));
         }
+    
+        [Fact]
+        public void A_colour_split_makes_the_new_colour_skus_and_posts_its_price_bills_once()
+        {
+            string u = Api.Unique();
+            NewStyle(u);
+            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            Api.Call("archives.color.item.add", "{}", "{\"id\":\"n" + u + "\",\"colorid\":\"N" + u + "\",\"colorname\":\"红A\"}");
+            Api.Sql("update b_color set x_price = 399 where id = @id", new { id = "n" + u });
+            Api.Sql("insert into b_merchant (id, parentid) values (@m, '1'); insert into b_depot (id, merchant_id) values (@d, @m)", new { m = "m" + u, d = "d" + u });
+            string subc = Api.Rows("archives.stylesubc.list.get", "{\"style_id\":\"" + u + "\"}")[0].GetString("id");
+            string split = "{\"style_id\":\"" + u + "\",\"subc_id\":\"" + subc + "\",\"colorid\":\"N" + u + "\",\"x_price\":399";
+
+            Assert.Equal("新增", Assert.Single(Api.Rows("archives.stylesubc.breakcolor.get", "{}", split + "}")).GetString("status"));
+            Assert.True(Api.Call("archives.stylesubc.breakcolor.save", "{}", split + ",\"addRetail\":\"1\",\"addSell\":\"1\"}").Success);
+            Api.Call("archives.stylesubc.breakcolor.save", "{}", split + ",\"addRetail\":\"0\",\"addSell\":\"0\"}");
+
+            Assert.Equal("已生成", Assert.Single(Api.Rows("archives.stylesubc.breakcolor.get", "{}", split + "}")).GetString("status"));
+            Assert.Equal(2, Api.Rows("archives.stylesubc.list.get", "{\"style_id\":\"" + u + "\"}").Count);
+            Assert.Single(Api.Rows("archives.sysstylesubc.list.get", "{\"style_id\":\"" + u + "\"}"));
+            using (DbBase db = new DbBase())
+            {
+                var prices = db.Query("select d_type, s_price from s_followpricesty where depot_id = @d order by d_type", new { d = "d" + u });
+                Assert.Equal(new[] { 0, 1 }, prices.Select(r => r.GetInt32("d_type")));
+                Assert.All(prices, r => Assert.Equal(399m, r.GetDecimal("s_price")));
+                Assert.StartsWith("RJ1-", db.QueryItem("select b.code from u_retailpricefollow b join u_retailpricefollowdpt d on d.code = b.id where d.depot_id = @d", new { d = "d" + u }).GetString("code"));
+            }
+        }
     }
 }
