@@ -47,3 +47,13 @@ CREATE OR REPLACE FUNCTION dbo.object_id(name text) RETURNS int LANGUAGE sql STA
     SELECT CASE WHEN name LIKE 'tempdb.%#%' THEN to_regclass(quote_ident(substr(name, strpos(name, '#'))))::oid::int
                 ELSE to_regclass(name)::oid::int END
 $$;
+
+-- text + int is int, as T-SQL converts the text to int.
+CREATE OR REPLACE FUNCTION dbo.tsql_add(text, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT $1::integer + $2';
+DO $$
+BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_operator o JOIN pg_namespace n ON n.oid = o.oprnamespace
+                   WHERE n.nspname = 'dbo' AND o.oprname = '+' AND o.oprleft = 'text'::regtype AND o.oprright = 'integer'::regtype) THEN
+        CREATE OPERATOR dbo.+ (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_add);
+    END IF;
+END $$;

@@ -343,8 +343,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                 da.SaveDepotParams(db, new {
                     p_max_kc_num = para.GetValue("p_max_kc_num"),
                     p_max_kc_sum = para.GetValue("p_max_kc_sum"),
-                    modifieddate = DateTime.Now,
-                    modifier = self.UserName
+                    update_date = DateTime.Now,
+                    update_name = self.UserName
                 }, para.GetString("id"));
                                 
                 // The cached parameter copy for this store is dropped after the edit so the next
@@ -383,8 +383,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 
             using (DbBase db = self.GetDbBase())
             {
-                // The id read here is not passed to PageQuery; filtering comes from the full
-                // parameter set.
+                // The id (the settlement party) reaches PageQuery through the full parameter set.
                 string condiction=self.Get("id").Value;                
 
                 /* 生成数据库操作对象*/

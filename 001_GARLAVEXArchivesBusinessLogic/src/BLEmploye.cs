@@ -135,7 +135,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     id = o.GetValue("id"),
                     _states = 0,
-                    outer_code = vipcode,
+                    code = vipcode,
                     name = o.GetValue("name"),
                     helpid = o.GetValue("helpid"),
                     depot_id = o.GetValue("depot_id"),
@@ -190,7 +190,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     id = o.GetValue("id"),
                     _states = 1,//离线POS增加的营业员
-                    outer_code = o.GetValue("code"),
+                    code = o.GetValue("code"),
                     name = o.GetValue("name"),
                     helpid = o.GetValue("helpid"),
                     depot_id = o.GetValue("depot_id"),
@@ -261,7 +261,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // to locate the row.
                 var entity = new
                 {
-                    outer_code = o.GetValue("code"),
+                    code = o.GetValue("code"),
                     name = o.GetValue("name"),
                     helpid = o.GetValue("helpid"),
                     depot_id = o.GetValue("depot_id"),

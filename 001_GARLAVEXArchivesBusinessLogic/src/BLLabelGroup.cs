@@ -24,7 +24,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var entity = new
                 {
                     id=o.GetString("id"),
-                    states =0,
+                    _states =0,
                     name=o.GetString("name"),
                     d_type=o.GetValue("d_type"),
                     showorder=o.GetInt32("showorder"),

@@ -25,7 +25,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var entity = new
                 {
                     id = o.GetValue("id"),
-                    states = 0,
+                    _states = 0,
                     code = o.GetValue("code"),
                     name = o.GetString("name"),
                     showorder = o.GetValue("showorder"),

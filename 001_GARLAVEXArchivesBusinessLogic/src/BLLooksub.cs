@@ -53,7 +53,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var entity = new
                 {
                     id = o.GetString("id"),
-                    states = 0,
+                    _states = 0,
                     code = o.GetString("code"),
                     lookid = o.GetString("lookid"),
                     name = o.GetString("name"),

@@ -141,8 +141,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                         p_ph_backrate = new_p_ph_backrate,
                         p_dx_backrate = new_p_dx_backrate,
                         p_md_backrate = new_p_md_backrate,
-                        update_time = new_update_time,
-                        update_user = new_update_user,
+                        update_date = new_update_time,
+                        update_name = new_update_user,
                     };
                     s.updateDiscount(dbb, args, dbo.GetString("id"));
 
@@ -200,8 +200,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                         p_ph_backrate = new_p_ph_backrate,
                         p_dx_backrate = new_p_dx_backrate,
                         p_md_backrate = new_p_md_backrate,
-                        update_time = new_update_time,
-                        update_user = new_update_user,
+                        update_date = new_update_time,
+                        update_name = new_update_user,
                     };
                     s.insertDiscount(dbb, args);
 
@@ -236,13 +236,13 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // fails before anything is written.
                 DbObject oldvalue = JsonHelper.JsonToDbObject(this.Get("oldvalue").Value);
                 DbObject newvalue = JsonHelper.JsonToDbObject(this.Get("newvalue").Value);
-                // optype 0 marks the before row and optype 1 the after row; each gets its own
+                // d_type 0 marks the before row and d_type 1 the after row; each gets its own
                 // NewId so the pair are separate history entries.
                 var olditem = new
                 {
                     history_id = self.NewId,
-                    merchant_id = oldvalue.GetValue("id"),
-                    optype = 0,
+                    code = oldvalue.GetValue("id"),
+                    d_type = 0,
                     p_xysums = oldvalue.GetValue("p_xysums"),
                     p_djsums = oldvalue.GetValue("p_djsums"),
                     p_pzsums = oldvalue.GetValue("p_pzsums"),
@@ -270,8 +270,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                 var newitem = new
                 {
                     history_id = self.NewId,
-                    merchant_id = newvalue.GetValue("id"),
-                    optype = 1,
+                    code = newvalue.GetValue("id"),
+                    d_type = 1,
                     p_xysums = newvalue.GetValue("p_xysums"),
                     p_djsums = newvalue.GetValue("p_djsums"),
                     p_pzsums = newvalue.GetValue("p_pzsums"),

@@ -140,6 +140,7 @@ CREATE TABLE IF NOT EXISTS b_labelgroup (
     id varchar(50) PRIMARY KEY,
     name varchar(100),
     states int DEFAULT 0,
+    _states int,
     d_type int,
     showorder int,
     comment varchar(500),
@@ -153,6 +154,7 @@ CREATE TABLE IF NOT EXISTS b_look (
     code int,
     name varchar(100),
     states int DEFAULT 0,
+    _states int,
     showorder int,
     comment varchar(500),
     updator varchar(50),
@@ -166,6 +168,7 @@ CREATE TABLE IF NOT EXISTS b_looksub (
     lookid varchar(50),
     name varchar(100),
     states int DEFAULT 0,
+    _states int,
     showorder int,
     value_str varchar(500),
     value_int int,
@@ -661,14 +664,247 @@ BEGIN
     END LOOP;
 END $$;
 
--- Settlement parties and depots
+-- Settlement parties
 CREATE TABLE IF NOT EXISTS b_merchant (
     id varchar(50) PRIMARY KEY,
-    parentid varchar(50)
+    states int DEFAULT 0,
+    merchantid varchar(200),
+    s_name varchar(200),
+    f_name varchar(200),
+    helpid varchar(200),
+    parentid varchar(200),
+    setdepot_id varchar(200),
+    getdepot_id varchar(200),
+    st_area varchar(200),
+    st_province varchar(200),
+    st_city varchar(200),
+    st_district varchar(200),
+    st_lx_name varchar(200),
+    st_phone varchar(200),
+    st_tel varchar(200),
+    st_fax varchar(200),
+    st_mail varchar(200),
+    st_number varchar(200),
+    st_add varchar(200),
+    st_bank varchar(200),
+    comment varchar(200),
+    back_control_type varchar(200),
+    fdept_id varchar(200),
+    op_user varchar(200),
+    update_user varchar(200),
+    p_xysums numeric(18, 4),
+    p_djsums numeric(18, 4),
+    p_pzsums numeric(18, 4),
+    p_pfsums numeric(18, 4),
+    p_fhsums numeric(18, 4),
+    p_sphksums numeric(18, 4),
+    p_dh_backrate numeric(18, 4),
+    p_bh_backrate numeric(18, 4),
+    p_ph_backrate numeric(18, 4),
+    p_dx_backrate numeric(18, 4),
+    p_md_backrate numeric(18, 4),
+    djkj_scale numeric(18, 4),
+    m_type int,
+    s_type int,
+    by_back_control int,
+    p_zb_set int,
+    p_wt_th int,
+    p_lk_kc int,
+    p_th_day int,
+    zmlockdate timestamp,
+    op_date timestamp,
+    update_time timestamp,
+    p_pfdate timestamp,
+    p_fhdate timestamp,
+    p_htbegdate timestamp,
+    p_htenddate timestamp
 );
+
+-- Depots (stores and warehouses) and their stock limits
 CREATE TABLE IF NOT EXISTS b_depot (
     id varchar(50) PRIMARY KEY,
-    merchant_id varchar(50)
+    states int DEFAULT 0,
+    paramjson text,
+    depotid varchar(200),
+    s_name varchar(200),
+    f_name varchar(200),
+    merchant_id varchar(200),
+    parentid varchar(200),
+    helpid varchar(200),
+    st_area varchar(200),
+    st_province varchar(200),
+    st_city varchar(200),
+    st_district varchar(200),
+    st_lx_name varchar(200),
+    st_phone varchar(200),
+    st_tel varchar(200),
+    st_fax varchar(200),
+    st_number varchar(200),
+    st_add varchar(200),
+    st_bank varchar(200),
+    comment varchar(200),
+    st_longitude varchar(200),
+    st_latitude varchar(200),
+    st_sale_name varchar(200),
+    st_depotclassify varchar(200),
+    st_commissioner varchar(200),
+    st_level varchar(200),
+    st_mail varchar(200),
+    st_sup_area varchar(200),
+    st_take varchar(200),
+    st_floor varchar(200),
+    st_floor_manager varchar(200),
+    st_container_type varchar(200),
+    st_buss_circle varchar(200),
+    st_store_code varchar(200),
+    st_finan_code varchar(200),
+    st_bank_name varchar(200),
+    st_bank_account varchar(200),
+    st_rent_mode varchar(200),
+    st_exp_comment varchar(200),
+    ec_depotid varchar(200),
+    ec_vs_depotid varchar(200),
+    st_sale_begdate varchar(200),
+    st_sale_enddate varchar(200),
+    st_entry_date varchar(200),
+    st_take_date varchar(200),
+    st_contract_bgdate varchar(200),
+    st_contract_eddate varchar(200),
+    creator varchar(200),
+    modifier varchar(200),
+    st_depotarea numeric(18, 4),
+    st_proportion numeric(18, 4),
+    st_disp_num numeric(18, 4),
+    st_shop_scale numeric(18, 4),
+    st_shop_bdsums numeric(18, 4),
+    st_buss_empcount numeric(18, 4),
+    st_hydropower_sums numeric(18, 4),
+    st_rent_sums numeric(18, 4),
+    st_bond_sums numeric(18, 4),
+    ec_stock_scale numeric(18, 4),
+    safe_num numeric(18, 4),
+    ec_vs_scale numeric(18, 4),
+    p_dh_backrate numeric(18, 4),
+    p_bh_backrate numeric(18, 4),
+    p_ph_backrate numeric(18, 4),
+    p_dx_backrate numeric(18, 4),
+    p_md_backrate numeric(18, 4),
+    d_type int,
+    ls_count int,
+    wms_depot_set int,
+    ec_depot_set int,
+    ec_stock_set int,
+    ec_vs_set int,
+    ec_next_set int,
+    ec_next_stock int,
+    stock_share_flag int,
+    no_retail_next int,
+    zmlockdate timestamp,
+    creationdate timestamp,
+    modifieddate timestamp
+);
+CREATE TABLE IF NOT EXISTS b_depot_params (
+    depot_id varchar(50) PRIMARY KEY,
+    p_max_kc_num int,
+    p_max_kc_sum numeric(18, 2),
+    update_name varchar(50),
+    update_date timestamp
+);
+
+-- Depot types
+CREATE OR REPLACE VIEW view_dptype (d_type, typename) AS VALUES (0, '店铺'), (1, '仓库');
+
+-- The depot parameters a depot's paramjson holds, with their defaults
+CREATE TABLE IF NOT EXISTS s_depot_params_register (
+    fieldname varchar(100) PRIMARY KEY,
+    defaultvalue text
+);
+
+-- Platform users
+CREATE TABLE IF NOT EXISTS plat_user (
+    id varchar(50) PRIMARY KEY,
+    depot_id varchar(50),
+    depotid varchar(50),
+    weixin_openid varchar(100)
+);
+
+-- A settlement party's discounts per brand, their history, and its parameter-change log
+CREATE TABLE IF NOT EXISTS b_merchantdis (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    brand_id varchar(50),
+    p_dh_dis numeric(18, 4), p_bh_dis numeric(18, 4), p_ph_dis numeric(18, 4), p_dx_dis numeric(18, 4), p_md_dis numeric(18, 4),
+    p_th_day int,
+    p_dh_backrate numeric(18, 4), p_bh_backrate numeric(18, 4), p_ph_backrate numeric(18, 4), p_dx_backrate numeric(18, 4), p_md_backrate numeric(18, 4),
+    cr_name varchar(50),
+    cr_date timestamp,
+    update_name varchar(50),
+    update_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_merchantdis_log (
+    history_id varchar(50) PRIMARY KEY,
+    opttype int,
+    code varchar(50),
+    brand_id varchar(50),
+    p_dh_dis numeric(18, 4), p_bh_dis numeric(18, 4), p_ph_dis numeric(18, 4), p_dx_dis numeric(18, 4), p_md_dis numeric(18, 4),
+    update_time timestamp,
+    update_user varchar(50)
+);
+CREATE TABLE IF NOT EXISTS b_merchantlog (
+    history_id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    d_type int,
+    boxid varchar(50),
+    p_zb_set int,
+    p_wt_th int,
+    p_lk_kc int,
+    p_th_day int,
+    comment varchar(500),
+    update_user varchar(50),
+    update_time timestamp
+);
+
+-- Quotas of the settlement parties
+CREATE TABLE IF NOT EXISTS u_quota_sp (
+    id varchar(50) PRIMARY KEY,
+    merchant_id varchar(50),
+    by_sell int,
+    sqsums numeric(18, 2),
+    d_type int,
+    chk_sure int,
+    end_date timestamp
+);
+
+-- Sales staff and their depot moves
+CREATE TABLE IF NOT EXISTS b_employe (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    name varchar(100),
+    depot_id varchar(50),
+    states int DEFAULT 0,
+    _states int,
+    helpid varchar(50), st_sex varchar(20), st_dut varchar(50), st_num varchar(50), st_phone varchar(50), st_sacle varchar(50),
+    st_birthday timestamp, st_entry timestamp, st_leave timestamp,
+    st_area varchar(200), st_address varchar(200), st_work varchar(100),
+    bytake int,
+    image_url varchar(500),
+    comment varchar(500),
+    password varchar(100),
+    guid varchar(50),
+    ec_vs_set int,
+    ec_next_set int,
+    user_id varchar(50),
+    weixin_openid varchar(100),
+    updator varchar(50),
+    d_updated timestamp
+);
+CREATE TABLE IF NOT EXISTS b_employedpt (
+    id varchar(50) PRIMARY KEY,
+    states int,
+    code varchar(50),
+    depot_id varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
 );
 
 -- Retail and sell price bills, their depots and styles

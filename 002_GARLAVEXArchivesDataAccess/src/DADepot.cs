@@ -61,7 +61,7 @@ namespace GARLAVEX.Archives.DataAccess
                 strSelect.AppendLine(" and (depotid like '%'+@filter_search_text+'%' or s_name like '%'+@filter_search_text+'%' or helpid like '%'+@filter_search_text+'%' or f_name like '%'+@filter_search_text+'%' or st_phone like '%'+@filter_search_text+'%' or st_lx_name like '%'+@filter_search_text+'%')");
             }
             strSelect.AppendLine("order by d_type,depotid;");
-            return db.Query(strSelect.ToString(), new { filter_states = p.Get("states").ToInt32(), id = p.Get("id").Value, filter_search_text = p.Get("filter_search_text").Value });
+            return db.Query(strSelect.ToString(), new { filter_states = p.Get("states").ToInt32(), merchant_id = p.Get("id").Value, filter_search_text = p.Get("filter_search_text").Value });
         }
 
          /// <summary>

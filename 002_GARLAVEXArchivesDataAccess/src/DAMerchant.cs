@@ -109,7 +109,7 @@ namespace GARLAVEX.Archives.DataAccess
         /// </summary>
         public void updatedptStates(DbBase db,int v,string id)
         {
-            db.Update("b_depot",new { states=-1 },new { parentid=id});
+            db.Update("b_depot",new { states=-1 },new { merchant_id=id});
         }
     }
 }

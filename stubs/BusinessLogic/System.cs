@@ -17,6 +17,10 @@ namespace Cloud.Public.BusinessLogic.system
 
         public void ApplySupplier(DbFactory db, string id) { Apply(db, "supplier", id); }
 
+        public void ApplyDepot(DbFactory db, string id) { Apply(db, "depot", id); }
+
+        public void ApplyMerchant(DbFactory db, string id) { Apply(db, "merchant", id); }
+
         /// <summary>Gives the user the style and its enabled sizes.</summary>
         public void ApplyStyle(DbFactory db, string id)
         {

@@ -47,7 +47,14 @@ namespace Cloud.Public.Entity
         public string User_Id { get; set; }
         public string UserName { get; set; }
         public string Merchant_Id { get; set; }
+        public string Depot_Id { get; set; }
+        public string Parent_Id { get; set; }
         public EnumUserType UserType { get; set; }
+
+        /// <summary>The system parameters (s_sysparams), read when first asked for.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public Cloud.Public.BusinessLogic.param.ParamsEntity SystemParams => systemParams ?? (systemParams = SystemParamsHelper.GetParams());
+        private Cloud.Public.BusinessLogic.param.ParamsEntity systemParams;
 
         public bool CheckParameter(string name) { return Parameters.ContainsKey(name); }
 
@@ -66,6 +73,13 @@ namespace Cloud.Public.Entity
         public string GetStyle(int mode, string field)
         {
             return "select 1 from " + PowerRows("b_style", "style", "filter_style") + " t where t.id = " + field
+                + " and t.access = 1" + (mode == 1 ? " and t.selection = 1" : "");
+        }
+
+        /// <summary>The user's depots as an exists(…) subquery on field: mode 1 narrows them to the request's filter_depot.</summary>
+        public string GetDepot(int mode, string field)
+        {
+            return "select 1 from " + PowerRows("b_depot", "depot", "filter_depot") + " t where t.id = " + field
                 + " and t.access = 1" + (mode == 1 ? " and t.selection = 1" : "");
         }
 
@@ -112,6 +126,7 @@ namespace Cloud.Public.Entity
         public string UserName => Params.UserName;
         public string UserId => Params.UserId;
         public string Merchant_Id => Params.Merchant_Id;
+        public Cloud.Public.BusinessLogic.param.ParamsEntity SystemParams => Params.SystemParams;
         public DateTime GetDate => DateTime.Now;
 
         /// <summary>A new 19-digit id on each read: 10^18 plus milliseconds since 2020 shifted left, kept rising.</summary>
@@ -130,6 +145,9 @@ namespace Cloud.Public.Entity
             }
         }
 
+        /// <summary>A new number on each read, as NewId.</summary>
+        public long OrderId => long.Parse(NewId);
+
         public DbBase GetDbBase() { return new DbBase(); }
         public DbMaster GetDbMaster() { return new DbMaster(); }
 
@@ -142,6 +160,11 @@ namespace Cloud.Public.Entity
             {
                 throw new ResultException(name + "不能为空！", code);
             }
+        }
+
+        public void VarIsEmpty(string name, string value)
+        {
+            CheckStringParams(name, value);
         }
 
         /// <summary>An int always holds a value (0 is a legal state), so there is nothing empty to refuse.</summary>

@@ -17,9 +17,9 @@ namespace Cloud.Public.Entity
 
     /// <summary>
     /// Builds a SQL text on one connection. In the text, @@temptable stands for a new table in schema tempdb
-    /// (it outlives the request; TableName names it) and ##power@sty for the user's styles as rows
-    /// (id, selection, access). AddPowerStyle fills the session's #sty with the styles the user may see,
-    /// narrowed to the request's selection.
+    /// (it outlives the request; TableName names it), ##power@sty and ##power@dpt for the user's styles and
+    /// depots as rows (id, selection, access). AddPowerStyle fills the session's #sty with the styles the user
+    /// may see, narrowed to the request's selection; AddPowerDepot and AddPowerMerchant do so for #dpt and #jms.
     /// </summary>
     public class SqlBuilderEntity
     {
@@ -41,9 +41,17 @@ namespace Cloud.Public.Entity
 
         public void AppendFormat(string format, params object[] args) { Sql.AppendFormat(format, args); }
 
-        public void AddPowerStyle(CloudParamEntity p)
+        public void AddPowerStyle(CloudParamEntity p) { AddPower(p, "#sty", "b_style", "style", "filter_style"); }
+
+        /// <summary>#dpt: the depots the user may see, narrowed to the request's filter_depot.</summary>
+        public void AddPowerDepot(CloudParamEntity p) { AddPower(p, "#dpt", "b_depot", "depot", "filter_depot"); }
+
+        /// <summary>#jms: the settlement parties the user may see, narrowed to the request's filter_merchant.</summary>
+        public void AddPowerMerchant(CloudParamEntity p) { AddPower(p, "#jms", "b_merchant", "merchant", "filter_merchant"); }
+
+        private void AddPower(CloudParamEntity p, string temp, string table, string kind, string filter)
         {
-            db.Execute("drop table if exists #sty;\nselect t.id into #sty from " + p.PowerRows("b_style", "style", "filter_style") + " t where t.access = 1 and t.selection = 1;");
+            db.Execute("drop table if exists " + temp + ";\nselect t.id into " + temp + " from " + p.PowerRows(table, kind, filter) + " t where t.access = 1 and t.selection = 1;");
         }
 
         public string ToSql()
@@ -54,7 +62,8 @@ namespace Cloud.Public.Entity
                 TableName = TableName ?? "tempdb.tmp_" + Guid.NewGuid().ToString("N");
                 sql = sql.Replace("@@temptable", TableName);
             }
-            return p == null ? sql : sql.Replace("##power@sty", p.PowerRows("b_style", "style", "filter_style"));
+            return p == null ? sql : sql.Replace("##power@sty", p.PowerRows("b_style", "style", "filter_style"))
+                .Replace("##power@dpt", p.PowerRows("b_depot", "depot", "filter_depot"));
         }
 
         public int Execute(object param = null) { return db.Execute(ToSql(), param); }

@@ -49,22 +49,17 @@ namespace Cloud.Public
             {
                 using (NpgsqlCommand cmd = Command(sql, param))
                 {
-                    try
-                    {
-                        return Math.Max(cmd.ExecuteNonQuery(), 0);
-                    }
-                    catch (PostgresException e) when (e.SqlState == "P0001")
-                    {
-                        // A message a procedure raises goes to the user, as SQL Server's RAISERROR does.
-                        throw new ResultException(e.MessageText);
-                    }
+                    Read(cmd);
+                    return Changed(cmd);
                 }
             }
             Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            return Run(TSqlRewriter.Split(sql), param.Append(variables).ToArray(), variables);
+            DbArray rows = null;
+            return Run(TSqlRewriter.Split(sql), param.Append(variables).ToArray(), variables, ref rows);
         }
 
-        private int Run(List<TSqlRewriter.Step> steps, object[] param, Dictionary<string, object> variables)
+        /// <summary>Runs the steps of a batch; rows gets the rows of the first statement that returns rows.</summary>
+        private int Run(List<TSqlRewriter.Step> steps, object[] param, Dictionary<string, object> variables, ref DbArray rows)
         {
             int count = 0;
             foreach (TSqlRewriter.Step step in steps)
@@ -73,7 +68,7 @@ namespace Cloud.Public
                 {
                     if (Convert.ToInt32(Query("select case when " + step.Condition + " then 1 else 0 end as ok", param)[0]["ok"]) == 1)
                     {
-                        count += Run(step.Body, param, variables);
+                        count += Run(step.Body, param, variables, ref rows);
                     }
                 }
                 else if (step.Variable != null)
@@ -83,7 +78,12 @@ namespace Cloud.Public
                 }
                 else
                 {
-                    count += Execute(step.Sql, param);
+                    using (NpgsqlCommand cmd = Command(step.Sql, param))
+                    {
+                        DbArray read = Read(cmd);
+                        rows = rows ?? read;
+                        count += Changed(cmd);
+                    }
                 }
             }
             return count;
@@ -105,13 +105,51 @@ namespace Cloud.Public
         /// <summary>The rows of the first statement that returns rows; empty when none does.</summary>
         public DbArray Query(string sql, object param = null)
         {
-            DbArray rows = new DbArray();
+            if (TSqlRewriter.IsScript(sql))
+            {
+                Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                DbArray result = null;
+                Run(TSqlRewriter.Split(sql), new[] { param, variables }, variables, ref result);
+                return result ?? new DbArray();
+            }
             using (NpgsqlCommand cmd = Command(sql, param))
+            {
+                return Read(cmd) ?? new DbArray();
+            }
+        }
+
+        /// <summary>The rows the INSERT, UPDATE, DELETE and MERGE statements of a run command changed.</summary>
+        private static int Changed(NpgsqlCommand cmd)
+        {
+            return (int)cmd.Statements.Where(x => x.StatementType == Npgsql.StatementType.Insert || x.StatementType == Npgsql.StatementType.Update
+                || x.StatementType == Npgsql.StatementType.Delete || x.StatementType == Npgsql.StatementType.Merge).Sum(x => (long)x.Rows);
+        }
+
+        /// <summary>
+        /// Runs the command and returns the rows of the first statement that returns rows, or null when none
+        /// does. A message a procedure raises goes to the user, as SQL Server's RAISERROR does.
+        /// </summary>
+        private static DbArray Read(NpgsqlCommand cmd)
+        {
+            try
+            {
+                return ReadRows(cmd);
+            }
+            catch (PostgresException e) when (e.SqlState == "P0001")
+            {
+                throw new ResultException(e.MessageText);
+            }
+        }
+
+        private static DbArray ReadRows(NpgsqlCommand cmd)
+        {
+            DbArray result = null;
             using (NpgsqlDataReader reader = cmd.ExecuteReader())
             {
                 do
                 {
                     if (reader.FieldCount == 0) continue;
+                    DbArray rows = new DbArray();
                     while (reader.Read())
                     {
                         DbObject row = new DbObject();
@@ -121,10 +159,10 @@ namespace Cloud.Public
                         }
                         rows.Add(row);
                     }
-                    break;
+                    result = result ?? rows;
                 } while (reader.NextResult());
             }
-            return rows;
+            return result;
         }
 
         public DataTable QueryTable(string sql, object param)

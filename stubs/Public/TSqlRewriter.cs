@@ -42,11 +42,17 @@ namespace Cloud.Public
         public static string Rewrite(string sql)
         {
             List<Token> t = Tokenize(sql);
+            for (int i = 0; i + 1 < t.Count; i++)
+            {
+                // "1AND": T-SQL ends a number at a letter, PostgreSQL refuses the junk.
+                if (t[i].Kind == Kind.Number && t[i + 1].Kind == Kind.Word) t[i].Text += " ";
+            }
             Brackets(t);
             NoLock(t);
             Separate(t);
             Procedures(t);
             Top(t);
+            IsNullNumbers(t);
             CastBit(t);
             Merge(t);
             UpdateFrom(t);
@@ -279,6 +285,31 @@ namespace Cloud.Public
             i++;
             while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++;
             return i;
+        }
+
+        /// <summary>
+        /// ISNULL(x, 0) becomes ISNULL(x, '0'): T-SQL gives the result the first argument's type, so the number
+        /// must fit a text column as well as a numeric one.
+        /// </summary>
+        private static void IsNullNumbers(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int open = Next(t, i);
+                if (!t[i].Is("isnull") || open >= t.Count || t[open].Text != "(") continue;
+                int depth = 0, comma = -1, k = open;
+                for (; k < t.Count; k++)
+                {
+                    if (t[k].Text == "(") depth++;
+                    else if (t[k].Text == ")" && --depth == 0) break;
+                    else if (depth == 1 && t[k].Text == ",") comma = k;
+                }
+                int number = comma < 0 ? -1 : Next(t, comma);
+                if (number >= 0 && number < t.Count && t[number].Kind == Kind.Number && Next(t, number) == k)
+                {
+                    t[number].Text = "'" + t[number].Text + "'";
+                }
+            }
         }
 
         /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1; a column alias AS 'x' becomes AS "x".</summary>

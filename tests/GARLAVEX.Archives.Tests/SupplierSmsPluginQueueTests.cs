@@ -48,7 +48,7 @@ namespace GARLAVEX.Archives.Tests
         {
             string u = Api.Unique();
             new RedisHelper().Remove("cloudstore.system.params:database." + CloudHelper.BaseDB() + ".pluginmenus.buttons.1");
-            Api.Call("archives.system.formplugin.item.add", "{}", "{\"id\":\"" + u + "\",\"formtype\":1,\"code\":\"B" + u + "\",\"name\":\"打印\",\"button_type\":\"1\",\"param_url\":\"u\"}");
+            Api.Call("archives.system.formplugin.item.add", "{}", "{\"id\":\"" + u + "\",\"formtype\":1,\"code\":\"B" + u + "\",\"name\":\"打印" + u + "\",\"button_type\":\"1\",\"param_url\":\"u\"}");
             Api.Refused("编号或名称不能重复！", "archives.system.formplugin.item.add", "{}", "{\"id\":\"x" + u + "\",\"formtype\":1,\"code\":\"B" + u + "\",\"name\":\"y\",\"button_type\":\"1\",\"param_url\":\"u\"}");
             Api.Refused("插件地址不能为空！", "archives.system.formplugin.item.add", "{}", "{\"id\":\"y" + u + "\",\"code\":\"C\",\"name\":\"z\",\"button_type\":\"1\"}");
             Api.Call("archives.system.formplugin.states.edit", "{\"id\":\"" + u + "\",\"states\":1,\"formtype\":\"1\"}");
