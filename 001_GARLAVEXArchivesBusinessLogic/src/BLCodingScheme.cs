@@ -279,7 +279,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 string code = this.self.Get("code").Value;
                 dao.CodingSchemeSubDel(db, numtype);
                 dao.CodingSchemeDel(db, numtype);
-                dao.Add(db, new { id = billNo, code = code, num_type = numtype, num_value = ceng, num_join = numjoin, cr_name = self.UserName, cr_date = self.GetDate,cz_number=number });
+                dao.Add(db, new { id = billNo, code = code, num_type = numtype, num_value = ceng, num_join = numjoin, cr_name = self.UserName, cr_date = self.GetDate,number=number });
                 result.Data = billNo;
             }
             return result;
@@ -388,12 +388,12 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         if (objck.Count > 0)
                             continue;
                         string id = this.self.NewId;
-                        dao.AddSub(db, new { num_id_join = parent_id, num_id = (obj.GetValue("id")), id = id, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = id, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
 
                         DbArray da4 = dao.GetColor(db, item.GetValue("num_value").ToString());
                         foreach (DbObject item1 in da4)
                         {
-                            dao.AddSub(db, new { num_id_join = id, num_id = (objnum.GetValue("id")), id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item1.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item1.GetValue("cz_id") });
+                            dao.AddSub(db, new { parent_id = id, look_code = (objnum.GetValue("id")), num_id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item1.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item1.GetValue("cz_id") });
 
                         }
 
@@ -407,7 +407,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbArray da1 = dao.Getnumid(db, parent_id);
                         foreach (DbObject item1 in da1)
                         {
-                            dao.AddSub(db, new { num_id_join = item1.GetString("num_id"), num_id = (objnum.GetValue("id")), id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                            dao.AddSub(db, new { parent_id = item1.GetString("num_id"), look_code = (objnum.GetValue("id")), num_id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                         }
                     }
                 }
@@ -418,7 +418,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbObject objck = dao.Checksize(db, item.GetString("cz_id"));
                         if (objck.Count > 0)
                             continue;
-                        dao.AddSub(db, new { num_id_join = parent_id, num_id = (obj.GetValue("id")), id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                     }
                 }
 
@@ -428,7 +428,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbObject objcksub = dao.CheckSub(db, item.GetString("cz_id"), parent_id);
                         if (objcksub.Count > 0)
                             continue;
-                        dao.AddSub(db, new { num_id_join = parent_id, num_id = (obj.GetValue("id")), id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                     }
                 }
             }
@@ -524,7 +524,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
             using (DbBase db = self.GetDbBase())
             {
                 DACodingScheme dao = new DACodingScheme();
-                dao.GetCodingSchemeColorSystem(db, self.Params);
+                result.Data = JsonHelper.ModelToJson(dao.GetCodingSchemeColorSystem(db, self.Params));
             }
             return result;
         }
@@ -543,7 +543,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 string id = self.Get("id").Value;
                 self.CheckStringParams("单据编号", id, true, 301);
                 DACodingScheme dao = new DACodingScheme();
-                dao.GetCodingSchemeColor(db, self.Params);
+                result.Data = JsonHelper.ModelToJson(dao.GetCodingSchemeColor(db, self.Params));
             }
             return result;
         }

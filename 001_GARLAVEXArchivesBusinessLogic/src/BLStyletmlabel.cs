@@ -24,11 +24,11 @@ namespace GARLAVEX.Archives.BusinessLogic
                 if (!da.checkData(db))
                 {
                     db.BeginTransaction();
-                    // This creates exactly 50 rows, label_1 to label_50 with sort order 1 to 50,
+                    // This creates exactly 50 rows, label_1 to label_50 with boxid 1 to 50,
                     // matching the Label_1 to Label_50 columns saved in BatchSave.
                     for (int i = 1; i <= 50; i++)
                     {
-                        da.addFields(db, new { Id = self.NewId, Fixed = 0, Sort = i, Field = "label_" + i, FieldLabel = "" });
+                        da.addFields(db, new { Id = self.NewId, Fixed = 0, boxid = i, Field = "label_" + i, FieldLabel = "" });
                     }
                     db.Commit();
                 }
@@ -70,7 +70,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     // All 50 label values are read for every row; a missing key passes whatever
                     // GetValue returns for absent keys.
                     da.batchSave(db,new{
-                        Id=o.GetString("id"),
+                        style_id=o.GetString("id"),
                         Label_1=o.GetValue("label_1"),
                         Label_2=o.GetValue("label_2"),
                         Label_3=o.GetValue("label_3"),

@@ -469,6 +469,10 @@ CREATE TABLE IF NOT EXISTS b_styleimage (
 -- A style's and a SKU's tag-label values
 CREATE TABLE IF NOT EXISTS b_style_tmlabel (
     style_id varchar(50) PRIMARY KEY,
+    createname varchar(50),
+    cdate timestamp,
+    meditname varchar(50),
+    mdate timestamp,
     label_1 varchar(200),
     label_2 varchar(200),
     label_3 varchar(200),
@@ -1006,3 +1010,70 @@ CREATE TABLE IF NOT EXISTS s_billno (
     prefix varchar(100) PRIMARY KEY,
     num int
 );
+
+-- National (GB) trace codes of the SKUs
+CREATE TABLE IF NOT EXISTS b_clothing_th (
+    clothing_id varchar(50),
+    th_code varchar(50),
+    new_id varchar(50),
+    editor varchar(50),
+    edit_time timestamp
+);
+
+-- The style-number coding scheme: its layers and their nodes
+CREATE TABLE IF NOT EXISTS b_stynumber (
+    id varchar(50) PRIMARY KEY,
+    code int,
+    num_type int,
+    num_value varchar(100),
+    num_join varchar(50),
+    number varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_stynum_code (
+    num_id varchar(50) PRIMARY KEY,
+    parent_id varchar(50),
+    look_code varchar(50),
+    cz_id varchar(50),
+    num_value varchar(200),
+    num_type int,
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- Style tag-label fields
+CREATE TABLE IF NOT EXISTS b_style_tmlabelset (
+    id varchar(50) PRIMARY KEY,
+    fixed int,
+    boxid int,
+    field varchar(50),
+    fieldlabel varchar(100),
+    states int DEFAULT 0
+);
+
+-- Style-colour pairing cards: the main style colours and their paired style colours
+CREATE TABLE IF NOT EXISTS b_stylematch (
+    id varchar(50) PRIMARY KEY,
+    states int,
+    style_id varchar(50),
+    color_id varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_stylematchsub (
+    id varchar(50) PRIMARY KEY,
+    states int,
+    code varchar(50),
+    style_id varchar(50),
+    color_id varchar(50)
+);
+
+-- Setting rows the jobs read: 1001 the GB trace codes (enterprise prefix, last and highest serial) and
+-- announcing applied styles; 1002 staff-code numbering, the seat save mode, repeated merchant help codes;
+-- 1009 hiding staff who left from store users
+INSERT INTO s_sysparams (code, params_value) VALUES
+    (1001, '{"P1001010":0,"P1001011":0,"P1001012":9999,"P1001100":false}'),
+    (1002, '{"P1002007":false,"P1002110":"覆盖当前仓位","P1002111":false}'),
+    (1009, '{"P1009026":false}')
+ON CONFLICT (code) DO NOTHING;

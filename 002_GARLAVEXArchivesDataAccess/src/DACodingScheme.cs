@@ -532,27 +532,28 @@ ORDER BY cr_date");
 
         public DbArray GetCodingSchemeColorSystem(DbBase db, CloudParamEntity p)
         {
-            
-
-            return null;
-
+            // The nodes of the colour-system (色系) layer.
+            return GetCodeCgSub(db, "色系");
         }
 
        public DbArray GetCodingSchemeColor(DbBase db, CloudParamEntity p)
         {
-           
-            return null;
+            // The colour nodes under the colour-system node id.
+            string sql = @"SELECT num_id AS id,num_value AS s_name,cz_id FROM b_stynum_code
+WHERE parent_id=@id AND look_code=(SELECT id FROM b_stynumber WHERE num_value='颜色') ORDER BY num_value;";
+            return db.Query(sql, new { id = p.Get("id").Value });
         }
 
 
         public void DeleteCodingSchemeColorSystem(DbBase db, string id)
         {
-
+            // The colour-system node goes with its colour nodes, as CodingSchemeSubDelColor does.
+            CodingSchemeSubDelColor(db, "7", id);
         }
 
         public void DeleteCodingSchemeColor(DbBase db, string id)
         {
-            
+            CodingSchemeSubDelSize(db, "7", id);
         }
 
 

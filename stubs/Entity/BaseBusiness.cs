@@ -58,6 +58,10 @@ namespace Cloud.Public.Entity
 
         public bool CheckParameter(string name) { return Parameters.ContainsKey(name); }
 
+        /// <summary>The requested page (parameter pageindex) and its size (pagesize, 20 when not given).</summary>
+        public int PageIndex => Get("pageindex").ToInt32();
+        public int PageSize => CheckParameter("pagesize") ? Get("pagesize").ToInt32() : 20;
+
         public CloudParamItem Get(string name)
         {
             Parameters.TryGetValue(name, out string value);
@@ -127,6 +131,9 @@ namespace Cloud.Public.Entity
         public string UserId => Params.UserId;
         public string Merchant_Id => Params.Merchant_Id;
         public Cloud.Public.BusinessLogic.param.ParamsEntity SystemParams => Params.SystemParams;
+
+        /// <summary>The form's paging: the requested page.</summary>
+        public DbPageTable FP => new DbPageTable { PageIndex = Params.PageIndex };
         public DateTime GetDate => DateTime.Now;
 
         /// <summary>A new 19-digit id on each read: 10^18 plus milliseconds since 2020 shifted left, kept rising.</summary>
@@ -184,9 +191,19 @@ namespace Cloud.Public.Entity
         }
     }
 
-    /// <summary>A page of a query: PageIndex counts from 1 (0 reads as 1), ordered by PrimaryKey.</summary>
+    /// <summary>
+    /// A page of a query: PageIndex counts from 1 (0 reads as 1), ordered by PrimaryKey. With byPowerStyle the
+    /// query may read #sty, the styles the page's user (given to the constructor) holds rights on.
+    /// </summary>
     public class DbPageTable
     {
+        public DbPageTable() { }
+
+        public DbPageTable(string userId) { UserId = userId; }
+
+        public string UserId { get; }
+        public bool byPowerStyle { get; set; }
+        public string MainTempTable { get; set; }
         public int PageIndex { get; set; }
         public int PageSize { get; set; } = 20;
         public int RecordCount { get; set; }

@@ -71,6 +71,22 @@ namespace Cloud.Public.Entity
         public DbArray Query(object param = null) { return db.Query(ToSql(), param); }
     }
 
+    public static class UserPowerData
+    {
+        /// <summary>
+        /// The styles a user holds rights on (plat_user_data), as an exists(…) subquery on field; every style
+        /// for the signed-in user of the settings when that user is an admin.
+        /// </summary>
+        public static string GetStyle(string userId, int mode, string field)
+        {
+            if (userId == ConfigHelper.GetValue("User:UserId") && ConfigHelper.GetValue("User:UserType") == EnumUserType.管理员.ToString())
+            {
+                return "select 1";
+            }
+            return "select 1 from plat_user_data d where d.user_id = '" + (userId ?? "").Replace("'", "''") + "' and d.data_type = 'style' and d.data_id = " + field;
+        }
+    }
+
     /// <summary>Refuses a request that leaves empty a field that s_tabledit marks not null for the table code.</summary>
     public class TableCheckEmpty
     {

@@ -205,9 +205,40 @@ namespace Cloud.Public
             return Raw(sql, keys.Select(v => v.Value));
         }
 
+        /// <summary>The first row, or null.</summary>
+        public DbObject Single(string sql, object param)
+        {
+            return Query(sql, param).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Writes page pt.PageIndex of pt.Sql, numbered by pt.PrimaryKey in column sys_row_number, into a new
+        /// table in schema tempdb (pt.MainTempTable), which outlives the request; pt.RecordCount is the total.
+        /// </summary>
+        public DbPageTable PageExecTempTable(DbPageTable pt, object param)
+        {
+            PowerStyle(pt);
+            pt.RecordCount = Convert.ToInt32(Query("select count(1) as n from (" + pt.Sql + ") t", param)[0]["n"]);
+            pt.MainTempTable = "tempdb.page_" + Guid.NewGuid().ToString("N");
+            int index = Math.Max(pt.PageIndex, 1);
+            Execute("select * into " + pt.MainTempTable + " from (select t.*, row_number() over (order by " + pt.PrimaryKey + ") as sys_row_number from ("
+                + pt.Sql + ") t) p where sys_row_number > " + (index - 1) * pt.PageSize + " and sys_row_number <= " + index * pt.PageSize, param);
+            return pt;
+        }
+
+        /// <summary>For a page by the user's styles: #sty, the styles the page's user holds rights on.</summary>
+        private void PowerStyle(DbPageTable pt)
+        {
+            if (pt.byPowerStyle)
+            {
+                Execute("drop table if exists #sty;\nselect s.id into #sty from b_style s where exists(" + UserPowerData.GetStyle(pt.UserId, 0, "s.id") + ");");
+            }
+        }
+
         /// <summary>Fills pt.RecordCount and pt.Data with page pt.PageIndex of pt.Sql, ordered by pt.PrimaryKey.</summary>
         public DbPageTable PageQuery(DbPageTable pt, object param = null)
         {
+            PowerStyle(pt);
             pt.RecordCount = Convert.ToInt32(Query("select count(1) as n from (" + pt.Sql + ") t", param)[0]["n"]);
             int index = Math.Max(pt.PageIndex, 1);
             string order = string.IsNullOrWhiteSpace(pt.PrimaryKey) ? "" : " order by " + pt.PrimaryKey;

@@ -312,7 +312,7 @@ namespace Cloud.Public
             }
         }
 
-        /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1; a column alias AS 'x' becomes AS "x".</summary>
+        /// <summary>CAST(x AS BIT) casts to int, which compares with 0 and 1; AS NVARCHAR to varchar; a column alias AS 'x' becomes AS "x".</summary>
         private static void CastBit(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
@@ -320,6 +320,7 @@ namespace Cloud.Public
                 int b = Next(t, i);
                 if (!t[i].Is("as") || b >= t.Count) continue;
                 if (t[b].Is("bit")) t[b].Text = "int";
+                else if (t[b].Is("nvarchar")) t[b].Text = "varchar";
                 else if (t[b].Kind == Kind.String && t[b].Text.StartsWith("'")) t[b].Text = "\"" + t[b].Text.Trim('\'') + "\"";
             }
         }
@@ -344,7 +345,7 @@ namespace Cloud.Public
         /// <summary>In the SET list that starts at set, "alias.col =" becomes "col =" (any alias when alias is null).</summary>
         private static void StripSetAliases(List<Token> t, int set, string alias)
         {
-            int depth = 0;
+            int depth = 0, cases = 0;
             bool target = true;
             for (int k = set + 1; k < t.Count; k++)
             {
@@ -352,6 +353,9 @@ namespace Cloud.Public
                 if (x == "(") depth++;
                 else if (x == ")" && --depth < 0) return;
                 else if (depth > 0) continue;
+                else if (t[k].Is("case")) cases++;
+                else if (t[k].Is("end") && cases > 0) cases--;
+                else if (cases > 0) continue;
                 else if (x == ";" || t[k].Is("from") || t[k].Is("where") || t[k].Is("when")) return;
                 else if (x == ",") target = true;
                 else if (target && t[k].Kind == Kind.Word)
