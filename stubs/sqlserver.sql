@@ -17,7 +17,18 @@ BEGIN
     END IF;
 END $$;
 
--- Text converts to numbers and dates where a value is assigned to a column (INSERT, UPDATE SET), as in T-SQL.
+-- Text converts to numbers and dates where a value is assigned to a column (INSERT, UPDATE SET), as in T-SQL,
+-- where '' is 0 for a number and 1900-01-01 for a date.
+CREATE OR REPLACE FUNCTION dbo.tsql_integer(text) RETURNS integer LANGUAGE sql IMMUTABLE AS
+    $$SELECT CASE WHEN btrim($1) = '' THEN 0 ELSE int4in(btrim($1)::cstring) END$$;
+CREATE OR REPLACE FUNCTION dbo.tsql_bigint(text) RETURNS bigint LANGUAGE sql IMMUTABLE AS
+    $$SELECT CASE WHEN btrim($1) = '' THEN 0 ELSE int8in(btrim($1)::cstring) END$$;
+CREATE OR REPLACE FUNCTION dbo.tsql_numeric(text) RETURNS numeric LANGUAGE sql IMMUTABLE AS
+    $$SELECT CASE WHEN btrim($1) = '' THEN 0 ELSE numeric_in(btrim($1)::cstring, 0, -1) END$$;
+CREATE OR REPLACE FUNCTION dbo.tsql_timestamp(text) RETURNS timestamp LANGUAGE sql STABLE AS
+    $$SELECT CASE WHEN btrim($1) = '' THEN timestamp '1900-01-01' ELSE timestamp_in(btrim($1)::cstring, 0, -1) END$$;
+CREATE OR REPLACE FUNCTION dbo.tsql_date(text) RETURNS date LANGUAGE sql STABLE AS
+    $$SELECT CASE WHEN btrim($1) = '' THEN date '1900-01-01' ELSE date_in(btrim($1)::cstring) END$$;
 DO $$
 DECLARE
     s text;
@@ -26,10 +37,22 @@ BEGIN
     FOREACH s IN ARRAY ARRAY['text', 'varchar'] LOOP
         FOREACH d IN ARRAY ARRAY['integer', 'bigint', 'numeric', 'timestamp', 'date'] LOOP
             IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = s::regtype AND casttarget = d::regtype) THEN
-                EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, d);
+                EXECUTE format('CREATE CAST (%s AS %s) WITH FUNCTION dbo.tsql_%s(text) AS ASSIGNMENT', s, d, d);
             END IF;
         END LOOP;
     END LOOP;
+END $$;
+
+-- Text compared with an int, as in ISNULL(id, 0) <> 0 or code = 1000: compared as text.
+CREATE OR REPLACE FUNCTION dbo.tsql_eq(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::text';
+CREATE OR REPLACE FUNCTION dbo.tsql_ne(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 <> $2::text';
+DO $$
+BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_operator o JOIN pg_namespace n ON n.oid = o.oprnamespace
+                   WHERE n.nspname = 'dbo' AND o.oprname = '=' AND o.oprleft = 'text'::regtype AND o.oprright = 'integer'::regtype) THEN
+        CREATE OPERATOR dbo.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_eq);
+        CREATE OPERATOR dbo.<> (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_ne);
+    END IF;
 END $$;
 
 -- A prefix '+' on text, as in a.styleid+a.colorid+ + RTRIM(x).
@@ -44,7 +67,7 @@ END $$;
 
 -- OBJECT_ID('tempdb..#x') or OBJECT_ID('name'): the table's oid, or null when there is none.
 CREATE OR REPLACE FUNCTION dbo.object_id(name text) RETURNS int LANGUAGE sql STABLE AS $$
-    SELECT CASE WHEN name LIKE 'tempdb.%#%' THEN to_regclass(quote_ident(substr(name, strpos(name, '#'))))::oid::int
+    SELECT CASE WHEN name LIKE 'tempdb.%#%' THEN to_regclass(quote_ident(lower(substr(name, strpos(name, '#')))))::oid::int
                 ELSE to_regclass(name)::oid::int END
 $$;
 

@@ -543,30 +543,28 @@ namespace GARLAVEX.Archives.BusinessLogic
                         };
                         da.AddSeatStyleColor(db, item);
                     }
-                    // In this method the details are written only inside the items block, and the
-                    // Commit sits there too. When items is null, nothing is saved and no commit is
-                    // reached.
-                    if (subs != null)
-                    {
-                        //批量生成仓位款色明细存储
-                        foreach (DbObject dbSubItem in subs)
-                        {
-                            var item = new
-                            {
-                                id = self.NewId,
-                                code = dbSubItem.GetString("code"),
-                                seat_id = dbSubItem.GetString("seat_id"),
-                                seatnums = dbSubItem.GetInt32("seatnums"),
-                                creator = self.UserName,
-                                gentime = self.GetDate
-                            };
-                            da.AddSeatStyleColorSub(db, item);
-                        }
-                    }
-
-                    db.Commit();
-
                 }
+                // The details are written whether or not items came, as in the style upload.
+                if (subs != null)
+                {
+                    //批量生成仓位款色明细存储
+                    foreach (DbObject dbSubItem in subs)
+                    {
+                        var item = new
+                        {
+                            id = self.NewId,
+                            code = dbSubItem.GetString("code"),
+                            seat_id = dbSubItem.GetString("seat_id"),
+                            seatnums = dbSubItem.GetInt32("seatnums"),
+                            creator = self.UserName,
+                            gentime = self.GetDate
+                        };
+                        da.AddSeatStyleColorSub(db, item);
+                    }
+                }
+
+                db.Commit();
+
             }
         }
         /// <summary>
@@ -623,10 +621,10 @@ namespace GARLAVEX.Archives.BusinessLogic
                     // receives the same header for every detail row.
                     var s_item = new
                     {
-                        id2 = self.Get("id").Value,
+                        id = self.Get("id").Value,
                         depot_id = self.Get("depot_id").Value,
                         style_id = self.Get("style_id").Value,
-                        creator = self.UserName
+                        username = self.UserName
                     };
                     da.AddSeatStyle2(db, s_item);
 

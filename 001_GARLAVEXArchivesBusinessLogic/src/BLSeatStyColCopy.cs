@@ -72,21 +72,21 @@ namespace GARLAVEX.Archives.BusinessLogic
 					foreach (DbObject d in arr)
                     {
 						string uuid = this.self.NewId;
-						var tuple = new { uuid_id = uuid,type=1, depot_id = depot_idMv, seat_id = d.GetString("seatid"), max_nums = d.GetString("maxnums"),
-							CubNums = d.GetString("cubnums"), comment = d.GetString("comment"), editor = this.self.UserName, edit_time = this.self.GetDate};
+						var tuple = new { id = uuid,states=1, depot_id = depot_idMv, seatid = d.GetString("seatid"), maxnums = d.GetString("maxnums"),
+							cubnums = d.GetString("cubnums"), comment = d.GetString("comment"), cr_name = this.self.UserName, cr_date = this.self.GetDate};
 						dao.AddSeat(db, tuple);
 						DbArray styleseat = dao.getSeatStyle(db, depot_idY,d.GetString("id"));
 						foreach (DbObject j in styleseat)
 						{
 							string uuidseatstyle = this.self.NewId;
-							var styleseatinsql = new { uuid_id = uuidseatstyle, depot_id = depot_idMv, style_id = j.GetString("style_id"), seat_id = uuid, defseatnums = j.GetString("defseatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+							var styleseatinsql = new { id = uuidseatstyle, depot_id = depot_idMv, style_id = j.GetString("style_id"), defseat_id = uuid, defseatnums = j.GetString("defseatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 							dao.AddSeatStyle(db, styleseatinsql);
 						}
 						DbArray styleseatc = dao.getSeatStyleColor(db, depot_idY, d.GetString("id"));
 						foreach (DbObject j in styleseatc)
 						{
 							string uuidseatstylec = this.self.NewId;
-							var styleseatcinsql = new { uuid_id = uuidseatstylec, depot_id = depot_idMv, style_id = j.GetString("style_id"), color_id = j.GetString("color_id"), seat_id = uuid, defseatnums = j.GetString("defseatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+							var styleseatcinsql = new { id = uuidseatstylec, depot_id = depot_idMv, style_id = j.GetString("style_id"), color_id = j.GetString("color_id"), defseat_id = uuid, defseatnums = j.GetString("defseatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 							dao.AddSeatStyleColor(db, styleseatcinsql);
 						}
 					}
@@ -96,14 +96,14 @@ namespace GARLAVEX.Archives.BusinessLogic
 					foreach (DbObject item in arrseatstylesub)
 					{
 						string uuid = this.self.NewId;
-						var tuple = new { uuid_id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+						var tuple = new { id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 						dao.AddSeatStyleSub(db, tuple);
 					}
 					DbArray arrseatstylecsub = dao.getSeatStyleColorSub(db, depot_idY, depot_idMv);
 					foreach (DbObject item in arrseatstylecsub)
 					{
 						string uuid = this.self.NewId;
-						var tuple = new { uuid_id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+						var tuple = new { id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 						dao.AddSeatStyleColorSub(db, tuple);
 					}
 				}
@@ -143,14 +143,14 @@ namespace GARLAVEX.Archives.BusinessLogic
 					foreach (DbObject item in copyarrseatstylesub)
 					{
 						string uuid = this.self.NewId;
-						var tuple = new { uuid_id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+						var tuple = new { id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 						dao.AddSeatStyleSub(db, tuple);
 					}
 					DbArray copyarrseatstylecsub = dao.getcopySeatStyleColorSub(db, depot_idY, depot_idMv);
 					foreach (DbObject item in copyarrseatstylecsub)
 					{
 						string uuid = this.self.NewId;
-						var tuple = new { uuid_id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), editor = this.self.UserName, edit_time = this.self.GetDate };
+						var tuple = new { id = uuid, code = item.GetString("code"), seat_id = item.GetString("seat_id"), seatnums = item.GetString("seatnums"), cr_name = this.self.UserName, cr_date = this.self.GetDate };
 						dao.AddSeatStyleColorSub(db,tuple);
 					}
 				}

@@ -636,12 +636,70 @@ CREATE OR REPLACE VIEW view_style_type (look_code, field_name) AS VALUES
     ('1001', 'st_year'), ('1002', 'st_month'), ('1003', 'st_dl'), ('1004', 'st_xl'), ('1007', 'st_type'),
     ('1017', 'st_price'), ('1032', 'st_color_system');
 
--- A style-location header's seats
+-- Storage locations (seats) of the warehouses
+CREATE TABLE IF NOT EXISTS b_seat (
+    id varchar(50) PRIMARY KEY,
+    depot_id varchar(50),
+    seatid varchar(50),
+    states int DEFAULT 0,
+    maxnums int,
+    cubnums int,
+    comment varchar(500),
+    expired int,
+    creator varchar(50),
+    gentime timestamp,
+    updator varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- The default seat of a style (and of a style colour) in a depot, and the seats of each
+CREATE TABLE IF NOT EXISTS b_seatstyle (
+    id varchar(50) PRIMARY KEY,
+    depot_id varchar(50),
+    style_id varchar(50),
+    defseat_id varchar(50),
+    defseatnums int,
+    creator varchar(50),
+    gentime timestamp,
+    updator varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_seatstylec (
+    id varchar(50) PRIMARY KEY,
+    depot_id varchar(50),
+    style_id varchar(50),
+    color_id varchar(50),
+    defseat_id varchar(50),
+    defseatnums int,
+    creator varchar(50),
+    gentime timestamp,
+    updator varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
 CREATE TABLE IF NOT EXISTS b_seatstylesub (
     id varchar(50) PRIMARY KEY,
     code varchar(50),
     seat_id varchar(50),
-    seatnums int
+    seatnums int,
+    creator varchar(50),
+    gentime timestamp,
+    updator varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_seatstylecsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    seat_id varchar(50),
+    seatnums int,
+    creator varchar(50),
+    gentime timestamp,
+    updator varchar(50),
+    cr_name varchar(50),
+    cr_date timestamp
 );
 
 -- Work tables that outlive a request (@@temptable)

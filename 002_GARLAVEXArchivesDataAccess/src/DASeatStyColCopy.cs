@@ -325,8 +325,7 @@ VALUES(dbo.func_newid(),1,@mdepot_id,b.seatid,b.maxnums,b.cubnums,b.comment,GETD
         /// <summary>
         /// Fills only the target style rows whose defseat_id is null or 0 and whose style also has
         /// a non-zero default location in the source. Rows in the target that already have a
-        /// location are never overwritten. The new value is read from the source's style-and-colour
-        /// table (b_seatstylec), not from b_seatstyle.
+        /// location are never overwritten. The new value is read from the source's b_seatstyle.
         /// </summary>
         public void AddcopySeatStyle(DbBase db, CloudParamEntity p, string ydepot_id, string mdepot_id)
         {
@@ -345,10 +344,10 @@ WHERE depot_id=@ydepot_id AND style_id=a.style_id AND ISNULL(defseat_id,0) <>0);
 MERGE INTO b_seatstyle AS aa
 USING
 (
-SELECT * FROM b_seatstylec a WHERE depot_id=@ydepot_id
+SELECT * FROM b_seatstyle a WHERE depot_id=@ydepot_id
 AND EXISTS (SELECT * FROM #Temp1 b WHERE ISNULL(b.defseat_id,0) =0 AND  b.style_id=a.style_id)
 	) AS bb 
-ON aa.style_id = bb.style_id
+ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id
 WHEN MATCHED THEN 
     UPDATE  
     SET aa.defseat_id = bb.defseat_id;");
@@ -382,7 +381,7 @@ USING
 SELECT * FROM b_seatstylec a WHERE depot_id=@ydepot_id
 AND EXISTS (SELECT * FROM #Temp1 b WHERE ISNULL(b.defseat_id,0) =0 AND  b.style_id=a.style_id AND b.color_id=a.color_id)
 	) AS bb 
-ON aa.style_id = bb.style_id AND aa.color_id=bb.color_id
+ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id AND aa.color_id=bb.color_id
 WHEN MATCHED THEN 
     UPDATE  
     SET aa.defseat_id = bb.defseat_id;");

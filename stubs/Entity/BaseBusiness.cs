@@ -203,6 +203,11 @@ namespace Cloud.Public.Entity
 
         public string UserId { get; }
         public bool byPowerStyle { get; set; }
+
+        /// <summary>With IsInnerQuery the page's rows (as maintable) are joined by InnerSql, adding InnerFields.</summary>
+        public bool IsInnerQuery { get; set; }
+        public string InnerSql { get; set; }
+        public string InnerFields { get; set; }
         public string MainTempTable { get; set; }
         public int PageIndex { get; set; }
         public int PageSize { get; set; } = 20;

@@ -49,6 +49,12 @@ namespace Cloud.Public.Entity
         /// <summary>#jms: the settlement parties the user may see, narrowed to the request's filter_merchant.</summary>
         public void AddPowerMerchant(CloudParamEntity p) { AddPower(p, "#jms", "b_merchant", "merchant", "filter_merchant"); }
 
+        /// <summary>Appends " and exists(…)": field must be one of the user's styles the request selects.</summary>
+        public void SetPowerStyle(CloudParamEntity p, string field)
+        {
+            Sql.AppendLine(" and exists(" + p.GetStyle(1, field) + ")");
+        }
+
         private void AddPower(CloudParamEntity p, string temp, string table, string kind, string filter)
         {
             db.Execute("drop table if exists " + temp + ";\nselect t.id into " + temp + " from " + p.PowerRows(table, kind, filter) + " t where t.access = 1 and t.selection = 1;");

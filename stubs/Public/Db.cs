@@ -242,7 +242,13 @@ namespace Cloud.Public
             pt.RecordCount = Convert.ToInt32(Query("select count(1) as n from (" + pt.Sql + ") t", param)[0]["n"]);
             int index = Math.Max(pt.PageIndex, 1);
             string order = string.IsNullOrWhiteSpace(pt.PrimaryKey) ? "" : " order by " + pt.PrimaryKey;
-            pt.Data = Query("select * from (" + pt.Sql + ") t" + order + " limit " + pt.PageSize + " offset " + (index - 1) * pt.PageSize, param);
+            string page = "select * from (" + pt.Sql + ") t" + order + " limit " + pt.PageSize + " offset " + (index - 1) * pt.PageSize;
+            if (pt.IsInnerQuery)
+            {
+                string outer = string.IsNullOrWhiteSpace(pt.PrimaryKey) ? "" : " order by " + string.Join(",", pt.PrimaryKey.Split(',').Select(k => "maintable." + k.Trim()));
+                page = "select maintable.*," + pt.InnerFields + " from (" + page + ") maintable " + pt.InnerSql + outer;
+            }
+            pt.Data = Query(page, param);
             return pt;
         }
 
@@ -317,9 +323,16 @@ namespace Cloud.Public
             return list;
         }
 
-        /// <summary>Strings and nulls go untyped, so the server types them from context; bools as int 0/1.</summary>
+        /// <summary>
+        /// Strings and nulls go untyped, so the server types them from context; "" goes as text, which a column
+        /// takes as T-SQL does (0 for a number); bools as int 0/1.
+        /// </summary>
         private static NpgsqlParameter Parameter(string name, object value)
         {
+            if (value is string s && s == "")
+            {
+                return new NpgsqlParameter(name, NpgsqlDbType.Text) { Value = s };
+            }
             if (value == null || value is DBNull || value is string)
             {
                 return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = value ?? DBNull.Value };

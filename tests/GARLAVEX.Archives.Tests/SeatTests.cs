@@ -1,0 +1,101 @@
+using System.Linq;
+using Cloud.Public;
+using Xunit;
+
+namespace GARLAVEX.Archives.Tests
+{
+    public class SeatTests
+    {
+        /// <summary>Warehouses "w"+u and "v"+u, seats "s1"+u and "s2"+u in the first, and an applied style u.</summary>
+        private static void NewWarehouse(string u)
+        {
+            StyleTests.NewStyle(u);
+            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@w, @w, '仓一', 1), (@v, @v, '仓二', 1)", new { w = "w" + u, v = "v" + u });
+            Api.Call("archives.seat.item.add", "{}", "{\"id\":\"s1" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-01\",\"maxnums\":100}");
+            Api.Call("archives.seat.item.add", "{}", "{\"id\":\"s2" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-02\",\"maxnums\":50}");
+        }
+
+        private static DbArray Rows(string sql, string u)
+        {
+            using (DbBase db = new DbBase())
+            {
+                return db.Query(sql, new { u });
+            }
+        }
+
+        [Fact]
+        public void Seats_are_unique_in_a_warehouse_and_enabled_in_batch()
+        {
+            string u = Api.Unique();
+            NewWarehouse(u);
+            Api.Refused("仓位编号不允许重复！", "archives.seat.item.add", "{}", "{\"id\":\"s3" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-01\"}");
+            Api.Call("archives.seat.item.edit", "{}", "{\"id\":\"s2" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-03\",\"maxnums\":60}");
+            Api.Call("archives.seart.batchedit.states.set", "{\"states\":1}", "[{\"id\":\"s1" + u + "\"},{\"id\":\"s2" + u + "\"}]");
+
+            var seats = Api.Rows("archives.seat.cargo.item.get", "{\"depot_id\":\"w" + u + "\"}");
+            Assert.Equal(new[] { "A-01", "A-03" }, seats.Select(r => r.GetString("seatid")));
+            Assert.All(seats, r => Assert.Equal(1, r.GetInt32("states")));
+            Assert.Contains(Api.Rows("archives.seat.seldepot.item.get", "{\"filter_depot\":[\"w" + u + "\"]}"), r => r.GetString("depot_id") == "w" + u);
+            Assert.Contains(Api.Rows("archives.seat.target.copy.get"), r => r.GetString("depotid") == "v" + u);
+            Api.Call("archives.seat.item.del", "{\"id\":\"s2" + u + "\"}");
+            Assert.Single(Api.Rows("archives.seat.cargo.item.get", "{\"depot_id\":\"w" + u + "\"}"));
+        }
+
+        [Fact]
+        public void A_style_gets_a_default_seat_and_seat_lines_in_a_warehouse()
+        {
+            string u = Api.Unique();
+            NewWarehouse(u);
+            Api.Call("archives.seat.style.item.add", "{}", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\",\"defseat_id\":\"s1" + u + "\",\"defseatnums\":5}");
+            Api.Call("archives.seat.style.item.edit", "{}", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\",\"seat_id\":\"s2" + u + "\",\"defseatnums\":6}");
+            Api.Call("archives.seat.stylesub.item.add", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\"}", "[{\"id\":\"s1" + u + "\",\"seatnums\":3}]");
+
+            var row = Assert.Single(Api.Rows("archives.seat.style.page.get", "{\"depot_id\":\"w" + u + "\",\"filter_style\":[\"" + u + "\"]}"));
+            Assert.Equal("A-02", row.GetString("seatid"));
+            Assert.Equal(new[] { "A-01", "A-02" }, Api.Rows("archives.seat.style.sub.get", "{\"code\":\"h" + u + "\"}").Select(r => r.GetString("seatid")));
+
+            Api.Call("archives.seat.style.def.del", "{}", "{\"id\":\"h" + u + "\"}");
+            Assert.Null(Assert.Single(Api.Rows("archives.seat.style.page.get", "{\"depot_id\":\"w" + u + "\",\"filter_style\":[\"" + u + "\"]}")).GetString("seatid"));
+            Api.Call("archives.seat.style.item.edit.pda", "{\"items\":\"[{\\\"id\\\":\\\"p" + u + "\\\",\\\"depot_id\\\":\\\"w" + u + "\\\",\\\"style_id\\\":\\\"" + u + "\\\",\\\"defseat_id\\\":\\\"s1" + u + "\\\"}]\"}");
+            Assert.Equal("p" + u, Assert.Single(Rows("select id from b_seatstyle where style_id = @u", u)).GetString("id"));
+            Api.Refused("款式编码不能为空！", "archives.seat.style.sub.get", "{}");
+        }
+
+        [Fact]
+        public void Style_colours_get_seats_and_a_lines_only_upload_is_kept()
+        {
+            string u = Api.Unique();
+            NewWarehouse(u);
+            Api.Call("archives.seat.stylecolor.sel.add", "{\"depot_id\":\"w" + u + "\",\"filter_style\":[\"" + u + "\"]}");
+            var page = Api.Call("archives.seat.stylecolor.data.get", "{\"depot_id\":\"w" + u + "\",\"pageindex\":1}");
+            string id = page.Data.JsonToDbArray().Single(r => r.GetString("style_id") == u).GetString("id");
+            Api.Call("archives.seat.stylecolor.item.edit", "{}", "{\"id\":\"" + id + "\",\"defseat_id\":\"s1" + u + "\",\"defseatnums\":3}");
+            Assert.Equal("A-01", Api.Rows("archives.seat.stylecolor.data.get", "{\"depot_id\":\"w" + u + "\"}").Single(r => r.GetString("id") == id).GetString("defseat_name"));
+
+            Api.Call("archives.seat.stylec.item.edit.pda", "{\"subs\":\"[{\\\"code\\\":\\\"" + id + "\\\",\\\"seat_id\\\":\\\"s2" + u + "\\\",\\\"seatnums\\\":2}]\"}");
+            Assert.Single(Rows("select 1 from b_seatstylecsub where seat_id = 's2' || @u", u));
+            Api.Call("archives.seat.stylecolor.def.del", "{}", "{\"id\":\"" + id + "\"}");
+            Assert.Null(Api.Rows("archives.seat.stylecolor.data.get", "{\"depot_id\":\"w" + u + "\"}").Single(r => r.GetString("id") == id).GetString("defseat_name"));
+            Api.Refused("仓库编号不能为空！", "archives.seat.stylecolor.data.get", "{}");
+        }
+
+        [Fact]
+        public void Copying_a_warehouse_copies_its_seats_and_tops_up_only_the_target()
+        {
+            string u = Api.Unique();
+            NewWarehouse(u);
+            Api.Call("archives.seat.style.item.add", "{}", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\",\"defseat_id\":\"s1" + u + "\",\"defseatnums\":5}");
+            string copy = "{\"depot_idY\":\"w" + u + "\",\"depot_idM\":\"[{\\\"depot_id\\\":\\\"v" + u + "\\\"}]\"}";
+            Api.Call("archives.seatstylesub.copy.add", copy);
+            Assert.Equal(new[] { "A-01", "A-02" }, Rows("select seatid from b_seat where depot_id = 'v' || @u order by seatid", u).Select(r => r.GetString("seatid")));
+            var target = Assert.Single(Rows("select s.seatid from b_seatstyle t join b_seat s on s.id = t.defseat_id where t.depot_id = 'v' || @u", u));
+            Assert.Equal("A-01", target.GetString("seatid"));
+
+            Api.Sql("update b_seatstyle set defseat_id = null where depot_id = 'v' || @u", new { u });
+            Api.Call("archives.seatstylesub.copy.edit", copy);
+            Assert.Equal("s1" + u, Assert.Single(Rows("select defseat_id from b_seatstyle where depot_id = 'v' || @u", u)).GetString("defseat_id"));
+            Assert.Equal("s1" + u, Assert.Single(Rows("select defseat_id from b_seatstyle where depot_id = 'w' || @u", u)).GetString("defseat_id"));
+        }
+    }
+}
