@@ -80,3 +80,7 @@ BEGIN
         CREATE OPERATOR dbo.+ (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_add);
     END IF;
 END $$;
+
+-- LTRIM/RTRIM of a number, as in RIGHT('000000'+LTRIM(n+1),5).
+CREATE OR REPLACE FUNCTION dbo.ltrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
+CREATE OR REPLACE FUNCTION dbo.rtrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';

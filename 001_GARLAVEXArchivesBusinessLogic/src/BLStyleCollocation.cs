@@ -222,7 +222,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // A new bill always starts unaudited and unposted (sure, chk_sure and states all
                 // 0). The code is drawn from the number sequence for u_quotadp and the current
                 // user.
-                var model = new { id = id, sure = 0, code = dasf.GetCode(db, "u_quotadp", self.UserId), set_date = dbo.GetValue("set_date"), set_text = dbo.GetValue("set_text"), comment = dbo.GetValue("comment"), chk_sure = 0, states = 0, add_date = self.GetDate, add_by = self.UserName };
+                var model = new { id = id, sure = 0, code = dasf.GetCode(db, "u_quotadp", self.UserId), set_date = dbo.GetValue("set_date"), set_text = dbo.GetValue("set_text"), comment = dbo.GetValue("comment"), chk_sure = 0, states = 0, cr_date = self.GetDate, cr_name = self.UserName };
 
                 DAStyleCollocation da = new DAStyleCollocation();
 
@@ -323,13 +323,12 @@ namespace GARLAVEX.Archives.BusinessLogic
                             throw new ResultException("单据已审核，不允许此操作！");
                         }
                         //做修改。
-                        da.edit(db, new { chk_sure = 1, states = 1, check_by = this.self.UserName, check_date = date }, id);
+                        da.edit(db, new { chk_sure = 1, states = 1, chk_name = this.self.UserName, chk_date = date }, id);
                         break;
                     //登帐
                     case 2:
                         // Posting needs an audited bill that has not been posted yet. Posting sets
-                        // sure to 2, while reversing a posting sets it to 1, so any value above 0
-                        // counts as posted here.
+                        // sure to 2 and reversing a posting sets it back to 0.
                         if (objbill.GetInt32("sure") > 0)
                         {
                             throw new ResultException("单据已登帐，不允许此操作！");
@@ -340,7 +339,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                         }
 
                         //做修改。
-                        da.edit(db, new { sure = 2, states = 1, ledger_by = this.self.UserName, ledger_date = date }, id);
+                        da.edit(db, new { sure = 2, states = 1, sure_name = this.self.UserName, sure_date = date }, id);
 
                         // With the check flag set, the posting goes through checkeditdpsure, which
                         // takes the date and user. Otherwise editdpsure applies the posting.
@@ -368,18 +367,18 @@ namespace GARLAVEX.Archives.BusinessLogic
                             throw new ResultException("此单据已登帐，不允许此操作！");
                         }
                         //做修改。
-                        da.edit(db, new { chk_sure = 0, states = 0, check_by = this.self.UserName, check_date = this.self.GetDate }, id);
+                        da.edit(db, new { chk_sure = 0, states = 0, chk_name = this.self.UserName, chk_date = this.self.GetDate }, id);
                         break;
                     //反登帐
                     case 4:
-                        // Reversing a posting sets sure to 1, not 0, and states to 0. chk_sure is
-                        // left at 1, so the bill stays audited and can be posted again.
+                        // Reversing a posting sets sure and states to 0. chk_sure is left at 1, so
+                        // the bill stays audited and can be posted again.
                         if (objbill.GetInt32("sure") == 0)
                         {
                             throw new ResultException("此单据没有登账，不允许反登账！");
                         }
                         //做修改。
-                        da.edit(db, new { sure = 1, states = 0, ledger_by = this.self.UserName, ledger_date = this.self.GetDate }, id);
+                        da.edit(db, new { sure = 0, states = 0, sure_name = this.self.UserName, sure_date = this.self.GetDate }, id);
                         break;
                 }
                 db.Commit();
@@ -545,25 +544,24 @@ namespace GARLAVEX.Archives.BusinessLogic
                     var barcode = "";
                     var snum = 0;
                     // Each added style header gets the next box number, padded to five digits
-                    // after "L"; for example 9 becomes "L00010". The ranges are tested one after
-                    // another on the new value. After 9999 no range matches, and barcode stays
-                    // empty.
+                    // after "L"; for example 8 becomes "L00009". After 9999 no range matches, and
+                    // barcode stays empty.
                     if (boxidmax >= 0 && boxidmax < 9)
                     {
                         boxidmax = boxidmax + 1;
                         barcode = "L0000" + boxidmax;
                     }
-                    if (boxidmax >= 9 && boxidmax < 99)
+                    else if (boxidmax >= 9 && boxidmax < 99)
                     {
                         boxidmax = boxidmax + 1;
                         barcode = "L000" + boxidmax;
                     }
-                    if (boxidmax >= 99 && boxidmax < 999)
+                    else if (boxidmax >= 99 && boxidmax < 999)
                     {
                         boxidmax = boxidmax + 1;
                         barcode = "L00" + boxidmax;
                     }
-                    if (boxidmax >= 999 && boxidmax < 9999)
+                    else if (boxidmax >= 999 && boxidmax < 9999)
                     {
                         boxidmax = boxidmax + 1;
                         barcode = "L0" + boxidmax;

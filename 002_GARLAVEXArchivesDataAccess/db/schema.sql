@@ -1135,3 +1135,119 @@ INSERT INTO s_sysparams (code, params_value) VALUES
     (1002, '{"P1002007":false,"P1002110":"覆盖当前仓位","P1002111":false}'),
     (1009, '{"P1009026":false}')
 ON CONFLICT (code) DO NOTHING;
+
+-- Packing boxes and their lines, the boxes used by documents, and print records
+CREATE TABLE IF NOT EXISTS u_stylebox (
+    id varchar(50) PRIMARY KEY,
+    boxid varchar(50),
+    states int DEFAULT 0,
+    znums int,
+    setdepot_id varchar(50),
+    depot_id varchar(50),
+    salestype varchar(50),
+    comment varchar(500),
+    sure int,
+    cr_name varchar(50),
+    cr_date timestamp,
+    up_name varchar(50),
+    up_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_styleboxsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    clothing_id varchar(50),
+    nums int
+);
+CREATE TABLE IF NOT EXISTS u_tmbox (
+    czbox_id varchar(50),
+    czbox_use int
+);
+CREATE TABLE IF NOT EXISTS s_print_info (
+    code varchar(50),
+    prn_name varchar(50),
+    prn_date timestamp,
+    prn_count int
+);
+
+-- Style-matching bills: the bill, its main items and their paired items; and the confirmed pairings
+CREATE TABLE IF NOT EXISTS u_quotadp (
+    id varchar(50) PRIMARY KEY,
+    code varchar(100),
+    states int DEFAULT 0,
+    chk_sure int,
+    sure int,
+    set_date timestamp,
+    set_text varchar(300),
+    comment varchar(500),
+    cr_name varchar(50),
+    cr_date timestamp,
+    chk_name varchar(50),
+    chk_date timestamp,
+    sure_name varchar(50),
+    sure_date timestamp
+);
+CREATE TABLE IF NOT EXISTS u_quotadpc (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    clothing_id varchar(50)
+);
+CREATE TABLE IF NOT EXISTS u_quotadpcsub (
+    id varchar(50) PRIMARY KEY,
+    code varchar(50),
+    clothing_id varchar(50),
+    dp_clothing_id varchar(50),
+    dp_nums int
+);
+CREATE TABLE IF NOT EXISTS b_quotadp (
+    clothing_id varchar(50) PRIMARY KEY,
+    sure int,
+    states int,
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS b_quotadpsub (
+    id varchar(50) PRIMARY KEY,
+    clothing_id varchar(50),
+    dp_clothing_id varchar(50),
+    dp_nums int,
+    sure int,
+    cr_name varchar(50),
+    cr_date timestamp
+);
+
+-- Business documents that matching styles are loaded into: style rows (u_*style) and detail rows (u_*sub)
+DO $$
+DECLARE
+    d text;
+BEGIN
+    FOREACH d IN ARRAY ARRAY['indent', 'plan', 'indepotplan', 'indepot', 'outdepotplan', 'outdepot', 'quota', 'sell',
+        'outindentsq', 'outindentset', 'moveplan', 'move', 'msell'] LOOP
+        EXECUTE format('CREATE TABLE IF NOT EXISTS dbo.%I (id varchar(50) PRIMARY KEY, code varchar(50), boxid varchar(50),
+            style_id varchar(50), x_price numeric(18, 2), j_price numeric(18, 2), j_cost numeric(18, 2), discount numeric(18, 4),
+            nums int, comment varchar(500))', 'u_' || d || 'style');
+        EXECUTE format('CREATE TABLE IF NOT EXISTS dbo.%I (id varchar(50) PRIMARY KEY, code varchar(50), style_code varchar(50),
+            clothing_id varchar(50), nums int, x_price numeric(18, 2), j_price numeric(18, 2), j_cost numeric(18, 2),
+            discount numeric(18, 4), comment varchar(500))', 'u_' || d || 'sub');
+    END LOOP;
+END $$;
+
+-- The stock database: target stock per depot and SKU
+CREATE SCHEMA IF NOT EXISTS stock;
+CREATE TABLE IF NOT EXISTS stock.stock_depot_data (
+    depot_id varchar(50),
+    clothing_id varchar(50),
+    m_nums int,
+    PRIMARY KEY (depot_id, clothing_id)
+);
+
+-- Sets the target stock of every depot of depot_table for every SKU of style_table (both made by
+-- archives.style.stock.depot.get and .style.get), overwriting targets already set.
+CREATE OR REPLACE FUNCTION proc_sure_sync_stocknot(depot_table text, style_table text)
+RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    EXECUTE format('MERGE INTO stock.stock_depot_data AS aa
+        USING (SELECT a.id AS depot_id, b.id AS clothing_id, b.m_nums FROM %s a CROSS JOIN %s b) bb
+        ON aa.depot_id = bb.depot_id AND aa.clothing_id = bb.clothing_id
+        WHEN NOT MATCHED THEN INSERT (depot_id, clothing_id, m_nums) VALUES (bb.depot_id, bb.clothing_id, bb.m_nums)
+        WHEN MATCHED THEN UPDATE SET m_nums = bb.m_nums', to_regclass(depot_table), to_regclass(style_table));
+END $$;

@@ -25,7 +25,7 @@ where 1=1");
             // filter_begdate and filter_enddate.
             if (p.CheckParameter("filter_crdate"))
             {
-                sb.AppendLine("and a.crdate between @filter_begdate and @filter_enddate");
+                sb.AppendLine("and a.cr_date between @filter_begdate and @filter_enddate");
             }
 
             if (p.CheckParameter("filter_boxid"))
@@ -42,9 +42,9 @@ where 1=1");
 
             pg.Sql = sb.ToString();
             // Sort used by the paging query, newest boxes first.
-            pg.PrimaryKey = "crdate desc";
+            pg.PrimaryKey = "cr_date desc";
 
-            pg = db.PageQuery(pg, new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value, filter_search = p.Get("filter_search").Value,filter_states=p.Get("filter_states").Value });
+            pg = db.PageQuery(pg, new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value, filter_boxid = p.Get("filter_boxid").Value,filter_states=p.Get("filter_states").Value });
             return pg;
         }
 

@@ -32,10 +32,8 @@ namespace GARLAVEX.Archives.DataAccess
         public void editdpsure(DbBase db, CloudParamEntity p, string code)
         {
             StringBuilder sb = new StringBuilder();
-            // Inside the subquery the bare clothing_id resolves to b.clothing_id, not to the outer
-            // row.
-            sb.AppendFormat(@" UPDATE b_quotadp SET sure=1 WHERE EXISTS(SELECT b.clothing_id FROM u_quotadpc b WHERE b.clothing_id=clothing_id and b.code=@code);");
-            sb.AppendFormat(@" UPDATE b_quotadpsub SET sure=1 WHERE dp_nums > 0 and EXISTS(SELECT b.clothing_id FROM u_quotadpcsub b WHERE b.clothing_id=clothing_id AND b.code=@code);");
+            sb.AppendFormat(@" UPDATE b_quotadp SET sure=1 WHERE EXISTS(SELECT b.clothing_id FROM u_quotadpc b WHERE b.clothing_id=b_quotadp.clothing_id and b.code=@code);");
+            sb.AppendFormat(@" UPDATE b_quotadpsub SET sure=1 WHERE dp_nums > 0 and EXISTS(SELECT b.clothing_id FROM u_quotadpcsub b WHERE b.clothing_id=b_quotadpsub.clothing_id AND b.code=@code);");
             db.Execute(sb.ToString(), new { code = code });
         }
         /// <summary>
@@ -58,8 +56,8 @@ USING
 WHEN NOT MATCHED THEN 
 INSERT(id,clothing_id,dp_clothing_id,dp_nums,sure,cr_date,cr_name)
 VALUES(dbo.func_newid(),S.clothing_id,S.dp_clothing_id,S.dp_nums,0,@cr_date,@cr_name);");
-            sb.AppendFormat(@" UPDATE b_quotadp SET sure=1 WHERE EXISTS(SELECT b.clothing_id FROM u_quotadpc b WHERE b.clothing_id=clothing_id and b.code=@code);");
-            sb.AppendFormat(@" UPDATE b_quotadpsub SET sure=1 WHERE dp_nums > 0 and EXISTS(SELECT b.clothing_id FROM u_quotadpcsub b WHERE b.clothing_id=clothing_id AND b.code=@code);");
+            sb.AppendFormat(@" UPDATE b_quotadp SET sure=1 WHERE EXISTS(SELECT b.clothing_id FROM u_quotadpc b WHERE b.clothing_id=b_quotadp.clothing_id and b.code=@code);");
+            sb.AppendFormat(@" UPDATE b_quotadpsub SET sure=1 WHERE dp_nums > 0 and EXISTS(SELECT b.clothing_id FROM u_quotadpcsub b WHERE b.clothing_id=b_quotadpsub.clothing_id AND b.code=@code);");
             db.Execute(sb.ToString(), new { code = code, cr_date = cr_date, cr_name = cr_name });
         }
         /// <summary>

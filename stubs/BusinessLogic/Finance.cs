@@ -43,17 +43,28 @@ VALUES(bb.d_type,bb.depot_id,bb.style_id,@begdate,@enddate,bb.j_price,bb.x_price
 
 namespace Cloud.Public.DataAccess.system
 {
-    /// <summary>Bill numbers: prefix + user + date + a six-digit serial per prefix, user and day.</summary>
+    /// <summary>Bill numbers: prefix + user + date + a six-digit serial per prefix, user and day (s_billno).</summary>
     public class DASystemFormBill
     {
         public string GetID(DbFactory db, EnumFormType type, string userId, string billId)
         {
             string prefix = (type == EnumFormType.款式零售价 ? "RJ" : "FJ") + userId + "-" + DateTime.Today.ToString("yyyyMMdd");
+            return prefix + "-" + Next(db, prefix).ToString("000000");
+        }
+
+        /// <summary>The next number of a bill table: user + date + serial, counted per table, user and day.</summary>
+        public string GetCode(DbFactory db, string table, string userId)
+        {
+            string prefix = userId + "-" + DateTime.Today.ToString("yyyyMMdd");
+            return prefix + "-" + Next(db, table + ":" + prefix).ToString("000000");
+        }
+
+        private static int Next(DbFactory db, string prefix)
+        {
             db.Execute(@"update s_billno set num = num + 1 where prefix = cast(@prefix as varchar(100));
 insert into s_billno (prefix, num) select cast(@prefix as varchar(100)), 1
 where not exists (select 1 from s_billno where prefix = cast(@prefix as varchar(100)));", new { prefix });
-            DbObject row = db.QueryItem("select num from s_billno where prefix = @prefix", new { prefix });
-            return prefix + "-" + row.GetInt32("num").ToString("000000");
+            return db.QueryItem("select num from s_billno where prefix = @prefix", new { prefix }).GetInt32("num");
         }
     }
 }

@@ -1,4 +1,4 @@
-// Replaces Cloud.Public.BusinessLogic.system and .param: the user's data rights and the system parameter set.
+// Replaces Cloud.Public.BusinessLogic.system and .param: the user's data rights, document price refresh and the system parameter set.
 using Cloud.Public;
 using Cloud.Public.BusinessLogic.param;
 using Cloud.Public.Entity;
@@ -37,6 +37,28 @@ namespace Cloud.Public.BusinessLogic.system
 select cast(@user_id as varchar(50)), cast(@data_type as varchar(20)), cast(@data_id as varchar(50))
 where not exists (select 1 from plat_user_data where user_id = @user_id and data_type = @data_type and data_id = @data_id)",
                 new { user_id = p.UserId, data_type = kind, data_id = id });
+        }
+    }
+}
+
+namespace Cloud.Public.BusinessLogic.system
+{
+    /// <summary>Refreshes a business document's prices from the current style and SKU prices.</summary>
+    public class BLStylePriceRefreshPublic
+    {
+        private static readonly string[] documents = { "indent", "plan", "indepotplan", "indepot", "outdepotplan", "outdepot", "quota", "sell",
+            "outindentsq", "outindentset", "moveplan", "move", "msell" };
+
+        public BLStylePriceRefreshPublic(CloudParamEntity p) { }
+
+        /// <summary>The style rows (u_*style) and detail rows (u_*sub) of document code take the current prices.</summary>
+        public void RefreshPricePublic(DbFactory db, string code, int menuid)
+        {
+            foreach (string d in documents)
+            {
+                db.Execute("update a set a.x_price = b.x_price, a.j_price = b.j_price, a.j_cost = b.j_cost from u_" + d + "style a, b_style b where a.style_id = b.id and a.code = @code;"
+                    + "update a set a.x_price = b.x_price, a.j_price = b.j_price, a.j_cost = b.j_cost from u_" + d + "sub a, b_clothing b where a.clothing_id = b.id and a.code = @code;", new { code });
+            }
         }
     }
 }

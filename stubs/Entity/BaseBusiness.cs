@@ -62,6 +62,9 @@ namespace Cloud.Public.Entity
         public int PageIndex => Get("pageindex").ToInt32();
         public int PageSize => CheckParameter("pagesize") ? Get("pagesize").ToInt32() : 20;
 
+        /// <summary>The menu (form) the request comes from: parameter menuid.</summary>
+        public int MenuId => Get("menuid").ToInt32();
+
         public CloudParamItem Get(string name)
         {
             Parameters.TryGetValue(name, out string value);
@@ -79,6 +82,16 @@ namespace Cloud.Public.Entity
             return "select 1 from " + PowerRows("b_style", "style", "filter_style") + " t where t.id = " + field
                 + " and t.access = 1" + (mode == 1 ? " and t.selection = 1" : "");
         }
+
+        /// <summary>Whether the request carries a selection of that name.</summary>
+        public bool CheckStyle(string name) { return CheckParameter(name); }
+
+        /// <summary>The user's styles as a table (id, selection, access), for "FROM {PowerStyleTable} t".</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string PowerStyleTable => PowerRows("b_style", "style", "filter_style");
+
+        /// <summary>The schema of the per-user permission tables.</summary>
+        public string PowerDb_name => "power";
 
         /// <summary>The user's depots as an exists(…) subquery on field: mode 1 narrows them to the request's filter_depot.</summary>
         public string GetDepot(int mode, string field)
@@ -157,6 +170,7 @@ namespace Cloud.Public.Entity
 
         public DbBase GetDbBase() { return new DbBase(); }
         public DbMaster GetDbMaster() { return new DbMaster(); }
+        public DbStock GetDbStock() { return new DbStock(); }
 
         /// <summary>The name of the tenant's base database.</summary>
         public string DbNameBase() { return CloudHelper.BaseDB(); }
@@ -177,6 +191,12 @@ namespace Cloud.Public.Entity
         /// <summary>An int always holds a value (0 is a legal state), so there is nothing empty to refuse.</summary>
         public void CheckIntParams(string name, int value, bool required = true, int code = 301)
         {
+        }
+
+        /// <summary>A date that is not given reads as DateTime.MinValue, which counts as empty.</summary>
+        public void CheckDateTimeParams(string name, DateTime value, bool required = true, int code = 301)
+        {
+            CheckStringParams(name, value == DateTime.MinValue ? null : "1", required, code);
         }
 
         public void CheckObjectParams(string name, object value, bool required = true, int code = 301)

@@ -347,6 +347,12 @@ namespace Cloud.Public
         public DbBase() : base("DbBase") { }
     }
 
+    /// <summary>The stock database (schema stock).</summary>
+    public class DbStock : DbFactory
+    {
+        public DbStock() : base("DbStock") { }
+    }
+
     /// <summary>The platform's master database (schema master).</summary>
     public class DbMaster : DbFactory
     {

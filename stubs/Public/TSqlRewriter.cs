@@ -9,7 +9,7 @@ namespace Cloud.Public
     /// <summary>
     /// Token-level T-SQL to PostgreSQL rewriting; string literals and comments pass untouched.
     /// Rules: [name] to name; (nolock) dropped; TOP n to LIMIT n at the end of its (sub)query;
-    /// CAST(x AS BIT) to int; MERGE gets INTO and loses the alias of its SET targets;
+    /// CAST(x AS BIT) to int; CONVERT(type, x) to CAST; MERGE gets INTO and loses the alias of its SET targets;
     /// UPDATE alias SET … FROM table alias … to UPDATE table alias SET … FROM … WHERE …;
     /// DELETE t WHERE … and DELETE alias FROM … to DELETE FROM … [USING …]; #temp tables quoted, and made
     /// TEMP by SELECT … INTO and CREATE TABLE; a bare or EXEC procedure call to SELECT proc(cast(arg as text), …).
@@ -52,6 +52,7 @@ namespace Cloud.Public
             Separate(t);
             Procedures(t);
             Top(t);
+            Converts(t);
             IsNullNumbers(t);
             CastBit(t);
             Merge(t);
@@ -285,6 +286,29 @@ namespace Cloud.Public
             i++;
             while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++;
             return i;
+        }
+
+        /// <summary>CONVERT(type, x) becomes CAST(x AS type); NVARCHAR(MAX) and NVARCHAR become varchar.</summary>
+        private static void Converts(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int open = Next(t, i);
+                if (!t[i].Is("convert") || open >= t.Count || t[open].Text != "(") continue;
+                int depth = 0, comma = -1, close = open;
+                for (; close < t.Count; close++)
+                {
+                    if (t[close].Text == "(") depth++;
+                    else if (t[close].Text == ")" && --depth == 0) break;
+                    else if (depth == 1 && t[close].Text == "," && comma < 0) comma = close;
+                }
+                if (comma < 0 || close >= t.Count) continue;
+                string type = Text(t, open + 1, comma).Trim().ToLowerInvariant().Replace(" ", "");
+                type = type == "nvarchar(max)" || type == "varchar(max)" || type == "nvarchar" ? "varchar" : type.Replace("nvarchar", "varchar");
+                for (int k = open + 1; k <= comma; k++) t[k].Text = "";
+                t[i].Text = "cast";
+                t[close].Text = " as " + type + ")";
+            }
         }
 
         /// <summary>

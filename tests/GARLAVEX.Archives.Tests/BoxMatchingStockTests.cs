@@ -1,0 +1,117 @@
+using System.Linq;
+using Cloud.Public;
+using Xunit;
+
+namespace GARLAVEX.Archives.Tests
+{
+    public class BoxMatchingStockTests
+    {
+        private static string Sku(string u)
+        {
+            using (DbBase db = new DbBase())
+            {
+                return db.QueryItem("select id from b_clothing where style_id = @u", new { u }).GetString("id");
+            }
+        }
+
+        private static string AppliedStyle(string u)
+        {
+            StyleTests.NewStyle(u);
+            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            return Sku(u);
+        }
+
+        [Fact]
+        public void Boxes_sum_their_lines_copy_them_and_cannot_be_deleted_once_approved()
+        {
+            string u = Api.Unique();
+            string sku = AppliedStyle(u);
+            string boxid = Api.Call("archives.stylebox.item.add", "{}", "{\"id\":\"" + u + "\",\"znums\":0,\"salestype\":\"内销\"}").Data;
+            var batch = Api.Rows("archives.stylebox.list.add", "{\"filter_nums\":1,\"salestype\":\"外销\"}");
+            Api.Refused("没有设置批量生成的箱数量！", "archives.stylebox.list.add", "{\"filter_nums\":0}");
+            Api.Call("archives.stylebox.sub.add", "{}", "{\"id\":\"a" + u + "\",\"code\":\"" + u + "\",\"clothing_id\":\"" + sku + "\",\"nums\":3}");
+            Api.Call("archives.stylebox.sub.add", "{}", "{\"id\":\"b" + u + "\",\"code\":\"" + u + "\",\"clothing_id\":\"" + sku + "\",\"nums\":2}");
+            string other = batch[0].GetString("id");
+            Api.Call("archives.stylebox.list.copy", "{\"box_id\":\"" + u + "\"}", "[{\"id\":\"" + other + "\"}]");
+
+            var boxes = Api.Rows("archives.stylebox.page.get", "{\"filter_boxid\":\"" + boxid + "\",\"filter_crdate\":1,\"filter_begdate\":\"2000-01-01\",\"filter_enddate\":\"2100-01-01\"}");
+            Assert.Equal(5, Assert.Single(boxes).GetInt32("znums"));
+            Assert.Equal(5, Api.Rows("archives.stylebox.page.get", "{\"filter_boxid\":\"" + batch[0].GetString("boxid") + "\"}").Single().GetInt32("znums"));
+            Api.Call("archives.stylebox.chksure.set", "{\"id\":\"" + u + "\",\"sure\":true}");
+            Api.Refused("已审核，不允许此操作！", "archives.stylebox.item.del", "{\"id\":\"" + u + "\"}");
+            Api.Refused("箱号不能为空！", "archives.stylebox.chksure.set", "{}");
+        }
+
+        [Fact]
+        public void Matching_bills_are_audited_posted_and_unposted_and_post_only_their_own_pairs()
+        {
+            string u = Api.Unique(), v = Api.Unique();
+            string main = AppliedStyle(u);
+            AppliedStyle(v);
+            string bill = Api.Call("business.quotadp.item.add", "{}", "{\"set_date\":\"2026-12-01\",\"set_text\":\"秋冬\"}").Data.JsonToDbObject().GetString("id");
+            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + u + "\"]}");
+            Api.Call("business.quotadpsub.styledp.add", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"filter_style\":[\"" + v + "\"]}");
+            Api.Call("business.quotadpsub.sub.edit", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"dp_clothing_id\":\"" + Sku(v) + "\",\"dp_nums\":\"2\"}");
+            Assert.Equal(v, Assert.Single(Api.Rows("business.quotadpsub.styledplist.get", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\"}")).GetString("style_id"));
+            Api.Sql("insert into b_quotadp (clothing_id, sure) values (@c, 0)", new { c = "x" + u });
+
+            string date = ",\"date\":\"2026-12-13\"}";
+            Api.Refused("单据没有审核，不允许此操作！", "business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":2" + date);
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":1" + date);
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":2" + date);
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":4" + date);
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":2" + date);
+            Api.Refused("日期不能为空！", "business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":1}");
+
+            var page = Api.Rows("business.quotadp.zk.page.get", "{\"pageindex\":1,\"pagesize\":1000}").Single(r => r.GetString("id") == bill);
+            Assert.Equal(2, page.GetInt32("sure"));
+            Assert.StartsWith("2026-12-13", page.GetString("sure_date"));
+            using (DbBase db = new DbBase())
+            {
+                Assert.Equal(1, db.QueryItem("select sure from b_quotadp where clothing_id = @c", new { c = main }).GetInt32("sure"));
+                Assert.Equal(0, db.QueryItem("select sure from b_quotadp where clothing_id = @c", new { c = "x" + u }).GetInt32("sure"));
+            }
+        }
+
+        [Fact]
+        public void Matching_styles_are_loaded_into_a_document_with_the_next_box_numbers()
+        {
+            string u = Api.Unique(), v = Api.Unique();
+            string main = AppliedStyle(u);
+            AppliedStyle(v);
+            string bill = Api.Call("business.quotadp.item.add", "{}", "{}").Data.JsonToDbObject().GetString("id");
+            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + u + "\"]}");
+            Api.Call("business.quotadpsub.styledp.add", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"filter_style\":[\"" + v + "\"]}");
+            Api.Call("business.quotadpsub.sub.edit", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"dp_clothing_id\":\"" + Sku(v) + "\",\"dp_nums\":\"2\"}");
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":1,\"date\":\"2026-12-13\"}");
+            Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":2,\"date\":\"2026-12-13\",\"check\":true}");
+            Api.Sql("insert into u_indentstyle (id, code, boxid, style_id, nums) values (@d, @d, 'L00008', @u, 1); insert into u_indentsub (id, code, style_code, clothing_id, nums) values ('s' || @d, @d, @d, @c, 1)",
+                new { d = "d" + u, u, c = main });
+
+            Api.Call("business.indent.quotadpsub.save", "{\"code\":\"d" + u + "\",\"menuid\":1020101}");
+            using (DbBase db = new DbBase())
+            {
+                var row = db.QueryItem("select boxid, nums from u_indentstyle where code = @d and style_id = @v", new { d = "d" + u, v });
+                Assert.Equal("L00009", row.GetString("boxid"));
+                Assert.Equal(2, row.GetInt32("nums"));
+                Assert.Equal(500m, db.QueryItem("select x_price from u_indentsub where code = @d and clothing_id = @c", new { d = "d" + u, c = Sku(v) }).GetDecimal("x_price"));
+            }
+        }
+
+        [Fact]
+        public void Target_stock_crosses_the_chosen_depots_with_the_chosen_skus()
+        {
+            string u = Api.Unique();
+            string sku = AppliedStyle(u);
+            Api.Sql("update b_size set adv_nums = 4 where id = @z; insert into b_depot (id, depotid, s_name) values (@d, @d, '店')", new { z = "z" + u, d = "d" + u });
+            string depots = Api.Call("archives.style.stock.depot.get", "{\"filter_depot\":[\"d" + u + "\"]}").Data;
+            string styles = Api.Call("archives.style.stock.style.get", "{\"filter_style\":[\"" + u + "\"]}").Data;
+            Api.Call("archives.style.stock.style.set", "{\"depot_table\":\"" + depots + "\",\"style_table\":\"" + styles + "\"}");
+            using (DbStock db = new DbStock())
+            {
+                Assert.Equal(4, Assert.Single(db.Query("select m_nums from stock_depot_data where depot_id = @d", new { d = "d" + u })).GetInt32("m_nums"));
+            }
+            Assert.Contains(Api.Rows("archives.style.stock.typeqfields.get"), r => r.GetString("field") == "m_num");
+        }
+    }
+}
