@@ -65,10 +65,10 @@ BEGIN
     END IF;
 END $$;
 
--- OBJECT_ID('tempdb..#x') or OBJECT_ID('name'): the table's oid, or null when there is none.
+-- OBJECT_ID('tempdb..#x') or OBJECT_ID('db.dbo.name'): the table's oid, or null when there is none.
 CREATE OR REPLACE FUNCTION dbo.object_id(name text) RETURNS int LANGUAGE sql STABLE AS $$
     SELECT CASE WHEN name LIKE 'tempdb.%#%' THEN to_regclass(quote_ident(lower(substr(name, strpos(name, '#')))))::oid::int
-                ELSE to_regclass(name)::oid::int END
+                ELSE to_regclass(lower(replace(name, '.dbo.', '.')))::oid::int END
 $$;
 
 -- text + int is int, as T-SQL converts the text to int.
@@ -84,3 +84,4 @@ END $$;
 -- LTRIM/RTRIM of a number, as in RIGHT('000000'+LTRIM(n+1),5).
 CREATE OR REPLACE FUNCTION dbo.ltrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 CREATE OR REPLACE FUNCTION dbo.rtrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
+CREATE OR REPLACE FUNCTION dbo.ltrim(bigint) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';

@@ -174,7 +174,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 							obj.Set("nums", kvp.Value);
 							DbObject q = dao.queryPrnstylelabSub(db, styleid, obj.GetString("color_id"), obj.GetString("sizeid"));
 								int val = obj.GetInt32("nums");
-							if (val > 0 && q.GetString("clothing_id") != "")
+							if (val > 0 && !string.IsNullOrEmpty(q?.GetString("clothing_id")))
 							{
 								//判断为0不作处理
 								for (int i = 1; i <= val; i++)
@@ -186,6 +186,8 @@ namespace GARLAVEX.Archives.BusinessLogic
 					}
 				});
 
+				// The user's label table holds this run's labels only.
+				dao.clearUserTable(db, tempName);
 				if (dtPage.Rows.Count > 0)
 				{
 					dao.addBatchTable(db, tempName, dtPage);

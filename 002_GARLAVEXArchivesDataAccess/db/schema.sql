@@ -631,10 +631,12 @@ CREATE TABLE IF NOT EXISTS plat_user_brand (
 -- Brands are the enabled lookup entries of code 1000
 CREATE OR REPLACE VIEW view_brand AS SELECT id, name FROM b_looksub WHERE code = '1000' AND states = 1;
 
--- The b_style column that holds each attribute lookup code (1000, the brand, is handled apart)
-CREATE OR REPLACE VIEW view_style_type (look_code, field_name) AS VALUES
-    ('1001', 'st_year'), ('1002', 'st_month'), ('1003', 'st_dl'), ('1004', 'st_xl'), ('1007', 'st_type'),
-    ('1017', 'st_price'), ('1032', 'st_color_system');
+-- The b_style column that holds each style attribute, by its lookup code and its name (the brand, 1000, is
+-- handled apart where it is copied)
+CREATE OR REPLACE VIEW view_style_type (look_code, field_name, name) AS VALUES
+    ('1000', 'st_brand', '品牌'), ('1001', 'st_year', '款式年份'), ('1002', 'st_month', '款式季节'),
+    ('1003', 'st_dl', '款式大类'), ('1004', 'st_xl', '款式小类'), ('1007', 'st_type', '款式种类'),
+    ('1017', 'st_price', '价格带'), ('1032', 'st_color_system', '色系');
 
 -- Storage locations (seats) of the warehouses
 CREATE TABLE IF NOT EXISTS b_seat (
@@ -1251,3 +1253,163 @@ BEGIN
         WHEN NOT MATCHED THEN INSERT (depot_id, clothing_id, m_nums) VALUES (bb.depot_id, bb.clothing_id, bb.m_nums)
         WHEN MATCHED THEN UPDATE SET m_nums = bb.m_nums', to_regclass(depot_table), to_regclass(style_table));
 END $$;
+
+-- The signed-in users' parameters: each row's params_value is a JSON object keyed by P-code
+CREATE TABLE IF NOT EXISTS s_userparams (
+    user_id varchar(50) PRIMARY KEY,
+    params_value text
+);
+
+-- The platform's roles and menus, which decide who may edit label details
+CREATE TABLE IF NOT EXISTS plat_menusub (id varchar(50) PRIMARY KEY, itemid int);
+CREATE TABLE IF NOT EXISTS plat_role (id varchar(50) PRIMARY KEY);
+CREATE TABLE IF NOT EXISTS plat_rolemenu (role_id varchar(50), menusub_id varchar(50), states int);
+CREATE TABLE IF NOT EXISTS plat_userrole (role_id varchar(50), code varchar(50));
+
+-- Members (their depots are synced to NEXT)
+CREATE TABLE IF NOT EXISTS vip_user (id varchar(50) PRIMARY KEY, depot_id varchar(50));
+
+-- The label database: each user's barcode-label work table (tm_label_<UserId>; here the user of
+-- host/appsettings.json), the print records and the last label number of each SKU
+CREATE SCHEMA IF NOT EXISTS garlavex_label;
+CREATE TABLE IF NOT EXISTS garlavex_label.tm_label_1 (
+    boxid serial PRIMARY KEY,
+    tmid varchar(100), clothing_id varchar(50), cz_id varchar(50), clothingid varchar(100), oldclothing varchar(100), styleid varchar(50),
+    style_helpid varchar(50), colorid varchar(50), sizeid varchar(50), style_id varchar(50), style_name varchar(200), color_name varchar(100),
+    size_name varchar(100), j_price numeric(18, 2), x_price numeric(18, 2), brand_name varchar(100), th_code varchar(50), style_label varchar(100),
+    st_year varchar(100), st_month varchar(100), st_dl varchar(100), st_xl varchar(100), st_cloth varchar(100), st_xz varchar(100), st_type varchar(100),
+    st_sex varchar(100), st_pitch varchar(100), st_patern varchar(100), st_bd varchar(100), st_selltype varchar(100), st_form varchar(100),
+    st_stylist varchar(100), st_price varchar(100), st_ages varchar(100), st_material varchar(100),
+    label_1 varchar(200),
+    label_2 varchar(200),
+    label_3 varchar(200),
+    label_4 varchar(200),
+    label_5 varchar(200),
+    label_6 varchar(200),
+    label_7 varchar(200),
+    label_8 varchar(200),
+    label_9 varchar(200),
+    label_10 varchar(200),
+    label_11 varchar(200),
+    label_12 varchar(200),
+    label_13 varchar(200),
+    label_14 varchar(200),
+    label_15 varchar(200),
+    label_16 varchar(200),
+    label_17 varchar(200),
+    label_18 varchar(200),
+    label_19 varchar(200),
+    label_20 varchar(200),
+    label_21 varchar(200),
+    label_22 varchar(200),
+    label_23 varchar(200),
+    label_24 varchar(200),
+    label_25 varchar(200),
+    label_26 varchar(200),
+    label_27 varchar(200),
+    label_28 varchar(200),
+    label_29 varchar(200),
+    label_30 varchar(200),
+    label_31 varchar(200),
+    label_32 varchar(200),
+    label_33 varchar(200),
+    label_34 varchar(200),
+    label_35 varchar(200),
+    label_36 varchar(200),
+    label_37 varchar(200),
+    label_38 varchar(200),
+    label_39 varchar(200),
+    label_40 varchar(200),
+    label_41 varchar(200),
+    label_42 varchar(200),
+    label_43 varchar(200),
+    label_44 varchar(200),
+    label_45 varchar(200),
+    label_46 varchar(200),
+    label_47 varchar(200),
+    label_48 varchar(200),
+    label_49 varchar(200),
+    label_50 varchar(200)
+);
+CREATE TABLE IF NOT EXISTS garlavex_label.tm_style_label_records (
+    id serial PRIMARY KEY,
+    tmid varchar(100), clothing_id varchar(50), cz_id varchar(50), clothingid varchar(100), oldclothing varchar(100), styleid varchar(50),
+    style_helpid varchar(50), colorid varchar(50), sizeid varchar(50), style_id varchar(50), style_name varchar(200), color_name varchar(100),
+    size_name varchar(100), j_price numeric(18, 2), x_price numeric(18, 2), brand_name varchar(100), th_code varchar(50), style_label varchar(100),
+    st_year varchar(100), st_month varchar(100), st_dl varchar(100), st_xl varchar(100), st_cloth varchar(100), st_xz varchar(100), st_type varchar(100),
+    st_sex varchar(100), st_pitch varchar(100), st_patern varchar(100), st_bd varchar(100), st_selltype varchar(100), st_form varchar(100),
+    st_stylist varchar(100), st_price varchar(100), st_ages varchar(100), st_material varchar(100),
+    label_1 varchar(200),
+    label_2 varchar(200),
+    label_3 varchar(200),
+    label_4 varchar(200),
+    label_5 varchar(200),
+    label_6 varchar(200),
+    label_7 varchar(200),
+    label_8 varchar(200),
+    label_9 varchar(200),
+    label_10 varchar(200),
+    label_11 varchar(200),
+    label_12 varchar(200),
+    label_13 varchar(200),
+    label_14 varchar(200),
+    label_15 varchar(200),
+    label_16 varchar(200),
+    label_17 varchar(200),
+    label_18 varchar(200),
+    label_19 varchar(200),
+    label_20 varchar(200),
+    label_21 varchar(200),
+    label_22 varchar(200),
+    label_23 varchar(200),
+    label_24 varchar(200),
+    label_25 varchar(200),
+    label_26 varchar(200),
+    label_27 varchar(200),
+    label_28 varchar(200),
+    label_29 varchar(200),
+    label_30 varchar(200),
+    label_31 varchar(200),
+    label_32 varchar(200),
+    label_33 varchar(200),
+    label_34 varchar(200),
+    label_35 varchar(200),
+    label_36 varchar(200),
+    label_37 varchar(200),
+    label_38 varchar(200),
+    label_39 varchar(200),
+    label_40 varchar(200),
+    label_41 varchar(200),
+    label_42 varchar(200),
+    label_43 varchar(200),
+    label_44 varchar(200),
+    label_45 varchar(200),
+    label_46 varchar(200),
+    label_47 varchar(200),
+    label_48 varchar(200),
+    label_49 varchar(200),
+    label_50 varchar(200),
+    cr_name varchar(50),
+    cr_date timestamp
+);
+CREATE TABLE IF NOT EXISTS garlavex_label.tm_clothing_list (
+    clothing_id varchar(50) PRIMARY KEY,
+    max_number int
+);
+
+-- Shared stock: the stock of the depots and styles whose stock_share_flag is set
+CREATE TABLE IF NOT EXISTS stock.stock_share (
+    depot_id varchar(50),
+    clothing_id varchar(50),
+    k_num int,
+    PRIMARY KEY (depot_id, clothing_id)
+);
+CREATE OR REPLACE FUNCTION proc_calc_stock_share() RETURNS void LANGUAGE sql AS $$
+    DELETE FROM stock.stock_share;
+    INSERT INTO stock.stock_share (depot_id, clothing_id, k_num)
+    SELECT s.depot_id, s.clothing_id, s.k_num
+    FROM dbo.b_stock s
+    JOIN dbo.b_depot d ON d.id = s.depot_id AND d.stock_share_flag = 1
+    JOIN dbo.b_clothing c ON c.id = s.clothing_id
+    JOIN dbo.b_style t ON t.id = c.style_id AND t.stock_share_flag = 1;
+$$;

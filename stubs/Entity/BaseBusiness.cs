@@ -73,6 +73,12 @@ namespace Cloud.Public.Entity
 
         public CloudParamItem this[string name] => Get(name);
 
+        /// <summary>Sets (or replaces) a parameter.</summary>
+        public void Set(string name, object value)
+        {
+            Parameters[name] = Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// The user's styles as an exists(…) subquery on field: those the user may see, and with mode 1
         /// only those the request's filter_style selects.
@@ -145,6 +151,18 @@ namespace Cloud.Public.Entity
         public string Merchant_Id => Params.Merchant_Id;
         public Cloud.Public.BusinessLogic.param.ParamsEntity SystemParams => Params.SystemParams;
 
+        /// <summary>The signed-in user's parameters (s_userparams), keyed by P-code.</summary>
+        public Cloud.Public.BusinessLogic.param.ParamsEntity UserParams
+        {
+            get
+            {
+                using (DbBase db = new DbBase())
+                {
+                    return Cloud.Public.BusinessLogic.param.ParamsEntity.Load(db, "select params_value from s_userparams where user_id = @user_id", new { user_id = UserId });
+                }
+            }
+        }
+
         /// <summary>The form's paging: the requested page.</summary>
         public DbPageTable FP => new DbPageTable { PageIndex = Params.PageIndex };
         public DateTime GetDate => DateTime.Now;
@@ -171,6 +189,7 @@ namespace Cloud.Public.Entity
         public DbBase GetDbBase() { return new DbBase(); }
         public DbMaster GetDbMaster() { return new DbMaster(); }
         public DbStock GetDbStock() { return new DbStock(); }
+        public DbTemp GetDbTemp() { return new DbTemp(); }
 
         /// <summary>The name of the tenant's base database.</summary>
         public string DbNameBase() { return CloudHelper.BaseDB(); }

@@ -6,6 +6,34 @@ using Cloud.Public;
 
 namespace Cloud.Public.Entity
 {
+    public static class sfDataTableHelper
+    {
+        /// <summary>A one-column (value) table, for a table-valued parameter.</summary>
+        public static System.Data.DataTable CreateTypeKeylistTable()
+        {
+            System.Data.DataTable table = new System.Data.DataTable();
+            table.Columns.Add("value", typeof(string));
+            return table;
+        }
+
+        public static void AddTypeKeylistRow(System.Data.DataTable table, string value)
+        {
+            table.Rows.Add(value);
+        }
+    }
+
+    /// <summary>The b_style column (filed) and lookup code of a style attribute, by its name (view_style_type).</summary>
+    public class StyleAttributeFiled
+    {
+        public DbObject QueryStyleAttribute(string name)
+        {
+            using (DbBase db = new DbBase())
+            {
+                return db.QueryItem("select field_name as filed, look_code as code, name from view_style_type where name = @name", new { name });
+            }
+        }
+    }
+
     public static class sfStringHelper
     {
         /// <summary>The values of one field of every row, joined by the separator.</summary>
@@ -17,7 +45,7 @@ namespace Cloud.Public.Entity
 
     /// <summary>
     /// Builds a SQL text on one connection. In the text, @@temptable stands for a new table in schema tempdb
-    /// (it outlives the request; TableName names it), ##power@sty and ##power@dpt for the user's styles and
+    /// (it outlives the request; TableName names it), @@dblabel for the label database, ##power@sty and ##power@dpt for the user's styles and
     /// depots as rows (id, selection, access). AddPowerStyle fills the session's #sty with the styles the user
     /// may see, narrowed to the request's selection; AddPowerDepot and AddPowerMerchant do so for #dpt and #jms.
     /// </summary>
@@ -68,6 +96,7 @@ namespace Cloud.Public.Entity
                 TableName = TableName ?? "tempdb.tmp_" + Guid.NewGuid().ToString("N");
                 sql = sql.Replace("@@temptable", TableName);
             }
+            sql = sql.Replace("@@dblabel", CloudHelper.BaseDB() + "_Label");
             return p == null ? sql : sql.Replace("##power@sty", p.PowerRows("b_style", "style", "filter_style"))
                 .Replace("##power@dpt", p.PowerRows("b_depot", "depot", "filter_depot"));
         }
@@ -75,6 +104,8 @@ namespace Cloud.Public.Entity
         public int Execute(object param = null) { return db.Execute(ToSql(), param); }
 
         public DbArray Query(object param = null) { return db.Query(ToSql(), param); }
+
+        public System.Data.DataTable QueryTable(object param = null) { return db.QueryTable(ToSql(), param); }
     }
 
     public static class UserPowerData

@@ -21,6 +21,7 @@ namespace Cloud.Public
     {
         private readonly NpgsqlConnection connection;
         private NpgsqlTransaction transaction;
+        private readonly Dictionary<string, string[]> keyLists = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 
         public DbFactory(string settingName)
         {
@@ -205,6 +206,21 @@ namespace Cloud.Public
             return Raw(sql, keys.Select(v => v.Value));
         }
 
+        /// <summary>
+        /// A table-valued parameter with one column, value, for the next command: "FROM @name a" there reads
+        /// its rows (as unnest of a text array).
+        /// </summary>
+        public void AddParameterKeyList(string name, DataTable table)
+        {
+            keyLists[name.TrimStart('@')] = table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0], CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>Runs a stored procedure (a function here) with the parameters' values, in order.</summary>
+        public void ExecuteProc(string name, List<System.Data.SqlClient.SqlParameter> parameters)
+        {
+            Execute("exec " + name);
+        }
+
         /// <summary>The first row, or null.</summary>
         public DbObject Single(string sql, object param)
         {
@@ -270,6 +286,10 @@ namespace Cloud.Public
 
         private NpgsqlCommand Command(string sql, params object[] sources)
         {
+            foreach (string name in keyLists.Keys)
+            {
+                sql = System.Text.RegularExpressions.Regex.Replace(sql, "@" + name + @"\s+(\w+)", "unnest(@" + name + ") $1(value)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            }
             string text = TSqlRewriter.Rewrite(sql);
             Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (object source in Flatten(sources))
@@ -279,6 +299,12 @@ namespace Cloud.Public
             NpgsqlCommand cmd = new NpgsqlCommand(text, connection, transaction);
             foreach (string name in TSqlRewriter.ParameterNames(text))
             {
+                if (keyLists.TryGetValue(name, out string[] list))
+                {
+                    cmd.Parameters.Add(new NpgsqlParameter(name, NpgsqlDbType.Array | NpgsqlDbType.Text) { Value = list });
+                    keyLists.Remove(name);
+                    continue;
+                }
                 if (!values.TryGetValue(name, out object value))
                 {
                     cmd.Dispose();
@@ -345,6 +371,12 @@ namespace Cloud.Public
     public class DbBase : DbFactory
     {
         public DbBase() : base("DbBase") { }
+    }
+
+    /// <summary>The temp database (schema tempdb), whose tables outlive the request.</summary>
+    public class DbTemp : DbFactory
+    {
+        public DbTemp() : base("DbTemp") { }
     }
 
     /// <summary>The stock database (schema stock).</summary>

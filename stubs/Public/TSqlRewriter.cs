@@ -49,6 +49,7 @@ namespace Cloud.Public
             }
             Brackets(t);
             NoLock(t);
+            ThreePartNames(t);
             Separate(t);
             Procedures(t);
             Top(t);
@@ -76,11 +77,28 @@ namespace Cloud.Public
             return false;
         }
 
+        /// <summary>
+        /// db.dbo.table becomes db.table: each database is a schema. A "," right before ")" (a column list
+        /// T-SQL tolerates) is dropped.
+        /// </summary>
+        private static void ThreePartNames(List<Token> t)
+        {
+            for (int i = 0; i + 3 < t.Count; i++)
+            {
+                if (t[i].Kind == Kind.Word && t[i + 1].Text == "." && t[i + 2].Is("dbo") && t[i + 3].Text == "." && (i == 0 || t[i - 1].Text != "."))
+                {
+                    t.RemoveRange(i + 1, 2);
+                }
+                int close = Next(t, i);
+                if (t[i].Text == "," && close < t.Count && t[close].Text == ")") t[i].Text = "";
+            }
+        }
+
         /// <summary>Puts ";" between statements that T-SQL lets follow each other without one.</summary>
         private static void Separate(List<Token> t)
         {
             int depth = 0, cases = 0;
-            bool with = false, first = true;
+            bool with = false, first = true, create = false;
             string previous = "";
             for (int i = 0; i < t.Count; i++)
             {
@@ -96,7 +114,14 @@ namespace Cloud.Public
                     if (first)
                     {
                         with = x.Is("with");
+                        create = x.Is("create");
                         first = false;
+                    }
+                    else if (x.Is("select") && create && previous != "as")
+                    {
+                        // CREATE TABLE t (…) SELECT …: the SELECT is the next statement.
+                        t.Insert(i++, new Token(Kind.Symbol, ";"));
+                        create = false;
                     }
                     else if (dml && with)
                     {
