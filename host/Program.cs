@@ -36,6 +36,8 @@ namespace GARLAVEX.Archives.Host
                 UserId = ConfigHelper.GetValue("User:UserId"),
                 User_Id = ConfigHelper.GetValue("User:User_Id"),
                 Merchant_Id = ConfigHelper.GetValue("User:Merchant_Id"),
+                Depot_Id = ConfigHelper.GetValue("User:Depot_Id"),
+                Parent_Id = ConfigHelper.GetValue("User:Parent_Id"),
                 UserName = ConfigHelper.GetValue("User:UserName"),
                 UserType = Enum.Parse<EnumUserType>(ConfigHelper.GetValue("User:UserType"))
             };
