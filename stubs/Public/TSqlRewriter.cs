@@ -313,21 +313,28 @@ namespace Cloud.Public
             return i;
         }
 
+        /// <summary>Whether t[i] calls the function name; open, the first comma at its own level (or -1) and the closing bracket.</summary>
+        private static bool Call(List<Token> t, int i, string name, out int open, out int comma, out int close)
+        {
+            open = Next(t, i);
+            comma = -1;
+            close = open;
+            if (!t[i].Is(name) || open >= t.Count || t[open].Text != "(") return false;
+            for (int depth = 0; close < t.Count; close++)
+            {
+                if (t[close].Text == "(") depth++;
+                else if (t[close].Text == ")" && --depth == 0) break;
+                else if (depth == 1 && t[close].Text == "," && comma < 0) comma = close;
+            }
+            return true;
+        }
+
         /// <summary>CONVERT(type, x) becomes CAST(x AS type); NVARCHAR(MAX) and NVARCHAR become varchar.</summary>
         private static void Converts(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
             {
-                int open = Next(t, i);
-                if (!t[i].Is("convert") || open >= t.Count || t[open].Text != "(") continue;
-                int depth = 0, comma = -1, close = open;
-                for (; close < t.Count; close++)
-                {
-                    if (t[close].Text == "(") depth++;
-                    else if (t[close].Text == ")" && --depth == 0) break;
-                    else if (depth == 1 && t[close].Text == "," && comma < 0) comma = close;
-                }
-                if (comma < 0 || close >= t.Count) continue;
+                if (!Call(t, i, "convert", out int open, out int comma, out int close) || comma < 0 || close >= t.Count) continue;
                 string type = Text(t, open + 1, comma).Trim().ToLowerInvariant().Replace(" ", "");
                 type = type == "nvarchar(max)" || type == "varchar(max)" || type == "nvarchar" ? "varchar" : type.Replace("nvarchar", "varchar");
                 for (int k = open + 1; k <= comma; k++) t[k].Text = "";
@@ -344,15 +351,7 @@ namespace Cloud.Public
         {
             for (int i = 0; i < t.Count; i++)
             {
-                int open = Next(t, i);
-                if (!t[i].Is("isnull") || open >= t.Count || t[open].Text != "(") continue;
-                int depth = 0, comma = -1, k = open;
-                for (; k < t.Count; k++)
-                {
-                    if (t[k].Text == "(") depth++;
-                    else if (t[k].Text == ")" && --depth == 0) break;
-                    else if (depth == 1 && t[k].Text == ",") comma = k;
-                }
+                if (!Call(t, i, "isnull", out _, out int comma, out int k)) continue;
                 int number = comma < 0 ? -1 : Next(t, comma);
                 if (number >= 0 && number < t.Count && t[number].Kind == Kind.Number && Next(t, number) == k)
                 {
