@@ -9,8 +9,7 @@ namespace GARLAVEX.Archives.Tests
     {
         private static string AppliedStyle(string u)
         {
-            StyleTests.NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            StyleTests.AppliedStyle(u);
             return "S" + u + "C" + u + "Z" + u;
         }
 

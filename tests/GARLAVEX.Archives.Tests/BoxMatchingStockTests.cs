@@ -6,26 +6,11 @@ namespace GARLAVEX.Archives.Tests
 {
     public class BoxMatchingStockTests
     {
-        private static string Sku(string u)
-        {
-            using (DbBase db = new DbBase())
-            {
-                return db.QueryItem("select id from b_clothing where style_id = @u", new { u }).GetString("id");
-            }
-        }
-
-        private static string AppliedStyle(string u)
-        {
-            StyleTests.NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
-            return Sku(u);
-        }
-
         [Fact]
         public void Boxes_sum_their_lines_copy_them_and_cannot_be_deleted_once_approved()
         {
             string u = Api.Unique();
-            string sku = AppliedStyle(u);
+            string sku = StyleTests.AppliedStyle(u);
             string boxid = Api.Call("archives.stylebox.item.add", "{}", "{\"id\":\"" + u + "\",\"znums\":0,\"salestype\":\"内销\"}").Data;
             var batch = Api.Rows("archives.stylebox.list.add", "{\"filter_nums\":1,\"salestype\":\"外销\"}");
             Api.Refused("没有设置批量生成的箱数量！", "archives.stylebox.list.add", "{\"filter_nums\":0}");
@@ -42,16 +27,23 @@ namespace GARLAVEX.Archives.Tests
             Api.Refused("箱号不能为空！", "archives.stylebox.chksure.set", "{}");
         }
 
+        /// <summary>A matching bill for style u with two of style v's SKU matched to u's.</summary>
+        private static string MatchingBill(string u, string v, string body)
+        {
+            string main = StyleTests.AppliedStyle(u);
+            StyleTests.AppliedStyle(v);
+            string bill = Api.Call("business.quotadp.item.add", "{}", body).Data.JsonToDbObject().GetString("id");
+            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + u + "\"]}");
+            Api.Call("business.quotadpsub.styledp.add", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"filter_style\":[\"" + v + "\"]}");
+            Api.Call("business.quotadpsub.sub.edit", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"dp_clothing_id\":\"" + StyleTests.Sku(v) + "\",\"dp_nums\":\"2\"}");
+            return bill;
+        }
+
         [Fact]
         public void Matching_bills_are_audited_posted_and_unposted_and_post_only_their_own_pairs()
         {
             string u = Api.Unique(), v = Api.Unique();
-            string main = AppliedStyle(u);
-            AppliedStyle(v);
-            string bill = Api.Call("business.quotadp.item.add", "{}", "{\"set_date\":\"2026-12-01\",\"set_text\":\"秋冬\"}").Data.JsonToDbObject().GetString("id");
-            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + u + "\"]}");
-            Api.Call("business.quotadpsub.styledp.add", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"filter_style\":[\"" + v + "\"]}");
-            Api.Call("business.quotadpsub.sub.edit", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"dp_clothing_id\":\"" + Sku(v) + "\",\"dp_nums\":\"2\"}");
+            string bill = MatchingBill(u, v, "{\"set_date\":\"2026-12-01\",\"set_text\":\"秋冬\"}"), main = StyleTests.Sku(u);
             Assert.Equal(v, Assert.Single(Api.Rows("business.quotadpsub.styledplist.get", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\"}")).GetString("style_id"));
             Api.Sql("insert into b_quotadp (clothing_id, sure) values (@c, 0)", new { c = "x" + u });
 
@@ -77,12 +69,7 @@ namespace GARLAVEX.Archives.Tests
         public void Matching_styles_are_loaded_into_a_document_with_the_next_box_numbers()
         {
             string u = Api.Unique(), v = Api.Unique();
-            string main = AppliedStyle(u);
-            AppliedStyle(v);
-            string bill = Api.Call("business.quotadp.item.add", "{}", "{}").Data.JsonToDbObject().GetString("id");
-            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + u + "\"]}");
-            Api.Call("business.quotadpsub.styledp.add", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"filter_style\":[\"" + v + "\"]}");
-            Api.Call("business.quotadpsub.sub.edit", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\",\"dp_clothing_id\":\"" + Sku(v) + "\",\"dp_nums\":\"2\"}");
+            string bill = MatchingBill(u, v, "{}"), main = StyleTests.Sku(u);
             Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":1,\"date\":\"2026-12-13\"}");
             Api.Call("business.quotadp.item.states.edit", "{}", "{\"id\":\"" + bill + "\",\"states\":2,\"date\":\"2026-12-13\",\"check\":true}");
             Api.Sql("insert into u_indentstyle (id, code, boxid, style_id, nums) values (@d, @d, 'L00008', @u, 1); insert into u_indentsub (id, code, style_code, clothing_id, nums) values ('s' || @d, @d, @d, @c, 1)",
@@ -94,7 +81,7 @@ namespace GARLAVEX.Archives.Tests
                 var row = db.QueryItem("select boxid, nums from u_indentstyle where code = @d and style_id = @v", new { d = "d" + u, v });
                 Assert.Equal("L00009", row.GetString("boxid"));
                 Assert.Equal(2, row.GetInt32("nums"));
-                Assert.Equal(500m, db.QueryItem("select x_price from u_indentsub where code = @d and clothing_id = @c", new { d = "d" + u, c = Sku(v) }).GetDecimal("x_price"));
+                Assert.Equal(500m, db.QueryItem("select x_price from u_indentsub where code = @d and clothing_id = @c", new { d = "d" + u, c = StyleTests.Sku(v) }).GetDecimal("x_price"));
             }
         }
 
@@ -102,7 +89,7 @@ namespace GARLAVEX.Archives.Tests
         public void Target_stock_crosses_the_chosen_depots_with_the_chosen_skus()
         {
             string u = Api.Unique();
-            string sku = AppliedStyle(u);
+            string sku = StyleTests.AppliedStyle(u);
             Api.Sql("update b_size set adv_nums = 4 where id = @z; insert into b_depot (id, depotid, s_name) values (@d, @d, '店')", new { z = "z" + u, d = "d" + u });
             string depots = Api.Call("archives.style.stock.depot.get", "{\"filter_depot\":[\"d" + u + "\"]}").Data;
             string styles = Api.Call("archives.style.stock.style.get", "{\"filter_style\":[\"" + u + "\"]}").Data;

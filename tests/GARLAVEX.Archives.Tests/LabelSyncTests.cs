@@ -14,19 +14,11 @@ namespace GARLAVEX.Archives.Tests
             }
         }
 
-        /// <summary>An applied style u with one SKU, whose id it returns.</summary>
-        private static string AppliedStyle(string u)
-        {
-            StyleTests.NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
-            return Rows("select id from b_clothing where style_id = @u", new { u })[0].GetString("id");
-        }
-
         [Fact]
         public void Label_details_are_listed_through_a_kept_table_and_edited_by_field()
         {
             string u = Api.Unique();
-            string sku = AppliedStyle(u);
+            string sku = StyleTests.AppliedStyle(u);
             var first = Api.Call("business.labeldetail.files.get", "{\"filter_style\":[\"" + u + "\"],\"sizeid\":\"false\",\"pageindex\":1}");
             Assert.Equal(1, first.RecordCount);
             Api.Call("business.labeldetail.files.edit", "{}", "{\"zd\":\"label_1\",\"zdvalue\":\"棉\",\"clothing_id\":\"" + sku + "\"}");
@@ -43,7 +35,7 @@ namespace GARLAVEX.Archives.Tests
         public void Print_records_number_each_label_and_skip_sizes_without_a_sku()
         {
             string u = Api.Unique();
-            string sku = AppliedStyle(u);
+            string sku = StyleTests.AppliedStyle(u);
             Api.Call("business.labeldetail.files.get", "{\"filter_style\":[\"" + u + "\"],\"sizeid\":\"false\",\"pageindex\":1}");
             string dt = "[{\\\"color_id\\\":\\\"c" + u + "\\\",\\\"colorid\\\":\\\"C" + u + "\\\",\\\"colorname\\\":\\\"红\\\",\\\"Z" + u + "\\\":2,\\\"nosize\\\":3}]";
             Assert.Equal("tm_label_1", Api.Call("business.labeldetail.prnstylelabsub.add", "{}", "{\"styleid\":\"S" + u + "\",\"dt\":\"" + dt + "\"}").Data);
@@ -59,7 +51,7 @@ namespace GARLAVEX.Archives.Tests
         public void Styles_are_excluded_from_bi_sync_and_flagged_for_e_commerce_by_selection()
         {
             string u = Api.Unique();
-            AppliedStyle(u);
+            StyleTests.AppliedStyle(u);
             Api.Call("archives.styleach.admin.list.add", "{\"filter_style\":[\"" + u + "\"]}");
             Assert.Equal(1, Rows("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
             Assert.StartsWith("tempdb.", Api.Call("archives.styleach.admin.data.get", "{\"filter_style\":[\"" + u + "\"]}").Data);
@@ -74,7 +66,7 @@ namespace GARLAVEX.Archives.Tests
         public void Styles_and_depots_join_next_sync_through_a_temp_table()
         {
             string u = Api.Unique();
-            AppliedStyle(u);
+            StyleTests.AppliedStyle(u);
             string depot = "9" + new System.Random().Next(100000000);
             Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@d, @d, '店', 1)", new { d = depot });
             Api.Call("archives.style.next.sync", "{\"flag\":\"1\",\"items\":\"[{\\\"id\\\":\\\"" + u + "\\\"}]\"}");

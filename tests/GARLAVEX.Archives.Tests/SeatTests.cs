@@ -9,8 +9,7 @@ namespace GARLAVEX.Archives.Tests
         /// <summary>Warehouses "w"+u and "v"+u, seats "s1"+u and "s2"+u in the first, and an applied style u.</summary>
         private static void NewWarehouse(string u)
         {
-            StyleTests.NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            StyleTests.AppliedStyle(u);
             Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@w, @w, '仓一', 1), (@v, @v, '仓二', 1)", new { w = "w" + u, v = "v" + u });
             Api.Call("archives.seat.item.add", "{}", "{\"id\":\"s1" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-01\",\"maxnums\":100}");
             Api.Call("archives.seat.item.add", "{}", "{\"id\":\"s2" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-02\",\"maxnums\":50}");

@@ -25,6 +25,22 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("archives.stylesubs.states.edit", "{\"id\":\"" + Api.Rows("archives.stylesubs.list.get", "{\"style_id\":\"" + u + "\"}")[0].GetString("id") + "\",\"states\":1,\"style_id\":\"" + u + "\",\"size_id\":\"z" + u + "\"}");
         }
 
+        /// <summary>An applied style u with one SKU, whose id it returns.</summary>
+        internal static string AppliedStyle(string u)
+        {
+            NewStyle(u);
+            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            return Sku(u);
+        }
+
+        internal static string Sku(string u)
+        {
+            using (DbBase db = new DbBase())
+            {
+                return db.QueryItem("select id from b_clothing where style_id = @u", new { u }).GetString("id");
+            }
+        }
+
         private static DbArray Skus(string u)
         {
             using (DbBase db = new DbBase())
@@ -101,8 +117,7 @@ namespace GARLAVEX.Archives.Tests
         public void Prices_are_set_in_batch_by_brand_and_copied_down_to_the_skus()
         {
             string u = Api.Unique();
-            NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            AppliedStyle(u);
             Api.Call("archives.style.price.edit", "{}", "{\"id\":\"" + u + "\",\"j_cost\":90,\"j_price\":200,\"x_price\":500}");
             Api.Call("archives.style.price.batch", "{\"filter_discount2\":\"2.5\",\"filter_brand\":\"b" + u + "\"}");
             Api.Call("archives.style.price.topjprice.set", "{\"filter_brand\":\"b" + u + "\"}");
@@ -124,8 +139,7 @@ namespace GARLAVEX.Archives.Tests
         public void Style_images_are_stored_by_slot_and_cached()
         {
             string u = Api.Unique();
-            NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            AppliedStyle(u);
             Assert.Equal(1001, Api.Call("archives.style.imageurl.update", "{\"styleid\":\"S" + u + "_2\",\"imageurl\":\"i2\"}").Tag);
             Assert.Equal(1001, Api.Call("archives.style.colorimg.editurl", "{\"styleid\":\"S" + u + "C" + u + "\",\"imageurl\":\"ic\"}").Tag);
             Assert.Equal(0, Api.Call("archives.style.imageurl.update", "{\"styleid\":\"Q" + u + "\",\"imageurl\":\"i\"}").Tag);
@@ -140,8 +154,7 @@ namespace GARLAVEX.Archives.Tests
         public void A_colour_split_makes_the_new_colour_skus_and_posts_its_price_bills_once()
         {
             string u = Api.Unique();
-            NewStyle(u);
-            Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
+            AppliedStyle(u);
             Api.Call("archives.color.item.add", "{}", "{\"id\":\"n" + u + "\",\"colorid\":\"N" + u + "\",\"colorname\":\"红A\"}");
             Api.Sql("update b_color set x_price = 399 where id = @id", new { id = "n" + u });
             Api.Sql("insert into b_merchant (id, parentid) values (@m, '1'); insert into b_depot (id, merchant_id) values (@d, @m)", new { m = "m" + u, d = "d" + u });
