@@ -27,6 +27,15 @@ namespace GARLAVEX.Archives.Tests
             Assert.Equal(message, e.Message);
         }
 
+        /// <summary>Reads rows from the base database.</summary>
+        public static DbArray Query(string sql, object param = null)
+        {
+            using (DbBase db = new DbBase())
+            {
+                return db.Query(sql, param);
+            }
+        }
+
         /// <summary>Runs SQL on the base database, for rows that another job would have written.</summary>
         public static void Sql(string sql, object param = null)
         {

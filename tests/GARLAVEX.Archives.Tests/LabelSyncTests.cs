@@ -6,14 +6,6 @@ namespace GARLAVEX.Archives.Tests
 {
     public class LabelSyncTests
     {
-        private static DbArray Rows(string sql, object param)
-        {
-            using (DbBase db = new DbBase())
-            {
-                return db.Query(sql, param);
-            }
-        }
-
         [Fact]
         public void Label_details_are_listed_through_a_kept_table_and_edited_by_field()
         {
@@ -26,7 +18,7 @@ namespace GARLAVEX.Archives.Tests
 
             var again = Api.Call("business.labeldetail.files.get", "{\"filter_style\":[\"" + u + "\"],\"sizeid\":\"false\",\"pageindex\":1,\"temptable\":\"" + first.MessageInfo + "\"}");
             Assert.Equal(first.MessageInfo, again.MessageInfo);
-            var label = Assert.Single(Rows("select label_1, label_2 from b_clothing_tmlabel where clothing_id = @sku", new { sku }));
+            var label = Assert.Single(Api.Query("select label_1, label_2 from b_clothing_tmlabel where clothing_id = @sku", new { sku }));
             Assert.Equal("棉", label.GetString("label_1"));
             Assert.Equal("XL", label.GetString("label_2"));
         }
@@ -42,9 +34,9 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("business.labeldetail.prnstylelabsub.add", "{}", "{\"styleid\":\"S" + u + "\",\"dt\":\"" + dt + "\"}");
 
             string clothingid = "S" + u + "C" + u + "Z" + u;
-            var records = Rows("select tmid from garlavex_label.tm_style_label_records where clothing_id = @sku order by tmid", new { sku });
+            var records = Api.Query("select tmid from garlavex_label.tm_style_label_records where clothing_id = @sku order by tmid", new { sku });
             Assert.Equal(Enumerable.Range(1, 4).Select(i => clothingid + i.ToString("0000")), records.Select(r => r.GetString("tmid")).Distinct());
-            Assert.Equal(4, Assert.Single(Rows("select max_number from garlavex_label.tm_clothing_list where clothing_id = @sku", new { sku })).GetInt32("max_number"));
+            Assert.Equal(4, Assert.Single(Api.Query("select max_number from garlavex_label.tm_clothing_list where clothing_id = @sku", new { sku })).GetInt32("max_number"));
         }
 
         [Fact]
@@ -53,13 +45,13 @@ namespace GARLAVEX.Archives.Tests
             string u = Api.Unique();
             StyleTests.AppliedStyle(u);
             Api.Call("archives.styleach.admin.list.add", "{\"filter_style\":[\"" + u + "\"]}");
-            Assert.Equal(1, Rows("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
+            Assert.Equal(1, Api.Query("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
             Assert.StartsWith("tempdb.", Api.Call("archives.styleach.admin.data.get", "{\"filter_style\":[\"" + u + "\"]}").Data);
             Api.Call("archives.styleach.admin.list.add", "{\"filter_style\":[\"" + u + "\"],\"del\":1}");
-            Assert.Equal(0, Rows("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
+            Assert.Equal(0, Api.Query("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
 
             Api.Call("archives.stylesyncecset.sync.edit", "{\"filter_style\":[\"" + u + "\"]}", "{\"field_name\":\"st_ec2\",\"st_ec\":1}");
-            Assert.Equal(1, Rows("select st_ec2 from b_style where id = @u", new { u })[0].GetInt32("st_ec2"));
+            Assert.Equal(1, Api.Query("select st_ec2 from b_style where id = @u", new { u })[0].GetInt32("st_ec2"));
         }
 
         [Fact]
@@ -70,13 +62,13 @@ namespace GARLAVEX.Archives.Tests
             string depot = "9" + new System.Random().Next(100000000);
             Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@d, @d, '店', 1)", new { d = depot });
             Api.Call("archives.style.next.sync", "{\"flag\":\"1\",\"items\":\"[{\\\"id\\\":\\\"" + u + "\\\"}]\"}");
-            var style = Rows("select ec_next_set, stock_share_flag from b_style where id = @u", new { u })[0];
+            var style = Api.Query("select ec_next_set, stock_share_flag from b_style where id = @u", new { u })[0];
             Assert.Equal(1, style.GetInt32("ec_next_set"));
             Assert.Equal(1, style.GetInt32("stock_share_flag"));
 
             Api.Call("archives.depot.next.sync", "{\"flag1\":\"1\",\"flag2\":\"0\",\"items\":\"[{\\\"id\\\":\\\"" + depot + "\\\"}]\"}");
             Api.Call("archives.depotretail.next.sync", "{\"flag\":\"1\",\"items\":\"[{\\\"id\\\":\\\"" + depot + "\\\"}]\"}");
-            var row = Rows("select ec_next_set, ec_next_stock, no_retail_next from b_depot where id = @d", new { d = depot })[0];
+            var row = Api.Query("select ec_next_set, ec_next_stock, no_retail_next from b_depot where id = @d", new { d = depot })[0];
             Assert.Equal(1, row.GetInt32("ec_next_set"));
             Assert.Equal(0, row.GetInt32("ec_next_stock"));
             Assert.NotNull(row.GetValue("no_retail_next"));

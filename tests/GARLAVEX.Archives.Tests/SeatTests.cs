@@ -15,14 +15,6 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("archives.seat.item.add", "{}", "{\"id\":\"s2" + u + "\",\"depot_id\":\"w" + u + "\",\"seatid\":\"A-02\",\"maxnums\":50}");
         }
 
-        private static DbArray Rows(string sql, string u)
-        {
-            using (DbBase db = new DbBase())
-            {
-                return db.Query(sql, new { u });
-            }
-        }
-
         [Fact]
         public void Seats_are_unique_in_a_warehouse_and_enabled_in_batch()
         {
@@ -57,7 +49,7 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("archives.seat.style.def.del", "{}", "{\"id\":\"h" + u + "\"}");
             Assert.Null(Assert.Single(Api.Rows("archives.seat.style.page.get", "{\"depot_id\":\"w" + u + "\",\"filter_style\":[\"" + u + "\"]}")).GetString("seatid"));
             Api.Call("archives.seat.style.item.edit.pda", "{\"items\":\"[{\\\"id\\\":\\\"p" + u + "\\\",\\\"depot_id\\\":\\\"w" + u + "\\\",\\\"style_id\\\":\\\"" + u + "\\\",\\\"defseat_id\\\":\\\"s1" + u + "\\\"}]\"}");
-            Assert.Equal("p" + u, Assert.Single(Rows("select id from b_seatstyle where style_id = @u", u)).GetString("id"));
+            Assert.Equal("p" + u, Assert.Single(Api.Query("select id from b_seatstyle where style_id = @u", new { u })).GetString("id"));
             Api.Refused("款式编码不能为空！", "archives.seat.style.sub.get", "{}");
         }
 
@@ -73,7 +65,7 @@ namespace GARLAVEX.Archives.Tests
             Assert.Equal("A-01", Api.Rows("archives.seat.stylecolor.data.get", "{\"depot_id\":\"w" + u + "\"}").Single(r => r.GetString("id") == id).GetString("defseat_name"));
 
             Api.Call("archives.seat.stylec.item.edit.pda", "{\"subs\":\"[{\\\"code\\\":\\\"" + id + "\\\",\\\"seat_id\\\":\\\"s2" + u + "\\\",\\\"seatnums\\\":2}]\"}");
-            Assert.Single(Rows("select 1 from b_seatstylecsub where seat_id = 's2' || @u", u));
+            Assert.Single(Api.Query("select 1 from b_seatstylecsub where seat_id = 's2' || @u", new { u }));
             Api.Call("archives.seat.stylecolor.def.del", "{}", "{\"id\":\"" + id + "\"}");
             Assert.Null(Api.Rows("archives.seat.stylecolor.data.get", "{\"depot_id\":\"w" + u + "\"}").Single(r => r.GetString("id") == id).GetString("defseat_name"));
             Api.Refused("仓库编号不能为空！", "archives.seat.stylecolor.data.get", "{}");
@@ -87,14 +79,14 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("archives.seat.style.item.add", "{}", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\",\"defseat_id\":\"s1" + u + "\",\"defseatnums\":5}");
             string copy = "{\"depot_idY\":\"w" + u + "\",\"depot_idM\":\"[{\\\"depot_id\\\":\\\"v" + u + "\\\"}]\"}";
             Api.Call("archives.seatstylesub.copy.add", copy);
-            Assert.Equal(new[] { "A-01", "A-02" }, Rows("select seatid from b_seat where depot_id = 'v' || @u order by seatid", u).Select(r => r.GetString("seatid")));
-            var target = Assert.Single(Rows("select s.seatid from b_seatstyle t join b_seat s on s.id = t.defseat_id where t.depot_id = 'v' || @u", u));
+            Assert.Equal(new[] { "A-01", "A-02" }, Api.Query("select seatid from b_seat where depot_id = 'v' || @u order by seatid", new { u }).Select(r => r.GetString("seatid")));
+            var target = Assert.Single(Api.Query("select s.seatid from b_seatstyle t join b_seat s on s.id = t.defseat_id where t.depot_id = 'v' || @u", new { u }));
             Assert.Equal("A-01", target.GetString("seatid"));
 
             Api.Sql("update b_seatstyle set defseat_id = null where depot_id = 'v' || @u", new { u });
             Api.Call("archives.seatstylesub.copy.edit", copy);
-            Assert.Equal("s1" + u, Assert.Single(Rows("select defseat_id from b_seatstyle where depot_id = 'v' || @u", u)).GetString("defseat_id"));
-            Assert.Equal("s1" + u, Assert.Single(Rows("select defseat_id from b_seatstyle where depot_id = 'w' || @u", u)).GetString("defseat_id"));
+            Assert.Equal("s1" + u, Assert.Single(Api.Query("select defseat_id from b_seatstyle where depot_id = 'v' || @u", new { u })).GetString("defseat_id"));
+            Assert.Equal("s1" + u, Assert.Single(Api.Query("select defseat_id from b_seatstyle where depot_id = 'w' || @u", new { u })).GetString("defseat_id"));
         }
     }
 }
