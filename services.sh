@@ -15,7 +15,7 @@ if [ -n "$missing" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
-redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --bind 127.0.0.1 >/dev/null
+redis-cli ping >/dev/null 2>&1 || redis-server --daemonize yes --bind 127.0.0.1 --save "" --dir /tmp >/dev/null
 if ! rabbitmq-diagnostics -q check_port_connectivity >/dev/null 2>&1; then
     rabbitmq-server -detached >/dev/null 2>&1 || true
     for _ in $(seq 60); do rabbitmq-diagnostics -q check_port_connectivity >/dev/null 2>&1 && break; sleep 1; done
@@ -32,6 +32,6 @@ hash=$(cat $SQL_FILES | md5sum | cut -d' ' -f1)
 loaded=$(psql_pg -d postgres -tA -c "SELECT shobj_description(oid, 'pg_database') FROM pg_database WHERE datname = '$DB'")
 if [ "${1:-}" = "--fresh" ] || [ "$loaded" != "$hash" ]; then
     psql_pg -d postgres -c "DROP DATABASE IF EXISTS $DB WITH (FORCE)" -c "CREATE DATABASE $DB" -c "ALTER DATABASE $DB SET search_path = dbo, public"
-    for f in $SQL_FILES; do psql_pg -d "$DB" -f "$f"; done
+    for f in $SQL_FILES; do psql_pg -d "$DB" < "$f"; done
     psql_pg -d postgres -c "COMMENT ON DATABASE $DB IS '$hash'"
 fi

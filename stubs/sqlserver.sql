@@ -81,7 +81,6 @@ BEGIN
     END IF;
 END $$;
 
--- LTRIM/RTRIM of a number, as in RIGHT('000000'+LTRIM(n+1),5).
+-- LTRIM of a number, as in RIGHT('000000'+LTRIM(n+1),5).
 CREATE OR REPLACE FUNCTION dbo.ltrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
-CREATE OR REPLACE FUNCTION dbo.rtrim(integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 CREATE OR REPLACE FUNCTION dbo.ltrim(bigint) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';

@@ -262,7 +262,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     p_dx_backrate = oldvalue.GetValue("p_dx_backrate"),
                     p_md_backrate = oldvalue.GetValue("p_md_backrate"),
                     p_th_day = oldvalue.GetValue("p_th_day"),
-                    update_user = this.Self.UserName,
+                    update_user = self.UserName,
                     update_time = self.GetDate
                 };
                 // Only the after row carries the comment; djkj_scale is not among the logged

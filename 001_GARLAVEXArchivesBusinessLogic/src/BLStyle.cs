@@ -814,7 +814,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     {
                         // For "A123_3", iIndex is 3 and the lookup code becomes "A123", so the URL
                         // is stored as image slot 3 of style A123. The user name goes in as
-                        // update_user.
+                        // username.
                         ret = da.editImageIndex(db, new { imageindex = iIndex, styleid = styleid.Substring(0, styleid.Length - 2), image_url = imageurl, username = base.UserName });
                     }
                     else

@@ -104,7 +104,7 @@ namespace GARLAVEX.Archives.DataAccess
         }
 
         /// <summary>
-        /// Sets every depot whose parentid is the merchant id to state -1. The v argument does not
+        /// Sets every depot whose merchant_id is the merchant id to state -1. The v argument does not
         /// affect the update.
         /// </summary>
         public void updatedptStates(DbBase db,int v,string id)

@@ -134,7 +134,6 @@ namespace Cloud.Public.Entity
         private DbObject dbObject;
 
         protected BaseBusiness self => this;
-        protected BaseBusiness Self => this;
 
         public CloudParamEntity Params { get; set; }
 
@@ -198,7 +197,7 @@ namespace Cloud.Public.Entity
         {
             if (required && string.IsNullOrEmpty(value))
             {
-                throw new ResultException(name + "不能为空！", code);
+                throw new ResultException(name + "不能为空！");
             }
         }
 

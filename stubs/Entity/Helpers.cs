@@ -1,4 +1,4 @@
-// Replaces Cloud.Public.Entity's string helper and SQL builder.
+// Replaces Cloud.Public.Entity's sfDataTableHelper, StyleAttributeFiled, sfStringHelper, SqlBuilderEntity, UserPowerData, TableCheckEmpty, EnumStates and CloudFieldEntity.
 using System;
 using System.Linq;
 using System.Text;

@@ -1,4 +1,4 @@
-// Replaces Cloud.Params.BusinessLogic: the registered depot parameters and their defaults.
+// Replaces Cloud.Params.BusinessLogic's ArchivesDepotParamRegister (the registered depot parameters and their defaults) and Cloud.Public.Entity's BusinessParamEntity.
 using System.Collections.Generic;
 using Cloud.Public;
 using Cloud.Public.Entity;

@@ -20,9 +20,7 @@ namespace Cloud.Public
     /// <summary>A business error whose message goes to the user.</summary>
     public class ResultException : Exception
     {
-        public int Code { get; }
         public ResultException(string message) : base(message) { }
-        public ResultException(string message, int code) : base(message) { Code = code; }
     }
 
     /// <summary>The response of an API call.</summary>

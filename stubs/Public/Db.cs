@@ -215,7 +215,7 @@ namespace Cloud.Public
             keyLists[name.TrimStart('@')] = table.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0], CultureInfo.InvariantCulture)).ToArray();
         }
 
-        /// <summary>Runs a stored procedure (a function here) with the parameters' values, in order.</summary>
+        /// <summary>Runs a stored procedure (a function here) that takes no parameters, as the code's one call passes none.</summary>
         public void ExecuteProc(string name, List<System.Data.SqlClient.SqlParameter> parameters)
         {
             Execute("exec " + name);

@@ -1,4 +1,4 @@
-// Replaces Cloud.Public's configuration helper: settings read from appsettings.json beside the program.
+// Replaces Cloud.Public's ConfigHelper (appsettings.json beside the program), CloudHelper (the base database's name) and RedisHelper (over StackExchange.Redis).
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;

@@ -44,5 +44,41 @@ namespace GARLAVEX.Archives.Tests
                 db.Execute(sql, param);
             }
         }
+
+        /// <summary>Runs body with the keys of values (a JSON object) set in system parameter row code, then puts the row back.</summary>
+        public static void WithParams(int code, string values, Action body)
+        {
+            string old = Query("select params_value from s_sysparams where code = @code", new { code })[0].GetString("params_value");
+            try
+            {
+                SetParams(code, values);
+                body();
+            }
+            finally
+            {
+                Sql("update s_sysparams set params_value = @old where code = @code", new { old, code });
+            }
+        }
+
+        /// <summary>Sets the keys of values (a JSON object) in system parameter row code, keeping its other keys.</summary>
+        public static void SetParams(int code, string values)
+        {
+            Sql("update s_sysparams set params_value = (params_value::jsonb || @values::jsonb)::text where code = @code", new { code, values });
+        }
+
+        /// <summary>Runs body, then puts the rows of the tables back as they were.</summary>
+        public static void Keeping(Action body, params string[] tables)
+        {
+            string copy = "tempdb.keep_" + Unique() + "_";
+            foreach (string t in tables) Sql("create table " + copy + t + " as select * from " + t);
+            try
+            {
+                body();
+            }
+            finally
+            {
+                foreach (string t in tables) Sql("delete from " + t + "; insert into " + t + " select * from " + copy + t + "; drop table " + copy + t);
+            }
+        }
     }
 }

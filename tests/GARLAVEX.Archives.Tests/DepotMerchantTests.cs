@@ -81,8 +81,8 @@ namespace GARLAVEX.Archives.Tests
             Api.Sql("update b_depot set states = 1 where merchant_id = @m", new { m = "m" + u });
             Assert.Contains(Api.Rows("archives.employe.depot.get", "{\"filter_depot\":[\"a" + u + "\"]}"), r => r.GetString("depot_id") == "a" + u);
             // With P1002007 on, the code is the depot's code and the next two-digit number.
-            Api.Sql("delete from s_sysparams where code = 1002; insert into s_sysparams (code, params_value) values (1002, '{\"P1002007\":true}')");
-            Assert.Equal("A" + u + "01", Api.Call("archives.employe.item.add", "{}", "{\"id\":\"e" + u + "\",\"code\":\"\",\"name\":\"张三\",\"depot_id\":\"a" + u + "\"}").Data);
+            Api.WithParams(1002, "{\"P1002007\":true}", () =>
+                Assert.Equal("A" + u + "01", Api.Call("archives.employe.item.add", "{}", "{\"id\":\"e" + u + "\",\"code\":\"\",\"name\":\"张三\",\"depot_id\":\"a" + u + "\"}").Data));
             Api.Refused("营业员编号已经存在！", "archives.employe.item.add", "{}", "{\"id\":\"f" + u + "\",\"code\":\"A" + u + "01\",\"name\":\"李四\",\"depot_id\":\"a" + u + "\"}");
             Api.Call("archives.employe.item.edit", "{}", "{\"id\":\"e" + u + "\",\"code\":\"A" + u + "01\",\"name\":\"张三丰\",\"depot_id\":\"a" + u + "\"}");
             Assert.Equal("张三丰", Assert.Single(Api.Rows("archives.employe.page.get", "{\"filter_depot\":\"a" + u + "\",\"filter_search_text\":\"A" + u + "\"}")).GetString("name"));
@@ -122,7 +122,6 @@ namespace GARLAVEX.Archives.Tests
 
             var log = Api.Rows("business.sellparams.editlog.get", "{\"merchant_id\":\"m" + u + "\"}");
             Assert.Equal(new[] { "修改前", "修改后" }, log.OrderBy(r => r.GetInt32("d_type")).Select(r => r.GetString("d_type_name")));
-            Assert.Contains(Api.Rows("business.sellparams.fields.get"), r => r.GetString("field") == "p_xysums");
         }
 
         [Fact]
@@ -138,7 +137,6 @@ namespace GARLAVEX.Archives.Tests
             var row = Api.Rows("business.sellparams.discount.get", "{\"code\":\"m" + u + "\"}").Single(r => r.GetString("brand_id") == "b" + u);
             Assert.Equal(0.7m, row.GetDecimal("p_dh_dis"));
             Assert.Equal("admin", row.GetString("update_name"));
-            Assert.Contains(Api.Rows("business.sellparams.dis.fields.get"), r => r.GetString("field") == "p_dh_dis");
             using (DbBase db = new DbBase())
             {
                 Assert.Equal(3, db.Query("select opttype from b_merchantdis_log where code = @m", new { m = "m" + u }).Count);

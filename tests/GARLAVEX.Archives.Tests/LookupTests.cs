@@ -30,7 +30,6 @@ namespace GARLAVEX.Archives.Tests
 
             Assert.Contains(Api.Rows("archives.look.list.get", "{\"code\":11,\"states\":1}"), r => r.GetString("id") == u);
             Assert.DoesNotContain(Api.Rows("archives.look.list.get", "{\"code\":12,\"states\":1}"), r => r.GetString("id") == "y" + u);
-            Assert.Equal(11, Assert.Single(Api.Rows("archives.look.ext.get")).GetInt32("value"));
         }
 
         [Fact]

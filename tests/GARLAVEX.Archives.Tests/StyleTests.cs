@@ -74,6 +74,25 @@ namespace GARLAVEX.Archives.Tests
         }
 
         [Fact]
+        public void A_style_takes_a_colour_and_a_size_once_each_and_drops_a_size_not_yet_used()
+        {
+            string u = Api.Unique();
+            NewStyle(u, false);
+            Api.Call("archives.color.item.add", "{}", "{\"id\":\"d" + u + "\",\"colorid\":\"D" + u + "\",\"colorname\":\"蓝\"}");
+            Api.Call("archives.size.item.add", "{}", "{\"id\":\"y" + u + "\",\"sizeid\":\"Y" + u + "\"}");
+            Api.Call("archives.stylesubc.item.add", "{\"style_id\":\"" + u + "\",\"color_id\":\"d" + u + "\"}");
+            Api.Call("archives.stylesubs.item.add", "{\"style_id\":\"" + u + "\",\"size_id\":\"y" + u + "\"}");
+            Api.Call("archives.stylesubs.item.add", "{\"style_id\":\"" + u + "\",\"size_id\":\"y" + u + "\"}");
+            Assert.Equal(new[] { "c" + u, "d" + u }, Api.Rows("archives.stylesubc.list.get", "{\"style_id\":\"" + u + "\"}").Select(r => r.GetString("color_id")).OrderBy(c => c));
+            var sizes = Api.Rows("archives.stylesubs.list.get", "{\"style_id\":\"" + u + "\"}");
+            Assert.Equal(new[] { "y" + u, "z" + u }, sizes.Select(r => r.GetString("size_id")).OrderBy(s => s));
+
+            Api.Call("archives.stylesubs.item.del", "{\"id\":\"" + sizes.Single(r => r.GetString("size_id") == "y" + u).GetString("id") + "\"}");
+            Assert.Equal("z" + u, Assert.Single(Api.Rows("archives.stylesubs.list.get", "{\"style_id\":\"" + u + "\"}")).GetString("size_id"));
+            Api.Refused("尺码不能为空！", "archives.stylesubs.item.del", "{}");
+        }
+
+        [Fact]
         public void A_style_needs_enabled_colours_sizes_and_its_size_group_before_it_is_applied()
         {
             string u = Api.Unique();

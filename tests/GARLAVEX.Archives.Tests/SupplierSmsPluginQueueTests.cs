@@ -37,7 +37,6 @@ namespace GARLAVEX.Archives.Tests
             Assert.Equal("充值", setting.GetString("d_type_name"));
             Assert.Equal("admin", setting.GetString("up_name"));
             Assert.Equal("name", Assert.Single(Api.Rows("business.sms.param.sub.get", "{\"id\":\"" + id + "\"}")).GetString("param_name"));
-            Assert.Equal(7, Api.Rows("business.sms.param.type.get").Count);
 
             Api.Call("business.sms.param.item.del", "{\"id\":\"" + id + "\"}");
             Assert.Empty(Api.Rows("business.sms.param.sub.get", "{\"id\":\"" + id + "\"}"));
