@@ -43,16 +43,38 @@ BEGIN
     END LOOP;
 END $$;
 
--- Text compared with an int, as in ISNULL(id, 0) <> 0 or code = 1000: compared as text.
-CREATE OR REPLACE FUNCTION dbo.tsql_eq(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::text';
-CREATE OR REPLACE FUNCTION dbo.tsql_ne(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 <> $2::text';
+-- Text compared with a number or a date, as in ISNULL(id, 0) <> 0, code = 1000, id IN (8042…) or a parameter left
+-- out ('') against states or a date: T-SQL converts the text, and '' is 0 or 1900-01-01. tsql_cmp gives -1, 0 or 1;
+-- text that is no number (as the tests' ids) compares as text.
+CREATE OR REPLACE FUNCTION dbo.tsql_cmp(text, numeric) RETURNS int LANGUAGE sql IMMUTABLE AS $$
+    SELECT CASE WHEN $1 IS NULL OR $2 IS NULL THEN NULL
+                WHEN btrim($1) = '' THEN sign(0 - $2)::int
+                WHEN btrim($1) ~ '^[-+]?[0-9]+(\.[0-9]*)?$' THEN sign(btrim($1)::numeric - $2)::int
+                WHEN $1 < $2::text THEN -1 WHEN $1 > $2::text THEN 1 ELSE 0 END
+$$;
+CREATE OR REPLACE FUNCTION dbo.tsql_cmp(text, timestamp) RETURNS int LANGUAGE sql STABLE AS $$
+    SELECT CASE WHEN dbo.tsql_timestamp($1) < $2 THEN -1 WHEN dbo.tsql_timestamp($1) > $2 THEN 1 WHEN $2 IS NOT NULL THEN 0 END
+$$;
 DO $$
+DECLARE
+    d text;
+    o text[];
+    a text[];
 BEGIN
-    IF NOT EXISTS (SELECT 1 FROM pg_operator o JOIN pg_namespace n ON n.oid = o.oprnamespace
-                   WHERE n.nspname = 'dbo' AND o.oprname = '=' AND o.oprleft = 'text'::regtype AND o.oprright = 'integer'::regtype) THEN
-        CREATE OPERATOR dbo.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_eq);
-        CREATE OPERATOR dbo.<> (LEFTARG = text, RIGHTARG = integer, FUNCTION = dbo.tsql_ne);
-    END IF;
+    FOREACH d IN ARRAY ARRAY['integer', 'bigint', 'numeric', 'timestamp'] LOOP
+        FOREACH o SLICE 1 IN ARRAY ARRAY[['=', 'eq'], ['<>', 'ne'], ['<', 'lt'], ['<=', 'le'], ['>', 'gt'], ['>=', 'ge']] LOOP
+            EXECUTE format('CREATE OR REPLACE FUNCTION dbo.tsql_%s(text, %s) RETURNS boolean LANGUAGE sql STABLE AS %L',
+                o[2], d, format('SELECT dbo.tsql_cmp($1, $2::%s) %s 0', CASE d WHEN 'timestamp' THEN d ELSE 'numeric' END, o[1]));
+            EXECUTE format('CREATE OR REPLACE FUNCTION dbo.tsql_%s(%s, text) RETURNS boolean LANGUAGE sql STABLE AS %L',
+                o[2], d, format('SELECT 0 %s dbo.tsql_cmp($2, $1::%s)', o[1], CASE d WHEN 'timestamp' THEN d ELSE 'numeric' END));
+            FOREACH a SLICE 1 IN ARRAY ARRAY[['text', d], [d, 'text']] LOOP
+                IF NOT EXISTS (SELECT 1 FROM pg_operator p JOIN pg_namespace n ON n.oid = p.oprnamespace
+                               WHERE n.nspname = 'dbo' AND p.oprname = o[1] AND p.oprleft = a[1]::regtype AND p.oprright = a[2]::regtype) THEN
+                    EXECUTE format('CREATE OPERATOR dbo.%s (LEFTARG = %s, RIGHTARG = %s, FUNCTION = dbo.tsql_%s)', o[1], a[1], a[2], o[2]);
+                END IF;
+            END LOOP;
+        END LOOP;
+    END LOOP;
 END $$;
 
 -- A prefix '+' on text, as in a.styleid+a.colorid+ + RTRIM(x).

@@ -332,6 +332,8 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 UPDATE dbo.b_stynumber SET num_type='{0}' WHERE num_value='颜色';", (numtype + 3)));
                     strSql.AppendLine(string.Format(@"
                 UPDATE dbo.b_stynumber SET num_type='{0}' WHERE num_value='尺码组';", (numtype + 4)));
+                    strSql.AppendLine(@"
+                UPDATE dbo.b_stynum_code SET num_type=@price_type WHERE look_code=(SELECT id FROM b_stynumber WHERE num_value='价格带');");
                     strSql.AppendLine(string.Format(@"
                 UPDATE dbo.b_stynum_code SET num_type='{0}' WHERE look_code=(SELECT id FROM b_stynumber WHERE num_value='色系');", (numtype + 2)));
                     strSql.AppendLine(string.Format(@"
@@ -339,7 +341,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                     strSql.AppendLine(string.Format(@"
                 UPDATE dbo.b_stynum_code SET num_type='{0}' WHERE look_code=(SELECT id FROM b_stynumber WHERE num_value='尺码组')", (numtype + 4)));
                    db.BeginTransaction();
-                    db.Execute(strSql.ToString());
+                    db.Execute(strSql.ToString(), new { price_type = numtype + 1 });
                     db.Commit();
                 }
 

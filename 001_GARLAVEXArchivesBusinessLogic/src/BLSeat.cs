@@ -187,8 +187,7 @@ namespace GARLAVEX.Archives.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = self.GetDbBase())
             {
-                DASeat da = new DASeat();
-                result.Data = JsonHelper.ModelToJson(da.GetCopySourceDepot(db, self.Params));
+                result.Data = JsonHelper.ModelToJson(new DASeatStyColCopy().GetCopySourceDepot(db, self.Params));
             }
             return result;
         }

@@ -63,8 +63,8 @@ namespace GARLAVEX.Archives.BusinessLogic
 				foreach (DbObject s in depot_idM)
 				{
 					string depot_idMv = s.GetString("depot_id");
-					dao.DelSeat(db, this.self.Params, depot_idY, depot_idMv);
 					dao.DelSeatColor(db, this.self.Params, depot_idY, depot_idMv);
+					dao.DelSeat(db, this.self.Params, depot_idY, depot_idMv);
 
 
 					DbArray arr = dao.getSeat(db, depot_idY);

@@ -36,10 +36,6 @@ namespace GARLAVEX.Archives.BusinessLogic
                 int states = self.Params["states"].ToInt32();
                 string sg_id = self.Params["id"].Value;
                 DbObject dbo = self.GetDbObject;
-                DbArray dba = da.GetSizeArray(dbb, sg_id);
-                // The size list is built before this size's status is written, so its inclusion in
-                // sizes reflects the state before this request.
-                string sizestr = sfStringHelper.GetArrayJoinStr(dba, "sizeid", ",");
 
                 var sgsList = new
                 {
@@ -74,6 +70,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                 }
 
                 da.UpdateStates(dbb, sgsList, states, new { code = sg_id, size_id = sgsList.size_id });
+                // The size list is built after this size's status is written, in the same transaction.
+                DbArray dba = da.GetSizeArray(dbb, sg_id);
+                string sizestr = sfStringHelper.GetArrayJoinStr(dba, "sizeid", ",");
                 da.Edit(dbb, new { sizes = sizestr }, sg_id);
                 // The status write and the sizes refresh commit together.
                 dbb.Commit();

@@ -148,8 +148,8 @@ namespace GARLAVEX.Archives.BusinessLogic
 
                 _da.checkValue(db, _obj);
 
-                // The stored item is looked up by the submitted code, not by id.
-                DbObject original = _da.getSkfsItem(db, _obj.GetString("lookid"));
+                // The stored item is looked up by its id, so a changed code is compared with the stored one.
+                DbObject original = _da.getSkfsItem(db, _obj.GetString("id"));
 
                 if (original.IsEmpty())
                 {

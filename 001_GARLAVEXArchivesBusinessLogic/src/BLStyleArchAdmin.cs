@@ -103,7 +103,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // changeData.Count > 0.
                 string item = string.Join(",", items.ToArray());
                 styleArchAdmin.EditStyleSyncECSet(db, self.Params);
-                if (DateType == "ec_next_set" && changeData.Count > 0)//修改
+                // As in the depot edit, this step runs for ec_next_set even when no style was
+                // switched on, so switching one off clears its stock-share flag too.
+                if (DateType == "ec_next_set")//修改
                 {
                     styleArchAdmin.EditStyleStockShare(db, self.Params);
                     // The params are serialized and read back as a new CloudParamEntity, so the
@@ -188,7 +190,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 List<string> items = changeData.Select(x => x.GetString("id")).ToList();
                 string item = string.Join(",", items.ToArray());
                 styleArchAdmin.EditDepotSyncECSet(db, self.Params);
-                // Unlike the style edit, this step runs for ec_next_set even when no depot
+                // As in the style edit, this step runs for ec_next_set even when no depot
                 // changed.
                 if (DateType == "ec_next_set")//修改
                 {

@@ -160,9 +160,7 @@ ORDER BY showorder,code;", new {formtype});
                 db.Update("s_formplugin", new { states = states }, new { id });
 
             }
-            // The cached menu is cleared only when states is -1. Any other value leaves the cached
-            // menu unchanged.
-            if (states == -1)
+            // The cached menu is cleared on every state change, so enabling a button shows it too.
             {
                 // formtype comes from the request, so it must match the formtype the row was
                 // cached under for the right key to be removed.

@@ -37,8 +37,14 @@ ORDER BY c.styleid,e.colorid,f.sizeid;");
         {
             SqlBuilderEntity sb = new SqlBuilderEntity(db);
             sb.AddPowerStyle(p);
-            // The style scope added above does not filter this query: every row is returned.
-            sb.Sql.AppendLine("SELECT * FROM dbo.b_clothing_th;");
+            // The selected styles' SKUs with their codes (null where none), and every existing code,
+            // which regenerating from a serial would overwrite.
+            sb.Sql.AppendLine(@"SELECT b.id AS clothing_id,a.th_code
+FROM b_clothing b
+LEFT JOIN dbo.b_clothing_th a ON b.id=a.clothing_id
+WHERE exists(select 1 from #sty t2 where t2.id=b.style_id)
+UNION
+SELECT clothing_id,th_code FROM dbo.b_clothing_th;");
             return db.Query(sb.Sql.ToString(), new { });
         }
 

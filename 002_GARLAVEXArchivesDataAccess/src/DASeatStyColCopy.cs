@@ -64,9 +64,8 @@ DELETE dbo.b_seat WHERE depot_id=@mdepot_id;
         }
 
         /// <summary>
-        /// Same clearing as DelSeat, for the style-and-colour tables. It also deletes all target
-        /// locations, so calling both methods removes the locations twice. The second pass is
-        /// harmless.
+        /// Same clearing as DelSeat, for the style-and-colour tables. It leaves the target's
+        /// locations, through which it finds the lines, so it runs before DelSeat, which deletes them.
         /// </summary>
         public void DelSeatColor(DbBase db, CloudParamEntity p, string ydepot_id, string mdepot_id)
         {
@@ -77,7 +76,6 @@ INNER JOIN b_seatstylec b ON a.depot_id=b.depot_id
 INNER JOIN b_seatstylecsub c ON a.id=c.seat_id AND b.id=c.code
 WHERE a.depot_id=@mdepot_id);
 DELETE dbo.b_seatstylec WHERE depot_id=@mdepot_id;
-DELETE dbo.b_seat WHERE depot_id=@mdepot_id;
 ");
             builder.Execute(new
             {
@@ -90,7 +88,7 @@ DELETE dbo.b_seat WHERE depot_id=@mdepot_id;
         /// <summary>
         /// Replace form: inserts every source location into the target with a new id and state 1.
         /// The ON condition compares only the two parameters, so when the warehouses differ every
-        /// source row counts as not matched and is inserted. Run DelSeat or DelSeatColor first, or
+        /// source row counts as not matched and is inserted. Run DelSeat first, or
         /// seatid values are duplicated.
         /// </summary>
         public void AddSeat(DbBase db, CloudParamEntity p, string ydepot_id, string mdepot_id)
@@ -325,7 +323,8 @@ VALUES(dbo.func_newid(),1,@mdepot_id,b.seatid,b.maxnums,b.cubnums,b.comment,GETD
         /// <summary>
         /// Fills only the target style rows whose defseat_id is null or 0 and whose style also has
         /// a non-zero default location in the source. Rows in the target that already have a
-        /// location are never overwritten. The new value is read from the source's b_seatstyle.
+        /// location are never overwritten. The new value is the target's location with the seatid
+        /// of the source's default.
         /// </summary>
         public void AddcopySeatStyle(DbBase db, CloudParamEntity p, string ydepot_id, string mdepot_id)
         {
@@ -350,7 +349,7 @@ AND EXISTS (SELECT * FROM #Temp1 b WHERE ISNULL(b.defseat_id,0) =0 AND  b.style_
 ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id
 WHEN MATCHED THEN 
     UPDATE  
-    SET aa.defseat_id = bb.defseat_id;");
+    SET aa.defseat_id = (SELECT t.id FROM dbo.b_seat s,dbo.b_seat t WHERE s.id = bb.defseat_id AND t.depot_id = @mdepot_id AND t.seatid = s.seatid);");
             builder.Execute(new
             {
                 ydepot_id = ydepot_id,
@@ -361,7 +360,8 @@ WHEN MATCHED THEN
 
         /// <summary>
         /// Colour-level counterpart of AddcopySeatStyle. A row matches on both style_id and
-        /// color_id, and only target rows with an empty default location are updated.
+        /// color_id, and only target rows with an empty default location are updated, with the
+        /// target's location of the same seatid.
         /// </summary>
         public void AddcopySeatStyleColor(DbBase db, CloudParamEntity p, string ydepot_id, string mdepot_id)
         {
@@ -384,7 +384,7 @@ AND EXISTS (SELECT * FROM #Temp1 b WHERE ISNULL(b.defseat_id,0) =0 AND  b.style_
 ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id AND aa.color_id=bb.color_id
 WHEN MATCHED THEN 
     UPDATE  
-    SET aa.defseat_id = bb.defseat_id;");
+    SET aa.defseat_id = (SELECT t.id FROM dbo.b_seat s,dbo.b_seat t WHERE s.id = bb.defseat_id AND t.depot_id = @mdepot_id AND t.seatid = s.seatid);");
             builder.Execute(new
             {
                 ydepot_id = ydepot_id,

@@ -183,13 +183,13 @@ END;";
         /// 检查收款方式是否存在
         /// </summary>
         /// <param name="db"></param>
-        /// <param name="lookid"></param>
+        /// <param name="id"></param>
         /// <returns></returns>
-        public DbObject getSkfsItem(DbBase db, string lookid)
+        public DbObject getSkfsItem(DbBase db, string id)
         {
             DbObject entity = ((DbFactory)db).QueryItem(
-                @"SELECT * FROM dbo.view_skfs WHERE lookid = @lookid",
-                new { lookid = lookid });
+                @"SELECT * FROM dbo.view_skfs WHERE id = @id",
+                new { id = id });
             return entity;
         }
 

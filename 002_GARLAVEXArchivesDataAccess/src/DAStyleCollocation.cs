@@ -136,16 +136,16 @@ VALUES(dbo.func_newid(),@clothing_id,S.dp_clothing_id,0,0,@cr_date,@cr_name);");
             db.Execute(sb.ToString(), new { clothing_id = clothing_id, code = code, cr_date = cr_date, cr_name = cr_name });
         }
         /// <summary>
-        /// With a bill code, removes from the draft every main item whose style is not among those
-        /// selected in p; without one, removes the selected styles from the confirmed lists.
+        /// With a bill code, removes the selected styles' main items from that bill's draft; without
+        /// one, removes the selected styles from the confirmed lists.
         /// </summary>
         public void delStyleZK(DbBase db, CloudParamEntity p, string code)
         {
             StringBuilder sb = new StringBuilder();
             if (!string.IsNullOrEmpty(code))
             {
-                sb.AppendLine(string.Format("delete a from u_quotadpc a where a.code=@code and a.clothing_id in (SELECT t2.id AS clothing_id FROM b_style t1,b_clothing t2 where t1.id=t2.style_id and not exists({0}))", p.GetStyle(1, "t1.id")));
-                sb.AppendLine(string.Format("delete a from u_quotadpcsub a where a.code=@code and a.clothing_id in (SELECT t2.id AS clothing_id FROM b_style t1,b_clothing t2 where t1.id=t2.style_id and not exists({0}))", p.GetStyle(1, "t1.id")));
+                sb.AppendLine(string.Format("delete a from u_quotadpc a where a.code=@code and a.clothing_id in (SELECT t2.id AS clothing_id FROM b_style t1,b_clothing t2 where t1.id=t2.style_id and exists({0}))", p.GetStyle(1, "t1.id")));
+                sb.AppendLine(string.Format("delete a from u_quotadpcsub a where a.code=@code and a.clothing_id in (SELECT t2.id AS clothing_id FROM b_style t1,b_clothing t2 where t1.id=t2.style_id and exists({0}))", p.GetStyle(1, "t1.id")));
             }
             else
             {

@@ -51,6 +51,14 @@ namespace Cloud.Public.Entity
         public string Parent_Id { get; set; }
         public EnumUserType UserType { get; set; }
 
+        /// <summary>The request being served on this flow, for the helpers that are handed only a user id.</summary>
+        public static CloudParamEntity Current
+        {
+            get { return current.Value; }
+            set { current.Value = value; }
+        }
+        private static readonly AsyncLocal<CloudParamEntity> current = new AsyncLocal<CloudParamEntity>();
+
         /// <summary>The system parameters (s_sysparams), read when first asked for.</summary>
         [Newtonsoft.Json.JsonIgnore]
         public Cloud.Public.BusinessLogic.param.ParamsEntity SystemParams => systemParams ?? (systemParams = SystemParamsHelper.GetParams());
@@ -132,10 +140,16 @@ namespace Cloud.Public.Entity
     {
         private static long lastId;
         private DbObject dbObject;
+        private CloudParamEntity request;
 
         protected BaseBusiness self => this;
 
-        public CloudParamEntity Params { get; set; }
+        /// <summary>The request; setting it makes it the request being served (CloudParamEntity.Current).</summary>
+        public CloudParamEntity Params
+        {
+            get { return request; }
+            set { request = CloudParamEntity.Current = value; }
+        }
 
         public CloudParamItem Get(string name) { return Params.Get(name); }
 

@@ -47,7 +47,8 @@ namespace Cloud.Public.Entity
     /// Builds a SQL text on one connection. In the text, @@temptable stands for a new table in schema tempdb
     /// (it outlives the request; TableName names it), @@dblabel for the label database, ##power@sty and ##power@dpt for the user's styles and
     /// depots as rows (id, selection, access). AddPowerStyle fills the session's #sty with the styles the user
-    /// may see, narrowed to the request's selection; AddPowerDepot and AddPowerMerchant do so for #dpt and #jms.
+    /// may see, narrowed to the request's selection; AddPowerDepot and AddPowerMerchant do so for #dpt and #jms,
+    /// each by putting the fill into the text.
     /// </summary>
     public class SqlBuilderEntity
     {
@@ -83,9 +84,10 @@ namespace Cloud.Public.Entity
             Sql.AppendLine(" and exists(" + p.GetStyle(1, field) + ")");
         }
 
+        /// <summary>Puts the fill of temp into the text, so that the text stands on its own wherever it runs.</summary>
         private void AddPower(CloudParamEntity p, string temp, string table, string kind, string filter)
         {
-            db.Execute("drop table if exists " + temp + ";\nselect t.id into " + temp + " from " + p.PowerRows(table, kind, filter) + " t where t.access = 1 and t.selection = 1;");
+            Sql.AppendLine("drop table if exists " + temp + ";\nselect t.id into " + temp + " from " + p.PowerRows(table, kind, filter) + " t where t.access = 1 and t.selection = 1;");
         }
 
         public string ToSql()
@@ -111,11 +113,16 @@ namespace Cloud.Public.Entity
     public static class UserPowerData
     {
         /// <summary>
-        /// The styles a user holds rights on (plat_user_data), as an exists(…) subquery on field; every style
-        /// for the signed-in user of the settings when that user is an admin.
+        /// The styles a user holds rights on (plat_user_data), as an exists(…) subquery on field; for the user of the
+        /// request being served, as CloudParamEntity.GetStyle (mode 1 narrows to its selection); every style for the
+        /// signed-in user of the settings when that user is an admin.
         /// </summary>
         public static string GetStyle(string userId, int mode, string field)
         {
+            if (CloudParamEntity.Current?.UserId == userId)
+            {
+                return CloudParamEntity.Current.GetStyle(mode, field);
+            }
             if (userId == ConfigHelper.GetValue("User:UserId") && ConfigHelper.GetValue("User:UserType") == EnumUserType.管理员.ToString())
             {
                 return "select 1";

@@ -242,12 +242,12 @@ namespace Cloud.Public
             return pt;
         }
 
-        /// <summary>For a page by the user's styles: #sty, the styles the page's user holds rights on.</summary>
+        /// <summary>For a page by the user's styles: #sty, the styles the page's user holds rights on that the request selects.</summary>
         private void PowerStyle(DbPageTable pt)
         {
             if (pt.byPowerStyle)
             {
-                Execute("drop table if exists #sty;\nselect s.id into #sty from b_style s where exists(" + UserPowerData.GetStyle(pt.UserId, 0, "s.id") + ");");
+                Execute("drop table if exists #sty;\nselect s.id into #sty from b_style s where exists(" + UserPowerData.GetStyle(pt.UserId, 1, "s.id") + ");");
             }
         }
 

@@ -11,6 +11,9 @@ namespace GARLAVEX.Archives.Tests
         /// <summary>A suffix that keeps one test's rows apart from every other run's.</summary>
         public static string Unique() { return Guid.NewGuid().ToString("N").Substring(0, 10); }
 
+        /// <summary>A new 19-digit numeric id, as the framework's own ids are.</summary>
+        public static string NumericId() { return (8042000000000000000L + Random.Shared.NextInt64(1000000000000000000L)).ToString(); }
+
         public static CloudDataEntity Call(string code, string param = null, string body = null)
         {
             return ApiHost.Call(code, param, body);

@@ -36,6 +36,10 @@ namespace GARLAVEX.Archives.Tests
                 Assert.Equal((10 - (odd + even * 3) % 10) % 10, d[12]);
 
                 string count = Api.Query("select count(1) as n from b_clothing_th where th_code like @p", new { p = prefix + "%" })[0].GetString("n");
+                string v = Api.Unique(), last = prefix + int.Parse(count).ToString("0000");
+                StyleTests.AppliedStyle(v);
+                Assert.Null(Api.Call("archives.clothingth.item.del", "{\"filter_style\":[\"" + v + "\"]}", "{\"mqzd\":" + count + "}").Data);
+                Assert.Contains(last, Api.Call("archives.clothingth.item.del", "{\"filter_style\":[\"" + v + "\"]}", "{\"mqzd\":" + (int.Parse(count) - 1) + "}").Data);
                 Assert.Equal(count, Api.Call("archives.sysparams.list.edit", "{}", "{\"mqzd\":9}").Data);
                 Assert.Contains("\"P1001011\":" + count, Api.Call("archives.enterprisegb.list.get").Data);
             });
@@ -63,6 +67,8 @@ namespace GARLAVEX.Archives.Tests
             Assert.Single(Api.Rows("archives.clothingsub.page.get", "{\"filter_search\":\"O" + u + "\",\"filter_states\":2}"));
             var page = Api.Call("archives.clothing.data.page.get", "{\"pageindex\":1,\"filter_search\":\"" + sku + "\"}");
             Assert.Equal(1, page.RecordCount);
+            Assert.Equal(1, Api.Call("archives.clothing.data.page.get", "{\"filter_style\":[\"" + u + "\"]}").RecordCount);
+            Assert.Equal(new[] { "S" + u }, Api.Rows("archives.clothingsub.page.get", "{\"filter_style\":[\"" + u + "\"],\"pagesize\":100}").Select(r => r.GetString("styleid")).Distinct());
             using (DbBase db = new DbBase())
             {
                 Assert.Equal("O" + u, Assert.Single(db.Query(page.Data, null)).GetString("oldclothing"));
@@ -110,6 +116,9 @@ namespace GARLAVEX.Archives.Tests
 
                 Assert.Equal("低价" + u, Assert.Single(Api.Rows("archives.stynumcode.style.sub.load.get", "{}", "{\"num_type\":2,\"parent_id\":\"b" + u + "\"}")).GetString("s_name"));
                 Assert.Equal("品牌", Assert.Single(Api.Rows("archives.stynumcode.style.load.get")).GetString("num_value"));
+                Api.Call("archives.codingscheme.stynumber.add", "{\"ceng\":\"年份\",\"numtype\":\"2\",\"numjoin\":\"-1\",\"number\":\"2\",\"code\":\"1001\"}");
+                Api.Call("archives.codingscheme.stynumber.routine.add", "{}", "{\"numtype\":2}");
+                Assert.DoesNotContain(Api.Rows("archives.stynumcode.sub.load.get", "{}", "{\"num_type\":2}"), r => r.GetString("s_name") == "低价" + u);
                 Api.Refused("该款式属性未设置编码层数！", "archives.stynumcode.style.del", "{}", "{\"num_join\":\"x\"}");
                 Api.Call("archives.stynumcode.style.del", "{}", "{\"num_join\":\"品牌\"}");
                 Assert.Empty(Api.Rows("archives.stynumcode.style.sub.load.get", "{}", "{\"num_type\":2,\"parent_id\":\"b" + u + "\"}"));

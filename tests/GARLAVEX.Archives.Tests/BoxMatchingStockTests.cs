@@ -45,6 +45,11 @@ namespace GARLAVEX.Archives.Tests
             string u = Api.Unique(), v = Api.Unique();
             string bill = MatchingBill(u, v, "{\"set_date\":\"2026-12-01\",\"set_text\":\"秋冬\"}"), main = StyleTests.Sku(u);
             Assert.Equal(v, Assert.Single(Api.Rows("business.quotadpsub.styledplist.get", "{\"code\":\"" + bill + "\",\"clothing_id\":\"" + main + "\"}")).GetString("style_id"));
+            string d = Api.Unique();
+            StyleTests.AppliedStyle(d);
+            Api.Call("business.quotadp.stylezk.add", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + d + "\"]}");
+            Api.Call("business.quotadp.stylezk.del", "{\"code\":\"" + bill + "\",\"filter_style\":[\"" + d + "\"]}");
+            Assert.Equal(u, Assert.Single(Api.Rows("business.quotadp.stylezklist.get", "{\"id\":\"" + bill + "\"}")).GetString("style_id"));
             Api.Sql("insert into b_quotadp (clothing_id, sure) values (@c, 0)", new { c = "x" + u });
 
             string date = ",\"date\":\"2026-12-13\"}";

@@ -15,6 +15,7 @@ namespace GARLAVEX.Archives.Tests
 
             var found = Api.Rows("archives.color.page.get", "{\"filter_states\":-2,\"filter_search_text\":\"蓝" + u + "\"}");
             Assert.Equal("深蓝" + u, Assert.Single(found).GetString("colorname"));
+            Assert.Equal("r" + u, Assert.Single(Api.Rows("archives.color.page.get", "{\"filter_search_text\":\"红" + u + "\"}")).GetString("id"));
 
             Api.Refused("颜色编号不能重复！", "archives.color.item.add", "{}", "{\"id\":\"x" + u + "\",\"colorid\":\"R" + u + "\"}");
 

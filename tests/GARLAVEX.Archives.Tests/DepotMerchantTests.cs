@@ -35,6 +35,7 @@ namespace GARLAVEX.Archives.Tests
             Assert.Equal(new[] { "A" + u, "B" + u }, Api.Rows("archives.depot.list.get", "{\"id\":\"m" + u + "\"}").Select(r => r.GetString("depotid")));
             Assert.Equal(1, Depot("a" + u).GetInt32("states"));
             Assert.Equal("B" + u, Assert.Single(Api.Rows("archives.depot.page.get", "{\"filter_data\":1,\"filter_search_text\":\"B" + u + "\"}")).GetString("depotid"));
+            Assert.Equal("a" + u, Assert.Single(Api.Query(Api.Call("archives.depot.page.get", "{\"filter_depot\":[\"a" + u + "\"]}").Data)).GetString("id"));
             using (DbBase db = new DbBase())
             {
                 Assert.Equal(100, db.QueryItem("select p_max_kc_num from b_depot_params where depot_id = @id", new { id = "a" + u }).GetInt32("p_max_kc_num"));

@@ -42,7 +42,7 @@ namespace GARLAVEX.Archives.Tests
         [Fact]
         public void Styles_are_excluded_from_bi_sync_and_flagged_for_e_commerce_by_selection()
         {
-            string u = Api.Unique();
+            string u = Api.NumericId();
             StyleTests.AppliedStyle(u);
             Api.Call("archives.styleach.admin.list.add", "{\"filter_style\":[\"" + u + "\"]}");
             Assert.Equal(1, Api.Query("select by_notbi_sync from b_style where id = @u", new { u })[0].GetInt32("by_notbi_sync"));
@@ -52,6 +52,10 @@ namespace GARLAVEX.Archives.Tests
 
             Api.Call("archives.stylesyncecset.sync.edit", "{\"filter_style\":[\"" + u + "\"]}", "{\"field_name\":\"st_ec2\",\"st_ec\":1}");
             Assert.Equal(1, Api.Query("select st_ec2 from b_style where id = @u", new { u })[0].GetInt32("st_ec2"));
+            Api.Call("archives.stylesyncecset.sync.edit", "{\"filter_style\":[\"" + u + "\"]}", "{\"field_name\":\"ec_next_set\",\"st_ec\":1}");
+            Assert.Equal(1, Api.Query("select stock_share_flag from b_style where id = @u", new { u })[0].GetInt32("stock_share_flag"));
+            Api.Call("archives.stylesyncecset.sync.edit", "{\"filter_style\":[\"" + u + "\"]}", "{\"field_name\":\"ec_next_set\",\"st_ec\":0}");
+            Assert.Equal(0, Api.Query("select stock_share_flag from b_style where id = @u", new { u })[0].GetInt32("stock_share_flag"));
         }
 
         [Fact]
@@ -59,8 +63,10 @@ namespace GARLAVEX.Archives.Tests
         {
             string u = Api.Unique();
             StyleTests.AppliedStyle(u);
-            string depot = "9" + new System.Random().Next(100000000);
+            string depot = Api.NumericId();
             Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@d, @d, '店', 1)", new { d = depot });
+            Api.Call("archives.depotsyncecset.sync.edit", "{\"filter_depot\":[\"" + depot + "\"]}", "{\"field_name\":\"ec_next_set\",\"st_ec\":1}");
+            Assert.Equal(1, Api.Query("select stock_share_flag from b_depot where id = @d", new { d = depot })[0].GetInt32("stock_share_flag"));
             Api.Call("archives.style.next.sync", "{\"flag\":\"1\",\"items\":\"[{\\\"id\\\":\\\"" + u + "\\\"}]\"}");
             var style = Api.Query("select ec_next_set, stock_share_flag from b_style where id = @u", new { u })[0];
             Assert.Equal(1, style.GetInt32("ec_next_set"));

@@ -73,6 +73,8 @@ namespace GARLAVEX.Archives.Tests
             var group = Assert.Single(Api.Rows("archives.sizegroup.page.query", "{\"filter_states\":1,\"filter_search_text\":\"" + u + "\"}"));
             Assert.Equal("l" + u + ",m" + u, group.GetString("sizes"));
             Api.Refused("已有尺码组关联，不允许停用！", "archives.size.states.update", "{\"id\":\"m" + u + "\",\"states\":-1}");
+            Api.Call("archives.sizegroup.sizestates.update", "{\"id\":\"" + u + "\",\"states\":-1}", "{\"id\":\"m" + u + "\"}");
+            Assert.Equal("l" + u, Assert.Single(Api.Rows("archives.sizegroup.page.query", "{\"filter_states\":1,\"filter_search_text\":\"" + u + "\"}")).GetString("sizes"));
 
             Api.Call("archives.sizegroup.item.del", "{\"id\":\"" + u + "\"}");
             Api.Call("archives.size.states.update", "{\"id\":\"m" + u + "\",\"states\":-1}");
@@ -90,10 +92,13 @@ namespace GARLAVEX.Archives.Tests
             Api.Refused("编号或名称不能重复！", "archives.skfs.item.add", "{}", "{\"id\":\"x" + u + "\",\"lookid\":\"" + a + "\",\"name\":\"y" + u + "\"}");
             Api.Refused("不允许停用【现金】收款方式！", "archives.skfs.states.edit", "{\"id\":\"2001\",\"states\":-1}");
             Api.Refused("不允许隐藏当前收款方式！", "archives.skfs.item.edit", "{}", "{\"id\":\"2001\",\"lookid\":\"2001\",\"name\":\"现金\",\"by_not_vsb\":true}");
+            Api.Call("archives.skfs.item.edit", "{}", "{\"id\":\"" + b + "\",\"lookid\":\"x" + b + "\",\"name\":\"礼品卡" + u + "\",\"by_shortcut\":\"K" + u.Substring(0, 4) + "\"}");
+            Api.Refused("不允许建立系统默认编号范围！", "archives.skfs.item.edit", "{}", "{\"id\":\"" + b + "\",\"lookid\":\"2600\",\"name\":\"礼品卡" + u + "\"}");
 
             var list = Api.Rows("archives.skfs.list.get", "{\"filter_search_text\":\"" + u + "\"}");
             Assert.Equal("", list.Single(r => r.GetString("id") == a).GetString("by_shortcut"));
             Assert.Equal("K" + u.Substring(0, 4), list.Single(r => r.GetString("id") == b).GetString("by_shortcut"));
+            Assert.Equal("x" + b, list.Single(r => r.GetString("id") == b).GetString("lookid"));
             Assert.Equal(2, Api.Rows("archives.skfs.list.get", "{\"filter_states\":2,\"filter_search_text\":\"现金\"}").Single().GetInt32("states"));
         }
 

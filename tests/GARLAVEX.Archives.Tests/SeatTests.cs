@@ -29,6 +29,7 @@ namespace GARLAVEX.Archives.Tests
             Assert.All(seats, r => Assert.Equal(1, r.GetInt32("states")));
             Assert.Contains(Api.Rows("archives.seat.seldepot.item.get", "{\"filter_depot\":[\"w" + u + "\"]}"), r => r.GetString("depot_id") == "w" + u);
             Assert.Contains(Api.Rows("archives.seat.target.copy.get"), r => r.GetString("depotid") == "v" + u);
+            Assert.Equal("w" + u, Assert.Single(Api.Rows("archives.seat.source.copy.get", "{\"filter_depot\":[\"w" + u + "\"]}")).GetString("depot_id"));
             Api.Call("archives.seat.item.del", "{\"id\":\"s2" + u + "\"}");
             Assert.Single(Api.Rows("archives.seat.cargo.item.get", "{\"depot_id\":\"w" + u + "\"}"));
         }
@@ -72,21 +73,43 @@ namespace GARLAVEX.Archives.Tests
         }
 
         [Fact]
-        public void Copying_a_warehouse_copies_its_seats_and_tops_up_only_the_target()
+        public void Copying_a_warehouse_replaces_the_targets_rows_and_tops_up_its_empty_defaults_with_its_own_seats()
         {
             string u = Api.Unique();
             NewWarehouse(u);
+            Api.Sql("insert into b_depot (id, depotid, s_name, states) values (@x, @x, '仓三', 1); insert into b_seatstyle (id, depot_id, style_id) values (@x, @x, @u)", new { x = "x" + u, u });
             Api.Call("archives.seat.style.item.add", "{}", "{\"id\":\"h" + u + "\",\"depot_id\":\"w" + u + "\",\"style_id\":\"" + u + "\",\"defseat_id\":\"s1" + u + "\",\"defseatnums\":5}");
+            Api.Call("archives.seat.stylecolor.sel.add", "{\"depot_id\":\"w" + u + "\",\"filter_style\":[\"" + u + "\"]}");
+            Api.Call("archives.seat.stylecolor.item.edit", "{}", "{\"id\":\"" + StyleColour("w", u) + "\",\"defseat_id\":\"s2" + u + "\",\"defseatnums\":3}");
+            Api.Call("archives.seat.item.add", "{}", "{\"id\":\"o" + u + "\",\"depot_id\":\"v" + u + "\",\"seatid\":\"B-01\"}");
+            Api.Call("archives.seat.stylecolor.sel.add", "{\"depot_id\":\"v" + u + "\",\"filter_style\":[\"" + u + "\"]}");
+            Api.Call("archives.seat.stylec.item.edit.pda", "{\"subs\":\"[{\\\"code\\\":\\\"" + StyleColour("v", u) + "\\\",\\\"seat_id\\\":\\\"o" + u + "\\\",\\\"seatnums\\\":1}]\"}");
+
             string copy = "{\"depot_idY\":\"w" + u + "\",\"depot_idM\":\"[{\\\"depot_id\\\":\\\"v" + u + "\\\"}]\"}";
             Api.Call("archives.seatstylesub.copy.add", copy);
             Assert.Equal(new[] { "A-01", "A-02" }, Api.Query("select seatid from b_seat where depot_id = 'v' || @u order by seatid", new { u }).Select(r => r.GetString("seatid")));
-            var target = Assert.Single(Api.Query("select s.seatid from b_seatstyle t join b_seat s on s.id = t.defseat_id where t.depot_id = 'v' || @u", new { u }));
-            Assert.Equal("A-01", target.GetString("seatid"));
+            Assert.Empty(Api.Query("select 1 from b_seatstylecsub where seat_id = 'o' || @u", new { u }));
+            Assert.Equal("A-01", Default("b_seatstyle", "v", u).GetString("seatid"));
 
-            Api.Sql("update b_seatstyle set defseat_id = null where depot_id = 'v' || @u", new { u });
+            Api.Call("archives.seat.style.def.del", "{}", "{\"id\":\"" + Default("b_seatstyle", "v", u).GetString("id") + "\"}");
+            Api.Call("archives.seat.stylecolor.def.del", "{}", "{\"id\":\"" + StyleColour("v", u) + "\"}");
             Api.Call("archives.seatstylesub.copy.edit", copy);
-            Assert.Equal("s1" + u, Assert.Single(Api.Query("select defseat_id from b_seatstyle where depot_id = 'v' || @u", new { u })).GetString("defseat_id"));
-            Assert.Equal("s1" + u, Assert.Single(Api.Query("select defseat_id from b_seatstyle where depot_id = 'w' || @u", new { u })).GetString("defseat_id"));
+            Assert.Equal(new[] { "A-01", "v" + u }, new[] { Default("b_seatstyle", "v", u).GetString("seatid"), Default("b_seatstyle", "v", u).GetString("seat_depot") });
+            Assert.Equal(new[] { "A-02", "v" + u }, new[] { Default("b_seatstylec", "v", u).GetString("seatid"), Default("b_seatstylec", "v", u).GetString("seat_depot") });
+            Assert.Equal("s1" + u, Default("b_seatstyle", "w", u).GetString("defseat_id"));
+            Assert.Null(Default("b_seatstyle", "x", u).GetString("defseat_id"));
+        }
+
+        /// <summary>The id of style u's colour row in warehouse depot+u.</summary>
+        private static string StyleColour(string depot, string u)
+        {
+            return Assert.Single(Api.Query("select id from b_seatstylec where depot_id = @d", new { d = depot + u })).GetString("id");
+        }
+
+        /// <summary>Style u's row of table in warehouse depot+u, with its default seat's seatid and warehouse.</summary>
+        private static DbObject Default(string table, string depot, string u)
+        {
+            return Assert.Single(Api.Query("select t.id, t.defseat_id, s.seatid, s.depot_id as seat_depot from " + table + " t left join b_seat s on s.id = t.defseat_id where t.depot_id = @d", new { d = depot + u }));
         }
     }
 }

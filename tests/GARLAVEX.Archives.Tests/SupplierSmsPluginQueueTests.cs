@@ -43,13 +43,16 @@ namespace GARLAVEX.Archives.Tests
         }
 
         [Fact]
-        public void Plugin_menu_lists_enabled_buttons_and_disabling_drops_the_cache()
+        public void Plugin_menu_lists_enabled_buttons_and_each_state_change_drops_the_cache()
         {
             string u = Api.Unique();
             new RedisHelper().Remove("cloudstore.system.params:database." + CloudHelper.BaseDB() + ".pluginmenus.buttons.1");
             Api.Call("archives.system.formplugin.item.add", "{}", "{\"id\":\"" + u + "\",\"formtype\":1,\"code\":\"B" + u + "\",\"name\":\"打印" + u + "\",\"button_type\":\"1\",\"param_url\":\"u\"}");
             Api.Refused("编号或名称不能重复！", "archives.system.formplugin.item.add", "{}", "{\"id\":\"x" + u + "\",\"formtype\":1,\"code\":\"B" + u + "\",\"name\":\"y\",\"button_type\":\"1\",\"param_url\":\"u\"}");
             Api.Refused("插件地址不能为空！", "archives.system.formplugin.item.add", "{}", "{\"id\":\"y" + u + "\",\"code\":\"C\",\"name\":\"z\",\"button_type\":\"1\"}");
+            Api.Call("archives.system.formplugin.item.add", "{}", "{\"id\":\"e" + u + "\",\"formtype\":1,\"code\":\"E" + u + "\",\"name\":\"导出" + u + "\",\"button_type\":\"1\",\"param_url\":\"u\"}");
+            Api.Call("archives.system.formplugin.states.edit", "{\"id\":\"e" + u + "\",\"states\":1,\"formtype\":\"1\"}");
+            Assert.DoesNotContain(Api.Rows("archives.system.formplugin.menu.get", "{\"menuid\":1020109}"), r => r.GetString("id") == u);
             Api.Call("archives.system.formplugin.states.edit", "{\"id\":\"" + u + "\",\"states\":1,\"formtype\":\"1\"}");
 
             Assert.Contains(Api.Rows("archives.system.formplugin.menu.get", "{\"menuid\":1020109}"), r => r.GetString("id") == u);
