@@ -102,7 +102,7 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (var db = self.GetDbBase())
             {
                 DAStyleStockSet da = new DAStyleStockSet();
-                da.getTypeStockPage(db, self.Params);
+                cde.Data = JsonHelper.ModelToJson(da.getTypeStockPage(db, self.Params));
             }
             return cde;
         }

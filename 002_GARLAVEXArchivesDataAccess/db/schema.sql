@@ -507,6 +507,20 @@ CREATE TABLE IF NOT EXISTS b_style_price_log (
     cr_name varchar(50),
     cr_date timestamp
 );
+-- The code keeps no price log itself: a change of any of a style's seven prices writes one row, with the old and
+-- new values, the style's update_name and the time
+CREATE OR REPLACE FUNCTION log_style_price() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+    INSERT INTO b_style_price_log (style_id, old_jcost, old_hcost, old_jprice, old_xprice, old_pjprice, old_pxprice, old_kprice,
+        new_jcost, new_hcost, new_jprice, new_xprice, new_pjprice, new_pxprice, new_kprice, cr_name, cr_date)
+    VALUES (NEW.id, OLD.j_cost, OLD.h_cost, OLD.j_price, OLD.x_price, OLD.pj_price, OLD.px_price, OLD.k_price,
+        NEW.j_cost, NEW.h_cost, NEW.j_price, NEW.x_price, NEW.pj_price, NEW.px_price, NEW.k_price, NEW.update_name, localtimestamp);
+    RETURN NEW;
+END $$;
+CREATE OR REPLACE TRIGGER b_style_price_log AFTER UPDATE ON b_style FOR EACH ROW
+    WHEN ((OLD.j_cost, OLD.h_cost, OLD.j_price, OLD.x_price, OLD.pj_price, OLD.px_price, OLD.k_price)
+        IS DISTINCT FROM (NEW.j_cost, NEW.h_cost, NEW.j_price, NEW.x_price, NEW.pj_price, NEW.px_price, NEW.k_price))
+    EXECUTE FUNCTION log_style_price();
 
 -- Barcodes of the SKUs
 CREATE TABLE IF NOT EXISTS b_clothingsub (
@@ -822,6 +836,21 @@ CREATE TABLE IF NOT EXISTS b_merchantlog (
     p_wt_th int,
     p_lk_kc int,
     p_th_day int,
+    p_xysums numeric(18, 4),
+    p_djsums numeric(18, 4),
+    p_pzsums numeric(18, 4),
+    p_pfsums numeric(18, 4),
+    p_fhsums numeric(18, 4),
+    p_sphksums numeric(18, 4),
+    p_dh_backrate numeric(18, 4),
+    p_bh_backrate numeric(18, 4),
+    p_ph_backrate numeric(18, 4),
+    p_dx_backrate numeric(18, 4),
+    p_md_backrate numeric(18, 4),
+    p_pfdate timestamp,
+    p_fhdate timestamp,
+    p_htbegdate timestamp,
+    p_htenddate timestamp,
     comment varchar(500),
     update_user varchar(50),
     update_time timestamp

@@ -75,13 +75,29 @@ WHEN MATCHED THEN UPDATE SET aa.m_nums = bb.m_nums;", value1, value2);
         /// </summary>
         /// <param name="db"></param>
         /// <param name="p"></param>
-        public string getTypeStockPage(DbBase db, CloudParamEntity p)
+        /// <remarks>
+        /// One row per depot of the user's selection (#dpt) and style category: the target stock
+        /// (m_num, from the stock database's stock_depot_data), the stock (k_num, b_stock) and
+        /// their difference (c_num).
+        /// </remarks>
+        public DbArray getTypeStockPage(DbBase db, CloudParamEntity p)
         {
             SqlBuilderEntity sb = new SqlBuilderEntity(db);
             sb.AddPowerDepot(p);
-            sb.AppendLine("");
-
-            return "";
+            sb.AppendLine(@"SELECT a.depotid,a.s_name AS depot_name,a.helpid,t.st_type,t.st_year,t.st_month,t.st_xl,
+	SUM(x.m_num) AS m_num,SUM(x.k_num) AS k_num,SUM(x.m_num)-SUM(x.k_num) AS c_num
+FROM (
+	SELECT depot_id,clothing_id,m_nums AS m_num,0 AS k_num FROM stock.dbo.stock_depot_data
+	UNION ALL
+	SELECT depot_id,clothing_id,0 AS m_num,k_num FROM dbo.b_stock
+	) x
+INNER JOIN #dpt d ON x.depot_id = d.id
+INNER JOIN dbo.b_depot a ON x.depot_id = a.id
+INNER JOIN dbo.b_clothing c ON x.clothing_id = c.id
+INNER JOIN dbo.b_style t ON c.style_id = t.id
+GROUP BY a.depotid,a.s_name,a.helpid,t.st_type,t.st_year,t.st_month,t.st_xl
+ORDER BY a.depotid,t.st_type,t.st_year,t.st_month,t.st_xl;");
+            return sb.Query();
         }
     }
 }

@@ -91,19 +91,27 @@ namespace GARLAVEX.Archives.Tests
         }
 
         [Fact]
-        public void Target_stock_crosses_the_chosen_depots_with_the_chosen_skus()
+        public void Target_stock_crosses_the_chosen_depots_with_the_chosen_skus_and_sums_by_category()
         {
-            string u = Api.Unique();
+            string u = Api.Unique(), v = Api.Unique();
             string sku = StyleTests.AppliedStyle(u);
-            Api.Sql("update b_size set adv_nums = 4 where id = @z; insert into b_depot (id, depotid, s_name) values (@d, @d, '店')", new { z = "z" + u, d = "d" + u });
-            string depots = Api.Call("archives.style.stock.depot.get", "{\"filter_depot\":[\"d" + u + "\"]}").Data;
-            string styles = Api.Call("archives.style.stock.style.get", "{\"filter_style\":[\"" + u + "\"]}").Data;
+            StyleTests.AppliedStyle(v);
+            Api.Sql("update b_size set adv_nums = 4 where id in (@z, @y); update b_style set st_type = 'T' || id where id in (@u, @v); insert into b_depot (id, depotid, s_name) values (@d, @d, '店'), (@e, @e, '店')",
+                new { z = "z" + u, y = "z" + v, u, v, d = "d" + u, e = "e" + u });
+            string selection = "{\"filter_depot\":[\"d" + u + "\",\"e" + u + "\"]}";
+            string depots = Api.Call("archives.style.stock.depot.get", selection).Data;
+            string styles = Api.Call("archives.style.stock.style.get", "{\"filter_style\":[\"" + u + "\",\"" + v + "\"]}").Data;
             Api.Call("archives.style.stock.style.set", "{\"depot_table\":\"" + depots + "\",\"style_table\":\"" + styles + "\"}");
             using (DbStock db = new DbStock())
             {
-                Assert.Equal(4, Assert.Single(db.Query("select m_nums from stock_depot_data where depot_id = @d", new { d = "d" + u })).GetInt32("m_nums"));
+                Assert.Equal(4, db.Query("select m_nums from stock_depot_data where depot_id = @d", new { d = "d" + u }).First().GetInt32("m_nums"));
             }
             Assert.Contains(Api.Rows("archives.style.stock.typeqfields.get"), r => r.GetString("field") == "m_num");
+
+            Api.Sql("insert into b_stock (depot_id, clothing_id, k_num) values (@d, @c, 3)", new { d = "d" + u, c = sku });
+            var rows = Api.Rows("archives.style.stock.typepage.get", selection);
+            Assert.Equal(new[] { "d" + u + " T" + u + " 4 3 1", "d" + u + " T" + v + " 4 0 4", "e" + u + " T" + u + " 4 0 4", "e" + u + " T" + v + " 4 0 4" }.OrderBy(s => s),
+                rows.Select(r => string.Join(" ", r.GetString("depotid"), r.GetString("st_type"), r.GetString("m_num"), r.GetString("k_num"), r.GetString("c_num"))).OrderBy(s => s));
         }
     }
 }

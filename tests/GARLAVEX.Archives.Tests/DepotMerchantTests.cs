@@ -119,10 +119,12 @@ namespace GARLAVEX.Archives.Tests
             NewMerchant(u);
             Api.Call("business.sellparams.item.save", "{}", "{\"id\":\"m" + u + "\",\"p_xysums\":1000,\"p_th_day\":7}");
             Assert.Equal(1000m, Assert.Single(Api.Rows("business.sellparams.list.get", "{\"filter_search_text\":\"M" + u + "\"}")).GetDecimal("p_xysums"));
-            Api.Call("business.sellparams.discount.log.save", "{\"oldvalue\":\"{\\\"id\\\":\\\"m" + u + "\\\",\\\"p_th_day\\\":7}\",\"newvalue\":\"{\\\"id\\\":\\\"m" + u + "\\\",\\\"p_th_day\\\":9}\",\"comment\":\"改\"}");
+            Api.Call("business.sellparams.discount.log.save", "{\"oldvalue\":\"{\\\"id\\\":\\\"m" + u + "\\\",\\\"p_th_day\\\":7,\\\"p_xysums\\\":1000}\",\"newvalue\":\"{\\\"id\\\":\\\"m" + u + "\\\",\\\"p_th_day\\\":9,\\\"p_xysums\\\":1200,\\\"p_fhdate\\\":\\\"2026-12-01\\\"}\",\"comment\":\"改\"}");
 
-            var log = Api.Rows("business.sellparams.editlog.get", "{\"merchant_id\":\"m" + u + "\"}");
-            Assert.Equal(new[] { "修改前", "修改后" }, log.OrderBy(r => r.GetInt32("d_type")).Select(r => r.GetString("d_type_name")));
+            var log = Api.Rows("business.sellparams.editlog.get", "{\"merchant_id\":\"m" + u + "\"}").OrderBy(r => r.GetInt32("d_type")).ToList();
+            Assert.Equal(new[] { "修改前", "修改后" }, log.Select(r => r.GetString("d_type_name")));
+            Assert.Equal(new[] { 1000m, 1200m }, log.Select(r => r.GetDecimal("p_xysums")));
+            Assert.StartsWith("2026-12-01", log[1].GetString("p_fhdate"));
         }
 
         [Fact]

@@ -152,6 +152,15 @@ namespace GARLAVEX.Archives.Tests
                 var page = Api.Call("archives.style.price.page.data.get", "{\"filter_brand\":\"b" + u + "\"}");
                 Assert.Equal(1, page.RecordCount);
             }
+
+            string w = Api.Unique();
+            NewStyle(w, false);
+            string styles = "\"filter_style\":[\"" + u + "\",\"" + w + "\"]";
+            var log = Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{\"begdate\":\"" + System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "\",\"enddate\":\"" + System.DateTime.Today.AddDays(2).ToString("yyyy-MM-dd") + "\"," + styles + "}").Data);
+            Assert.All(log, r => Assert.Equal("S" + u, r.GetString("styleid")));
+            Assert.Contains(log, r => r.GetDecimal("old_jcost") == 100m && r.GetDecimal("new_jcost") == 90m && r.GetString("cr_name") == "admin");
+            Assert.Contains(log, r => r.GetDecimal("new_pjprice") == 225m);
+            Assert.Empty(Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{" + styles + "}").Data));
         }
 
         [Fact]
