@@ -45,7 +45,7 @@ END $$;
 
 -- Text compared with a number or a date, as in ISNULL(id, 0) <> 0, code = 1000, id IN (8042…) or a parameter left
 -- out ('') against states or a date: T-SQL converts the text, and '' is 0 or 1900-01-01. tsql_cmp gives -1, 0 or 1;
--- text that is no number (as the tests' ids) compares as text.
+-- text that is no number, which T-SQL would refuse to convert, compares as text.
 CREATE OR REPLACE FUNCTION dbo.tsql_cmp(text, numeric) RETURNS int LANGUAGE sql IMMUTABLE AS $$
     SELECT CASE WHEN $1 IS NULL OR $2 IS NULL THEN NULL
                 WHEN btrim($1) = '' THEN sign(0 - $2)::int
