@@ -53,7 +53,7 @@ CREATE OR REPLACE FUNCTION dbo.tsql_cmp(text, numeric) RETURNS int LANGUAGE sql 
                 WHEN $1 < $2::text THEN -1 WHEN $1 > $2::text THEN 1 ELSE 0 END
 $$;
 CREATE OR REPLACE FUNCTION dbo.tsql_cmp(text, timestamp) RETURNS int LANGUAGE sql STABLE AS $$
-    SELECT CASE WHEN dbo.tsql_timestamp($1) < $2 THEN -1 WHEN dbo.tsql_timestamp($1) > $2 THEN 1 WHEN $2 IS NOT NULL THEN 0 END
+    SELECT CASE WHEN dbo.tsql_timestamp($1) < $2 THEN -1 WHEN dbo.tsql_timestamp($1) > $2 THEN 1 WHEN $1 IS NOT NULL AND $2 IS NOT NULL THEN 0 END
 $$;
 DO $$
 DECLARE
