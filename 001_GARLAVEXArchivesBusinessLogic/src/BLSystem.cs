@@ -161,16 +161,14 @@ ORDER BY showorder,code;", new {formtype});
 
             }
             // The cached menu is cleared on every state change, so enabling a button shows it too.
+            // formtype comes from the request, so it must match the formtype the row was cached
+            // under for the right key to be removed.
+            string key = sytemKey() +formtype;
+            using (RedisHelper redis = new RedisHelper())
             {
-                // formtype comes from the request, so it must match the formtype the row was
-                // cached under for the right key to be removed.
-                string key = sytemKey() +formtype;
-                using (RedisHelper redis = new RedisHelper())
+                if (redis.ExistsKey(key))
                 {
-                    if (redis.ExistsKey(key))
-                    {
-                        redis.Remove(key);
-                    }
+                    redis.Remove(key);
                 }
             }
        

@@ -94,8 +94,9 @@ namespace GARLAVEX.Archives.Tests
             Api.Call("archives.seat.style.def.del", "{}", "{\"id\":\"" + Default("b_seatstyle", "v", u).GetString("id") + "\"}");
             Api.Call("archives.seat.stylecolor.def.del", "{}", "{\"id\":\"" + StyleColour("v", u) + "\"}");
             Api.Call("archives.seatstylesub.copy.edit", copy);
-            Assert.Equal(new[] { "A-01", "v" + u }, new[] { Default("b_seatstyle", "v", u).GetString("seatid"), Default("b_seatstyle", "v", u).GetString("seat_depot") });
-            Assert.Equal(new[] { "A-02", "v" + u }, new[] { Default("b_seatstylec", "v", u).GetString("seatid"), Default("b_seatstylec", "v", u).GetString("seat_depot") });
+            DbObject style = Default("b_seatstyle", "v", u), colour = Default("b_seatstylec", "v", u);
+            Assert.Equal(new[] { "A-01", "v" + u }, new[] { style.GetString("seatid"), style.GetString("seat_depot") });
+            Assert.Equal(new[] { "A-02", "v" + u }, new[] { colour.GetString("seatid"), colour.GetString("seat_depot") });
             Assert.Equal("s1" + u, Default("b_seatstyle", "w", u).GetString("defseat_id"));
             Assert.Null(Default("b_seatstyle", "x", u).GetString("defseat_id"));
         }
