@@ -34,7 +34,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 				var temptable = this.self.Get("temptable").Value; //中间表名
 				var sizeid = Convert.ToBoolean(this.self.Get("sizeid").Value); //尺码方向
 				DbPageTable pageTable = new DbPageTable { PageIndex = this.self.Get("pageindex").ToInt32(), PageSize = 100 };//分页
-				if(temptable != "" && this.self.Get("tablename").Value != null)
+				if(!String.IsNullOrEmpty(this.self.Get("tablename").Value))
 				{
 					string tempname = this.self.Get("tablename").Value;
 					if (String.IsNullOrEmpty(temptable))
@@ -109,7 +109,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 				string idarr = q.GetString("clothing_id");
 				string zd = q.GetString("zd");
 				string zdvalue = q.GetString("zdvalue");
-				var ids = idarr.Remove(idarr.Length - 1, 1);
+				var ids = String.IsNullOrEmpty(idarr) ? idarr : idarr.Remove(idarr.Length - 1, 1);
 				dao.editbatchLabel(db, ids, zd, zdvalue);
 			}
 		}

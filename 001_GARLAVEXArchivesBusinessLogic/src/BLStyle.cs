@@ -84,6 +84,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                     st_mbtype = p.GetValue("st_mbtype"),
                     st_sell_label = p.GetValue("st_sell_label"),
                     state = 1,
+                    st_produces = p.GetValue("st_produces"),
+                    st_ec1 = p.GetValue("st_ec1"),
                     st_ec2 = p.GetValue("st_ec2"),
                     st_ec3 = p.GetValue("st_ec3"),
                     st_weight = p.GetValue("st_weight"),
@@ -825,9 +827,9 @@ namespace GARLAVEX.Archives.BusinessLogic
                         ret = da.editImageUrl(db, imageurl, dt, styleid);
                     }
 
-                    // The style is looked up by the full code received, suffix included. The
-                    // message is only sent when that lookup finds a row.
-                    DbObject dbobj = da.GetStyleByStyleId(db, styleid);
+                    // The style is looked up by its code, without the slot suffix. The message is
+                    // only sent when that lookup finds a row.
+                    DbObject dbobj = da.GetStyleByStyleId(db, iIndex != 0 ? styleid.Substring(0, styleid.Length - 2) : styleid);
                     
                     //首先更新redis，以后如果为空的情况下就不读取数据库了
                     string r_key = "cloudstore.system.params:database."

@@ -493,12 +493,13 @@ tabName);
                 if (flag == "1")
                 {
                     // The depot ids come from the temp table built from the checked rows.
-                    db.Execute(string.Format("update a set a.no_retail_next=0 from b_depot a where a.id in (select aa.id from {0} aa)", tabName));
+                    db.Execute(string.Format("update a set a.no_retail_next=1 from b_depot a where a.id in (select aa.id from {0} aa)", tabName));
                 }
                 else if (flag == "2")
                 {
-                    db.Execute(string.Format("update a set a.no_retail_next=1 from b_depot a where a.id in (select aa.id from {0} aa)", tabName));
+                    db.Execute(string.Format("update a set a.no_retail_next=0 from b_depot a where a.id in (select aa.id from {0} aa)", tabName));
                 }
+                result.Success = true;
             }
             //==============update end=================
             return result;

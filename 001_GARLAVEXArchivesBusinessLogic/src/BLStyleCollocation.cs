@@ -586,9 +586,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                                 }
                             });
                             // The grouped rows are removed so the loop below does not write them
-                            // again. This uses Contains, so it can also remove ids that only
-                            // contain the key.
-                            styledpsub.RemoveAll(u => u.GetString("dp_clothing_id").Contains(y.Key));
+                            // again.
+                            styledpsub.RemoveAll(u => u.GetString("dp_clothing_id") == y.Key);
                             Typelist.ForEach(obj =>
                             {
                                 objsubstyle.ForEach(i => {

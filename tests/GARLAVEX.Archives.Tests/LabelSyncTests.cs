@@ -21,6 +21,12 @@ namespace GARLAVEX.Archives.Tests
             var label = Assert.Single(Api.Query("select label_1, label_2 from b_clothing_tmlabel where clothing_id = @sku", new { sku }));
             Assert.Equal("棉", label.GetString("label_1"));
             Assert.Equal("XL", label.GetString("label_2"));
+
+            // A first request with a table of SKUs lists just those SKUs.
+            Api.Sql("create table tempdb.lab_" + u + " (clothing_id varchar(50)); insert into tempdb.lab_" + u + " values (@sku)", new { sku });
+            var listed = Api.Call("business.labeldetail.files.get", "{\"tablename\":\"tempdb.lab_" + u + "\",\"sizeid\":\"false\",\"pageindex\":1}");
+            Api.Sql("drop table tempdb.lab_" + u);
+            Assert.Equal(1, listed.RecordCount);
         }
 
         [Fact]
@@ -77,7 +83,9 @@ namespace GARLAVEX.Archives.Tests
             var row = Api.Query("select ec_next_set, ec_next_stock, no_retail_next from b_depot where id = @d", new { d = depot })[0];
             Assert.Equal(1, row.GetInt32("ec_next_set"));
             Assert.Equal(0, row.GetInt32("ec_next_stock"));
-            Assert.NotNull(row.GetValue("no_retail_next"));
+            Assert.Equal(1, row.GetInt32("no_retail_next"));
+            Api.Call("archives.depotretail.next.sync", "{\"flag\":\"2\",\"items\":\"[{\\\"id\\\":\\\"" + depot + "\\\"}]\"}");
+            Assert.Equal(0, Api.Query("select no_retail_next from b_depot where id = @d", new { d = depot })[0].GetInt32("no_retail_next"));
         }
     }
 }
