@@ -250,13 +250,11 @@ WHERE b.styleid=@styleid AND b.color_id = @color_id AND b.sizeid = @sizeid", new
         /// </summary>
         public DbArray queryPrnstylelabSub1(DbFactory db, string temptable, string styleid)
         {
-            return db.Query(@"SELECT a.clothing_id,c.nums AS nums FROM dbo.b_clothing_tmlabel a
+            return db.Query(string.Format(@"SELECT a.clothing_id,c.nums AS nums FROM dbo.b_clothing_tmlabel a
                             INNER JOIN dbo.b_clothing b ON a.clothing_id = b.id
-                            INNER JOIN @temptable c ON b.styleid = @styleid AND b.color_id = c.color_id 
-                            AND b.sizeid = c.sizeid;", new
+                            INNER JOIN {0} c ON b.styleid = @styleid AND b.color_id = c.color_id 
+                            AND b.sizeid = c.sizeid;", temptable), new
             {
-               temptable
-                ,
                 styleid
             });
         }

@@ -47,15 +47,15 @@ namespace GARLAVEX.Archives.DataAccess
         public string QueryHasValue(DbBase db, CloudParamEntity p)
         {
             StringBuilder sb = new StringBuilder();
-            // For code "1000" an administrator sees at most two rows and a franchisee at most one;
-            // any other user type gets no select text here.
+            // For code "1000" an administrator sees at most two rows and a franchisee, as any other
+            // user type, at most one.
             if(p["filter_code"].Value=="1000")
             {
                 if(p.UserType == EnumUserType.管理员)
                 {
                     sb.AppendLine("select top 2 * from b_looksub where 1=1 and (value_str<>'' and value_str is not null) ");
                 }
-                else if(p.UserType == EnumUserType.加盟商)
+                else
                 {
                     sb.AppendLine("select top 1 * from b_looksub where 1=1 and (value_str<>'' and value_str is not null) ");
                 }
@@ -66,10 +66,10 @@ namespace GARLAVEX.Archives.DataAccess
                 {
                     sb.AppendLine("select * from b_looksub where 1=1 and (value_str<>'' and value_str is not null) ");
                 }
-                else if(p.UserType == EnumUserType.加盟商)
+                else
                 {
-                    // For code "1001" franchisees do not see rows whose value_bit is 1; a null
-                    // value_bit counts as 0.
+                    // For code "1001" franchisees and other non-administrators do not see rows
+                    // whose value_bit is 1; a null value_bit counts as 0.
                     sb.AppendLine("select * from b_looksub where 1=1 and (value_str<>'' and value_str is not null and isnull(value_bit,0)<>1) ");
                 }
             }

@@ -65,9 +65,8 @@ namespace GARLAVEX.Archives.DataAccess
         public object GetCopySourceDepot(DbFactory db,CloudParamEntity p)
         {
             StringBuilder sb = new StringBuilder();
-            // Depots that have seats can act as copy sources. A depot appears once per seat,
-            // because the join is not grouped.
-            sb.AppendFormat("SELECT b.depotid,b.s_name AS depot_name,b.helpid FROM dbo.b_seat a INNER JOIN dbo.b_depot b ON a.depot_id=b.id");
+            // Depots that have seats can act as copy sources, each listed once.
+            sb.AppendFormat("SELECT DISTINCT b.id AS depot_id,b.depotid,b.s_name AS depot_name,b.helpid FROM dbo.b_seat a INNER JOIN dbo.b_depot b ON a.depot_id=b.id");
             return db.Query(sb.ToString());
         }
         public object GetCopyTargetDepot(DbFactory db,CloudParamEntity p)

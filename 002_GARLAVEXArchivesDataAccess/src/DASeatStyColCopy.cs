@@ -126,7 +126,7 @@ MERGE INTO b_seatstyle AS aa
 USING
 (
 	SELECT * FROM b_seatstyle WHERE depot_id=@ydepot_id
-	) AS bb ON @mdepot_id = bb.depot_id AND aa.style_id = bb.style_id
+	) AS bb ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id
 WHEN NOT MATCHED THEN INSERT(id,depot_id,style_id,defseat_id,defseatnums,cr_name,cr_date)
 VALUES(dbo.func_newid(),@mdepot_id,bb.style_id,bb.defseat_id,bb.defseatnums,@username,getdate());");
             builder.Execute(new
@@ -148,7 +148,7 @@ MERGE INTO b_seatstylec AS aa
 USING
 (
 	SELECT * FROM b_seatstylec WHERE depot_id=@ydepot_id
-	) AS bb ON @mdepot_id = bb.depot_id AND aa.style_id = bb.style_id AND aa.color_id = bb.color_id
+	) AS bb ON aa.depot_id = @mdepot_id AND aa.style_id = bb.style_id AND aa.color_id = bb.color_id
 WHEN NOT MATCHED THEN INSERT(id,depot_id,style_id,color_id,defseat_id,defseatnums,cr_name,cr_date)
 VALUES(dbo.func_newid(),@mdepot_id,bb.style_id,color_id,bb.defseat_id,bb.defseatnums,@username,getdate());");
             builder.Execute(new

@@ -41,8 +41,7 @@ using
 		a.color_id,b.size_id,
 		c.j_cost,c.j_price,c.x_price,
 		c.styleid+d.colorid+e.sizeid AS clothingid,
-        c.styleid,d.colorid,e.sizeid,
-        c.styleid+d.colorid+e.sizeid AS oldclothing
+        c.styleid,d.colorid,e.sizeid
 	FROM dbo.b_stylesubc a,dbo.b_stylesubs b,
 		dbo.b_style c,dbo.b_color d,dbo.b_size e
 	WHERE a.style_id=b.style_id 
@@ -52,9 +51,9 @@ using
 		AND a.states<>0 AND b.states<>0
 ) AS bb ON aa.style_id=bb.style_id AND aa.color_id=bb.color_id AND aa.size_id=bb.size_id	
 WHEN 
-NOT MATCHED THEN INSERT(id,style_id,color_id,size_id,j_cost,j_price,x_price,pj_price,px_price,clothingid,styleid,colorid,sizeid,oldclothing,cr_date)
+NOT MATCHED THEN INSERT(id,style_id,color_id,size_id,j_cost,j_price,x_price,pj_price,px_price,clothingid,styleid,colorid,sizeid,cr_date)
 	VALUES(bb.id,bb.style_id,bb.color_id,bb.size_id,bb.j_cost,bb.j_price,bb.x_price,bb.j_price,bb.x_price,bb.clothingid,
-        bb.styleid,bb.colorid,bb.sizeid,bb.oldclothing,getdate())
+        bb.styleid,bb.colorid,bb.sizeid,getdate())
 WHEN MATCHED THEN UPDATE 
 SET aa.j_cost=bb.j_cost,
 	aa.j_price=bb.j_price,
@@ -888,7 +887,7 @@ where 1=1");
                 sb.AppendLine(@" and (b.styleid = @filter_search
 or b.helpid = @filter_search)");
             }
-            sb.Execute(new { filter_search = p.Get("filter_text").Value,begdate=p.Get("begdate").Value,enddate=p.Get("enddate").Value});
+            sb.Execute(new { filter_search = p.Get("filter_search").Value,begdate=p.Get("begdate").Value,enddate=p.Get("enddate").Value});
             return sb.TableName;
         }
 

@@ -444,7 +444,7 @@ a.id,
 		 ISNULL(A.ec_vs_set, 0) as ec_vs_set,
 		 ISNULL(A.ec_next_set, 0) as ec_next_set,
 		 (CASE ISNULL(A.ec_next_set, 0) WHEN 1 THEN '是' ELSE '否' END) AS sync_states,
-         (CASE WHEN ISNULL(A.ec_next_set, 1)=1 and ISNULL(A.ec_next_stock, 1) = 1 THEN '是' ELSE '否' END) AS sync_stock_states,
+         (CASE WHEN ISNULL(A.ec_next_set, 0)=1 and ISNULL(A.ec_next_stock, 1) = 1 THEN '是' ELSE '否' END) AS sync_stock_states,
 		 (CASE ISNULL(A.ec_next_set, 0) WHEN 1 THEN '是' ELSE '否' END) AS sync_vip_states,
          (CASE ISNULL(A.no_retail_next, 0) WHEN 1 THEN '不上传' ELSE '上传' END) AS no_retail_next_text
 

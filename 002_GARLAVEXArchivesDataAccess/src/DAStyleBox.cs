@@ -49,15 +49,15 @@ where 1=1");
         }
 
         /// <summary>
-        /// Returns the prefix followed by a running number one above the highest last-six-digit
-        /// suffix among boxes sharing that prefix, for example prefix "A" with max suffix 000041
+        /// Returns the prefix followed by a running number one above the highest last-five-digit
+        /// suffix among boxes sharing that prefix, for example prefix "A" with max suffix 00041
         /// gives "A00042".
         /// </summary>
         public string getBoxid(DbBase db,string boxid)
         {
             // The result keeps only five digits, so numbering restarts in the padded text after
             // 99999, and an empty match set gives 00001.
-            string sql = @"SELECT RIGHT('000000'+LTRIM(ISNULL(MAX(RIGHT(boxid,6)),0)+1),5) as maxid
+            string sql = @"SELECT RIGHT('000000'+LTRIM(ISNULL(MAX(RIGHT(boxid,5)),0)+1),5) as maxid
 FROM dbo.u_stylebox 
 WHERE boxid LIKE @boxid+'%'";
             DbObject q = db.QueryItem(sql, new { boxid = boxid });

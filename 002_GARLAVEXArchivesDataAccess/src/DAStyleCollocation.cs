@@ -323,7 +323,7 @@ VALUES(dbo.func_newid(),@clothing_id,S.dp_clothing_id,0,0,@cr_date,@cr_name);");
         {
             // HDR=No treats the first row as data, and IMEX=1 reads mixed-type columns as text.
             string strConn = "Provider =Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName + ";Extended Properties='Excel 8.0;HDR=No;IMEX=1';";
-            OleDbConnection conn = new OleDbConnection(strConn);
+            using OleDbConnection conn = new OleDbConnection(strConn);
             conn.Open();
             // A closing bracket in the sheet name is doubled so it stays inside the bracketed
             // name.

@@ -102,8 +102,9 @@ namespace GARLAVEX.Archives.Tests
             Assert.Contains("z" + u, Api.Call("archives.colorsize.sel.list.get", "{\"style_id\":\"x" + u + "\",\"filter_sizegrp\":\"g" + u + "\"}").Data.JsonToDbObject().GetString("size"));
 
             Api.Call("archives.style.list.apply", "{\"filter_apply\":1,\"filter_states\":0,\"filter_brand\":\"b" + u + "\",\"filter_year\":\"2024\"}");
-            var sku = Assert.Single(Skus(u));
-            Assert.Equal("S" + u + "C" + u + "Z" + u, sku.GetString("tmid"));
+            // The merchant barcode takes the size group's alias H, and both codes are barcodes.
+            Assert.All(Skus(u), r => Assert.Equal("S" + u + "C" + u + "H", r.GetString("oldclothing")));
+            Assert.Equal(new[] { "S" + u + "C" + u + "H", "S" + u + "C" + u + "Z" + u }, Skus(u).Select(r => r.GetString("tmid")).OrderBy(t => t));
             Assert.Equal(1, Api.Rows("archives.style.page.get", "{\"filter_states\":1,\"filter_brand\":\"b" + u + "\"}").Count);
             Api.Refused("款号资料已生成，不允许修改款式编码！", "archives.style.item.edit", "{}", "{\"id\":\"" + u + "\",\"styleid\":\"N" + u + "\",\"s_name\":\"x\"}");
             Api.Refused("款式颜色已应用，不允许此操作！", "archives.stylesubc.item.del", "{\"id\":\"" + Api.Rows("archives.stylesubc.list.get", "{\"style_id\":\"" + u + "\"}")[0].GetString("id") + "\"}");
@@ -116,7 +117,7 @@ namespace GARLAVEX.Archives.Tests
             NewStyle(u);
             Api.Call("archives.style.states.edit", "{\"id\":\"" + u + "\",\"states\":1}");
             Api.Call("archives.style.item.apply", "{\"id\":\"" + u + "\"}");
-            Assert.Single(Skus(u));
+            Assert.Equal(2, Skus(u).Count);
             using (DbBase db = new DbBase())
             {
                 Assert.True(db.ExistsSql("select 1 from plat_user_data where data_type = 'style' and data_id = @u", new { u }));
@@ -156,11 +157,13 @@ namespace GARLAVEX.Archives.Tests
             string w = Api.Unique();
             NewStyle(w, false);
             string styles = "\"filter_style\":[\"" + u + "\",\"" + w + "\"]";
-            var log = Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{\"begdate\":\"" + System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "\",\"enddate\":\"" + System.DateTime.Today.AddDays(2).ToString("yyyy-MM-dd") + "\"," + styles + "}").Data);
+            string dates = "\"begdate\":\"" + System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "\",\"enddate\":\"" + System.DateTime.Today.AddDays(2).ToString("yyyy-MM-dd") + "\"";
+            var log = Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{" + dates + "," + styles + "}").Data);
             Assert.All(log, r => Assert.Equal("S" + u, r.GetString("styleid")));
             Assert.Contains(log, r => r.GetDecimal("old_jcost") == 100m && r.GetDecimal("new_jcost") == 90m && r.GetString("cr_name") == "admin");
             Assert.Contains(log, r => r.GetDecimal("new_pjprice") == 225m);
             Assert.Empty(Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{" + styles + "}").Data));
+            Assert.NotEmpty(Api.Query("select * from " + Api.Call("archives.style.price.editlog.data.get", "{" + dates + ",\"filter_search\":\"S" + u + "\"}").Data));
         }
 
         [Fact]
