@@ -103,8 +103,9 @@ namespace GARLAVEX.Archives.Tests
 
             Api.Call("archives.style.list.apply", "{\"filter_apply\":1,\"filter_states\":0,\"filter_brand\":\"b" + u + "\",\"filter_year\":\"2024\"}");
             // The merchant barcode takes the size group's alias H, and both codes are barcodes.
-            Assert.All(Skus(u), r => Assert.Equal("S" + u + "C" + u + "H", r.GetString("oldclothing")));
-            Assert.Equal(new[] { "S" + u + "C" + u + "H", "S" + u + "C" + u + "Z" + u }, Skus(u).Select(r => r.GetString("tmid")).OrderBy(t => t));
+            var skus = Skus(u);
+            Assert.All(skus, r => Assert.Equal("S" + u + "C" + u + "H", r.GetString("oldclothing")));
+            Assert.Equal(new[] { "S" + u + "C" + u + "H", "S" + u + "C" + u + "Z" + u }, skus.Select(r => r.GetString("tmid")).OrderBy(t => t));
             Assert.Equal(1, Api.Rows("archives.style.page.get", "{\"filter_states\":1,\"filter_brand\":\"b" + u + "\"}").Count);
             Api.Refused("款号资料已生成，不允许修改款式编码！", "archives.style.item.edit", "{}", "{\"id\":\"" + u + "\",\"styleid\":\"N" + u + "\",\"s_name\":\"x\"}");
             Api.Refused("款式颜色已应用，不允许此操作！", "archives.stylesubc.item.del", "{\"id\":\"" + Api.Rows("archives.stylesubc.list.get", "{\"style_id\":\"" + u + "\"}")[0].GetString("id") + "\"}");
