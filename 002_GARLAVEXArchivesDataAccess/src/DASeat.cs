@@ -1,7 +1,6 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
 using System;
-using DbFactory = Cloud.Public.DbBase;
 using System.Text;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using Cloud.Public;
 using Cloud.Public.Entity;
-using DbFactory = Cloud.Public.DbBase;
 using System.Linq;
 
 namespace GARLAVEX.Archives.DataAccess

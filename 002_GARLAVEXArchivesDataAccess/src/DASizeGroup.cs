@@ -27,7 +27,7 @@ ORDER BY CASE WHEN b.id IS NULL then 1 else 0 end, a.showorder,a.sizeid
 ";
             // The states values produced here match the codes UpdateStates reads, so a row can be
             // handed back unchanged to delete or insert its link.
-            return JsonHelper.ModelToJson(((DbFactory)db).QueryTable(sql, new { id = id }));
+            return JsonHelper.ModelToJson(db.QueryTable(sql, new { id = id }));
         }
 
         /// <summary>
@@ -62,15 +62,15 @@ ORDER BY a.showorder,a.sizeid
             // and -3 updates the links matching p. Any other value writes nothing.
             if (states == -1)
             {
-                ((DbFactory)db).Delete("b_sizegroups", p);
+                db.Delete("b_sizegroups", p);
             }
             else if (states == 1)
             {
-                ((DbFactory)db).Insert("b_sizegroups", data);
+                db.Insert("b_sizegroups", data);
             }
             else if (states == -3)
             {
-                ((DbFactory)db).Update("b_sizegroups", data, p);
+                db.Update("b_sizegroups", data, p);
             }
         }
 
@@ -85,13 +85,13 @@ ORDER BY a.showorder,a.sizeid
         {
             // The id<>@id filter leaves the group's own row out, so an edit that keeps its name
             // passes; for a new group the id must match no existing row.
-            if (((DbFactory)db).ExistsSql("select 1 from b_sizegroup where id<>@id and name=@name", new { id = id, name = name }))
+            if (db.ExistsSql("select 1 from b_sizegroup where id<>@id and name=@name", new { id = id, name = name }))
             {
                 throw new ResultException("尺码组名称不能重复！");
             }
             // The code check runs only after the name check passes, so when both clash only the
             // name error is raised.
-            if (((DbFactory)db).ExistsSql("select 1 from b_sizegroup where id<>@id and code=@code", new { id = id, code = code }))
+            if (db.ExistsSql("select 1 from b_sizegroup where id<>@id and code=@code", new { id = id, code = code }))
             {
                 throw new ResultException("尺码组编号不能重复！");
             }
@@ -115,7 +115,7 @@ ORDER BY a.showorder,a.sizeid
 FROM dbo.b_sizegroups a
 WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
 	AND ISNULL(a.size_help,'') <> ''";
-            return ((DbFactory)db).Query(sql, new { id = id, size_help = size_help, size_id = size_id });
+            return db.Query(sql, new { id = id, size_help = size_help, size_id = size_id });
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
         /// <param name="data"></param>
         public void Add(DbBase db, object data)
         {
-            ((DbFactory)db).Insert("b_sizegroup", data);
+            db.Insert("b_sizegroup", data);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
         /// <param name="id"></param>
         public void Edit(DbBase db, object data, string id)
         {
-            ((DbFactory)db).Update("b_sizegroup", data, new { id = id });
+            db.Update("b_sizegroup", data, new { id = id });
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
         /// <param name="id"></param>
         public void DelSize(DbBase db, string id)
         {
-            ((DbFactory)db).Execute("delete from b_sizegroups where code=@id", new { id = id });
+            db.Execute("delete from b_sizegroups where code=@id", new { id = id });
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
         /// <param name="id"></param>
         public void Del(DbBase db, string id)
         {
-            ((DbFactory)db).Execute("delete from b_sizegroup where id=@id", new { id = id });
+            db.Execute("delete from b_sizegroup where id=@id", new { id = id });
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
         /// <param name="id"></param>
         public void UpdateGroupStates(DbBase db, int states, string id)
         {
-            ((DbFactory)db).Update("b_sizegroup", new { states = states }, new { id = id });
+            db.Update("b_sizegroup", new { states = states }, new { id = id });
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ WHERE a.code = @id and a.size_help = @size_help and a.size_id <> @size_id
 
             sb.AppendLine("order by showorder,code");
 
-            return ((DbFactory)db).Query(sb.ToString(), new
+            return db.Query(sb.ToString(), new
             {
                 filter_search_text = p.Get("filter_search_text").Value,
                 filter_states = p.Get("filter_states").Value

@@ -18,7 +18,7 @@ namespace GARLAVEX.Archives.DataAccess
         /// <returns></returns>
         public DbArray query(DbBase db, CloudParamEntity p)
         {
-            SqlBuilderEntity s = new SqlBuilderEntity((DbFactory)db);
+            SqlBuilderEntity s = new SqlBuilderEntity(db);
             // A method whose id also appears as a code in view_skfs_sys is a built-in. Its shown
             // states becomes 2 unless it is disabled (-1), and its byout comes from the built-in
             // row.
@@ -61,7 +61,7 @@ where 1=1
 
             // The filters are evaluated against the derived states column, not the stored
             // a.states, so they agree with what the list shows.
-            return ((DbFactory)db).Query(s.ToSql(), new
+            return db.Query(s.ToSql(), new
             {
                 filter_states = p["filter_states"].Value,
                 filter_search_text = p.Get("filter_search_text").Value
@@ -78,7 +78,7 @@ where 1=1
             // One query covers both fields, so the message does not say which one clashed; the
             // id<>@id filter lets a record keep its own lookid and name on edit.
             string sql = "select 1 from view_skfs where (lookid=@lookid or name = @name) and id<>@id";
-            if (((DbFactory)db).ExistsSql(sql, new { lookid = obj.GetString("lookid"), name = obj.GetString("name"), id = obj.GetString("id") }))
+            if (db.ExistsSql(sql, new { lookid = obj.GetString("lookid"), name = obj.GetString("name"), id = obj.GetString("id") }))
             {
                 throw new ResultException("编号或名称不能重复！");
             }
@@ -93,7 +93,7 @@ where 1=1
         public bool existsSysSKFS(DbBase db, string lookid, string name)
         {
             // lookid is compared with the built-in code, so a clash on either code or name counts.
-            return ((DbFactory)db).ExistsSql("select code from view_skfs_sys where code = @lookid or name = @name", new { lookid = lookid, name = name });
+            return db.ExistsSql("select code from view_skfs_sys where code = @lookid or name = @name", new { lookid = lookid, name = name });
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ where 1=1
         /// <param name="data"></param>
         public void add(DbBase db, object data)
         {
-            ((DbFactory)db).Insert("b_looksub", data);
+            db.Insert("b_looksub", data);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ where 1=1
         /// <param name="data"></param>
         public void edit(DbBase db, object data, string id)
         {
-            ((DbFactory)db).Update("b_looksub", data, new { id = id });
+            db.Update("b_looksub", data, new { id = id });
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ where 1=1
         /// <param name="id"></param>
         public void del(DbBase db, string id)
         {
-            ((DbFactory)db).Delete("b_looksub", new { id = id });
+            db.Delete("b_looksub", new { id = id });
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ where 1=1
         /// <param name="id"></param>
         public void editStates(DbBase db, object p,string id)
         {
-            ((DbFactory)db).Update("b_looksub", p, new { id = id });
+            db.Update("b_looksub", p, new { id = id });
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ where 1=1
         /// <param name="db"></param>
         public void initSysSkfs(DbBase db)
         {
-            ((DbFactory)db).Execute(
+            db.Execute(
                 @"INSERT INTO dbo.b_looksub(id,states,code,lookid,name,showorder,bysys,cr_date,cr_name,value_bit)
 SELECT a.code,1,'2001',a.code,a.name,a.code,1,GETDATE(),'系统初始化',0
 FROM view_skfs_sys a
@@ -175,7 +175,7 @@ BEGIN
         AND a.id <> @id
 		AND ISNULL(by_shortcut,'') = @short;
 END;";
-            ((DbFactory)db).Execute(sql, new { id = id });
+            db.Execute(sql, new { id = id });
         }
 
 
@@ -187,7 +187,7 @@ END;";
         /// <returns></returns>
         public DbObject getSkfsItem(DbBase db, string id)
         {
-            DbObject entity = ((DbFactory)db).QueryItem(
+            DbObject entity = db.QueryItem(
                 @"SELECT * FROM dbo.view_skfs WHERE id = @id",
                 new { id = id });
             return entity;
@@ -201,7 +201,7 @@ END;";
         /// <returns></returns>
         public DbObject getsysSkfs(DbBase db, string lookid)
         {
-            return ((DbFactory)db).QueryItem(
+            return db.QueryItem(
                 @"select * from view_skfs_sys where code = @lookid",
                 new { lookid = lookid });
         }
