@@ -465,7 +465,7 @@ ORDER BY b.showorder, b.lookid, b.name;";
         /// </summary>
         public DbObject GetStynumber(DbBase db, string code)
         {
-            string sql = string.Format(@"SELECT * FROM b_stynumber WHERE num_value=@code;");
+            string sql = @"SELECT * FROM b_stynumber WHERE num_value=@code;";
             return db.QueryItem(sql, new { code = code });
         }
 
@@ -475,7 +475,7 @@ ORDER BY b.showorder, b.lookid, b.name;";
         public DbArray GetColor(DbBase db, string code)
         {
             // Label format is [colorid]colorname, e.g. "[01]Red".
-            string sql = string.Format(@"SELECT id AS cz_id,'['+colorid+']' + colorname as num_value FROM dbo.b_color WHERE st_colour=@code;");
+            string sql = @"SELECT id AS cz_id,'['+colorid+']' + colorname as num_value FROM dbo.b_color WHERE st_colour=@code;";
             return db.Query(sql, new { code = code });
         }
 
@@ -484,8 +484,8 @@ ORDER BY b.showorder, b.lookid, b.name;";
         /// </summary>
         public DbArray Getnumid(DbBase db, string code)
         {
-            string sql = string.Format($@"SELECT num_id 
-                    FROM b_stynum_code where cz_id=@code;");
+            string sql = @"SELECT num_id 
+                    FROM b_stynum_code where cz_id=@code;";
             return db.Query(sql, new { code = code });
         }
 

@@ -133,7 +133,7 @@ where a.id = b.id;");
         {
             // The store is locked when its merchant's lock date is after the given date; a null
             // lock date is read as 1900-01-01 and so never locks.
-            return (db.ExistsSql(@"
+            return db.ExistsSql(@"
 SELECT TOP 1 1
 FROM b_merchant AS a
 WHERE id = (SELECT TOP 1 merchant_id FROM b_depot WHERE id = @depot_id)
@@ -141,7 +141,7 @@ AND ISNULL(a.zmlockdate,'1900-01-01') > @date", new
             {
                 depot_id = depot_id,
                 date = date
-            }));
+            });
         }
 
         public DbObject GetDepot(DbBase db, string depot_id)

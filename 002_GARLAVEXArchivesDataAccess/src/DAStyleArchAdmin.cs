@@ -156,7 +156,6 @@ ORDER BY a.[styleid] ");
             SqlBuilderEntity se = new SqlBuilderEntity(db, p);
             // Must run before the SQL below, because the non-"1" branch reads #sty.
             se.AddPowerStyle(p);
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             se.AppendLine(@"
 SELECT
 	ROW_NUMBER() OVER(ORDER BY a.[styleid]) AS rid,
@@ -230,7 +229,6 @@ and ISNULL(a.{0},0)=0
         {
             SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             e2.AppendLine(string.Format(@"
 SELECT bb.id as depot_id,cc.id as clothing_id 
 FROM 
@@ -252,7 +250,6 @@ AND cc.STYLE_ID IN ({0});
         {
             SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             e2.AppendLine(string.Format(@"
 SELECT bb.id as depot_id,cc.id as clothing_id 
 FROM 
@@ -274,7 +271,6 @@ AND cc.STYLE_ID IN (select mm.id from {0} mm);
         {
             SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             if (flag2.Equals("0"))
             {
                 e2.AppendLine(string.Format(@"
@@ -365,8 +361,6 @@ where a.id = b.id and b.selection = 1 and b.access=1;");
 
             SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
-
 
             se.AppendLine(@"
 SELECT
@@ -415,7 +409,6 @@ ORDER BY b.merchantid ,
             SqlBuilderEntity se = new SqlBuilderEntity(db, p);
             // Must run before the SQL below, because the last branch reads #dpt.
             se.AddPowerDepot(p);
-            var pm = JsonHelper.JsonToDbObject(p.Data);
 
 
             se.AppendLine(@"
@@ -497,7 +490,6 @@ and ISNULL(a.{0},0)=0
         {
             SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data); 
             e2.AppendLine(string.Format(@"
 SELECT aa.depot_id,aa.clothing_id 
 FROM b_stock aa (NOLOCK) 
@@ -516,7 +508,6 @@ AND bb.ID IN({0});
         {
             SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             e2.AppendLine(string.Format(@"
 SELECT aa.id
 FROM vip_user aa (NOLOCK) 
@@ -593,7 +584,6 @@ and b.selection = 1 and b.access=1;");
 
             SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            var pm = JsonHelper.JsonToDbObject(p.Data);
             // Must run before the SQL below, because the inner join to #dpt limits staff to depots
             // the user may see.
             se.AddPowerDepot(p);

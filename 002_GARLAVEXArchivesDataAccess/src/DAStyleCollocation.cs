@@ -332,11 +332,9 @@ VALUES(dbo.func_newid(),@clothing_id,S.dp_clothing_id,0,0,@cr_date,@cr_name);");
             DataSet myDataSet = new DataSet();
             mycommand.Fill(myDataSet);
             conn.Close();
-            DataTableCollection tables = myDataSet.Tables;
             // Only the first table returned is read.
-            DataTable dt = tables[0];
-            DataRowCollection rows = dt.Rows;
-            foreach (DataRow row in rows)
+            DataTable dt = myDataSet.Tables[0];
+            foreach (DataRow row in dt.Rows)
             {
                 foreach (var item in row.ItemArray)
                 {
