@@ -167,8 +167,8 @@ VALUES(dbo.func_newid(),bb.code,bb.new_clothing_id,bb.styleid,bb.colorid,bb.size
         {
             // where must carry id and oldclothing; the row being edited is excluded so it does not
             // clash with itself.
-            string v1 = "select id from b_clothing where id <>@id and oldclothing=@oldclothing;";
-            return db.ExistsSql(v1, where);
+            string sql = "select id from b_clothing where id <>@id and oldclothing=@oldclothing;";
+            return db.ExistsSql(sql, where);
         }
 
         #region 批量打印tmbarcode需要的查询

@@ -236,13 +236,13 @@ ORDER BY showorder,lookid,name;";
         {
             // Resolves the layer named num_join to its id. The price band row then stores that id,
             // not the name.
-            DbObject sb = db.QueryItem(@"SELECT id FROM dbo.b_stynumber WHERE num_value = @num_join", new { num_join = num_join });
+            DbObject stynumber = db.QueryItem(@"SELECT id FROM dbo.b_stynumber WHERE num_value = @num_join", new { num_join = num_join });
 
             // An empty result means no layer has that name, and the update is refused.
-            if (sb.Count > 0)
+            if (stynumber.Count > 0)
             {
                 string sql = @"UPDATE dbo.b_stynumber SET num_join = @num_join WHERE num_value='价格带';";
-                return db.Query(sql, new { num_join = sb.GetString("id") });
+                return db.Query(sql, new { num_join = stynumber.GetString("id") });
             }
             else
             {

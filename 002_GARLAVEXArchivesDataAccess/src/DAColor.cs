@@ -8,11 +8,11 @@ namespace GARLAVEX.Archives.DataAccess
     [ApiAttr("款式颜色档案数据处理")]
     public class DAColor
     {
-        public void CheckData(DbBase db, string p1, string p2)
+        public void CheckData(DbBase db, string id, string colorid)
         {
-            // p1 is the row's own id and is excluded, so an edit may keep its colour code; on add,
+            // id is the row's own id and is excluded, so an edit may keep its colour code; on add,
             // any other row with that code clashes.
-            if (db.ExistsSql("select 1 from b_color where id<>@id and colorid=@colorid", new { id = p1, colorid = p2 }))
+            if (db.ExistsSql("select 1 from b_color where id<>@id and colorid=@colorid", new { id = id, colorid = colorid }))
             {
                 throw new ResultException("颜色编号不能重复！");
             }

@@ -42,9 +42,9 @@ WHERE a.states = 1");
             string sql = "select 1 from b_employe where id<>@id and code=@code";
             return db.ExistsSql(sql, new { id = id, code = code });
         }
-        public void editEmp(DbBase db, object data, string p)
+        public void editEmp(DbBase db, object data, string id)
         {
-            db.Update("b_employe", data, new { id = p });
+            db.Update("b_employe", data, new { id = id });
         }          
         public void delItem(DbBase db, string id)
         {

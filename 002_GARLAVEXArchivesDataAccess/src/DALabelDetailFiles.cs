@@ -291,7 +291,7 @@ order by c.styleid,d.colorid,e.showorder,e.sizeid;", usertable);
 
             string tm_record = CloudHelper.BaseDB() + "_Label.dbo.tm_style_label_records";
 
-            string ID = CloudHelper.BaseDB() + "_Label.dbo." + usertable;
+            string tm_label = CloudHelper.BaseDB() + "_Label.dbo." + usertable;
 
             string sql = string.Format(@"insert into {0}(
     tmid,
@@ -465,7 +465,7 @@ order by c.styleid,d.colorid,e.showorder,e.sizeid;", usertable);
     st_material,
     @crname as cr_name,
     @crdate as cr_date
-	 FROM {1};", tm_record, ID);
+	 FROM {1};", tm_record, tm_label);
 
 
             db.Execute(sql, new { crname, crdate });

@@ -57,26 +57,26 @@ namespace GARLAVEX.Archives.DataAccess
             string sql = "select 1 from b_merchantdis where id=@id";
             return db.ExistsSql(sql, new { id });
         }
-        public void updateDiscount(DbFactory db, object data, string v)
+        public void updateDiscount(DbFactory db, object data, string id)
         {
-            db.Update("b_merchantdis",data, new { id=v});
+            db.Update("b_merchantdis",data, new { id=id});
         }
         public void insertDiscount(DbFactory db, object data)
         {
             db.Insert("b_merchantdis",data);
         }
 
-        public void insertEditLog(DbFactory db, object data1)
+        public void insertEditLog(DbFactory db, object data)
         {
-            db.Insert("b_merchantlog",data1);
+            db.Insert("b_merchantlog",data);
         }
 
-        public DbArray getEditLog(DbFactory db,string value)
+        public DbArray getEditLog(DbFactory db,string merchant_id)
         {
             // d_type 0 is labelled as the before-change image and every other value as
             // after-change; rows sort by boxid within the code.
             string sql = "SELECT CASE d_type WHEN 0 THEN '修改前' ELSE '修改后' END AS d_type_name, * \r\nFROM dbo.b_merchantlog \r\nWHERE code = @id\r\nORDER BY code,boxid;";
-            return db.Query(sql,new { id=value});
+            return db.Query(sql,new { id=merchant_id});
         }
 
         public DbObject getbrandDis(DbFactory db,string id)

@@ -442,9 +442,9 @@ WHERE code IN(SELECT t1.id FROM dbo.b_clothing t1 WHERE t1.style_id=@style_id AN
             db.Execute("exec proc_check_stylestates @style_id,@color_id,@size_id,@is_style;", where);
         }
 
-        public void editColor(DbBase db, object p1, object p2)
+        public void editColor(DbBase db, object data, object where)
         {
-            db.Update("b_stylesubc", p1, p2);
+            db.Update("b_stylesubc", data, where);
         }
     }
 }

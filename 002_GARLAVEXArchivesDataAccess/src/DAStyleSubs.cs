@@ -94,9 +94,9 @@ WHERE code IN(SELECT t1.id FROM dbo.b_clothing t1 WHERE t1.style_id=@style_id AN
             db.Delete("b_clothing", p);
         }
 
-        public void editSize(DbBase db, object p1, object p2)
+        public void editSize(DbBase db, object data, object where)
         {
-            db.Update("b_stylesubs", p1, p2);
+            db.Update("b_stylesubs", data, where);
         }
 
         /// <summary>

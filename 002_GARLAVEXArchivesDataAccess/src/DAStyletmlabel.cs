@@ -42,12 +42,11 @@ namespace GARLAVEX.Archives.DataAccess
         }
 
         //批量保存
-        public void batchSave(DbBase db, object obj, string ids)
+        public void batchSave(DbBase db, object obj, string id)
         {
-            // All existing labels for the style are deleted, then the new set is inserted. Here
-            // ids is one style id, not a list.
+            // All existing labels for the style are deleted, then the new set is inserted.
             string sql = "delete from b_style_tmlabel where style_id=@id";
-            db.Execute(sql, new { id = ids });
+            db.Execute(sql, new { id = id });
             db.Insert("b_style_tmlabel", obj);
         }
         //检查指定卡位是否存在
