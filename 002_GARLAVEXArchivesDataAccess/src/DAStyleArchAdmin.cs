@@ -227,9 +227,9 @@ and ISNULL(a.{0},0)=0
         /// </summary>
         public DbArray GetChangeStyleStock(DbBase db, CloudParamEntity p, string ids)
         {
-            SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            e2.AppendLine(string.Format(@"
+            se.AppendLine(string.Format(@"
 SELECT bb.id as depot_id,cc.id as clothing_id 
 FROM 
 b_clothing cc (NOLOCK)
@@ -239,7 +239,7 @@ WHERE ISNULL(bb.ec_next_set,0)=1 and ISNULL(bb.ec_next_stock,1)=1
 AND cc.STYLE_ID IN ({0});
 
 ", ToIdList(ids)));
-            return e2.Query(new { });
+            return se.Query(new { });
         }
 
         /// <summary>
@@ -248,9 +248,9 @@ AND cc.STYLE_ID IN ({0});
         /// </summary>
         public DbArray GetChangeStyleStockByChecked(DbBase db, CloudParamEntity p,string tmpTablename)
         {
-            SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            e2.AppendLine(string.Format(@"
+            se.AppendLine(string.Format(@"
 SELECT bb.id as depot_id,cc.id as clothing_id 
 FROM 
 b_clothing cc (NOLOCK)
@@ -260,7 +260,7 @@ WHERE ISNULL(bb.ec_next_set,0)=1 and ISNULL(bb.ec_next_stock,1)=1
 AND cc.STYLE_ID IN (select mm.id from {0} mm);
 
 ", tmpTablename));
-            return e2.Query(new { });
+            return se.Query(new { });
         }
         /// <summary>
         /// Only "0" and "1" add a query. "0" returns at most one stock row whose clothing is
@@ -269,11 +269,11 @@ AND cc.STYLE_ID IN (select mm.id from {0} mm);
         /// </summary>
         public DbArray GetChangeDepotStockByChecked(DbBase db, CloudParamEntity p, string tmpTablename,string flag2)
         {
-            SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
             if (flag2.Equals("0"))
             {
-                e2.AppendLine(string.Format(@"
+                se.AppendLine(string.Format(@"
 SELECT TOP 1 AA.depot_id,AA.clothing_id 
 FROM b_stock aa (NOLOCK) LEFT JOIN B_DEPOT BB(NOLOCK) ON AA.DEPOT_ID=BB.ID
 WHERE ISNULL(BB.EC_NEXT_SET,0)=1 AND ISNULL(BB.EC_NEXT_STOCK,1)=1
@@ -286,7 +286,7 @@ AND AA.clothing_id IN (
 
             if (flag2.Equals("1"))
             {
-                e2.AppendLine(string.Format(@"
+                se.AppendLine(string.Format(@"
 SELECT AA.depot_id,AA.clothing_id 
 FROM b_stock aa (NOLOCK) LEFT JOIN B_DEPOT BB(NOLOCK) ON AA.DEPOT_ID=BB.ID
 WHERE ISNULL(BB.EC_NEXT_SET,0)=1 AND ISNULL(BB.EC_NEXT_STOCK,1)=1
@@ -294,7 +294,7 @@ AND AA.DEPOT_ID IN (select mm.id from {0} mm);
 ", tmpTablename));
             }
 
-            return e2.Query(new { });
+            return se.Query(new { });
         }
 
         /// <summary>
@@ -488,9 +488,9 @@ and ISNULL(a.{0},0)=0
         /// </summary>
         public DbArray GetChangeDepotStock(DbBase db, CloudParamEntity p,string ids)
         {
-            SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            e2.AppendLine(string.Format(@"
+            se.AppendLine(string.Format(@"
 SELECT aa.depot_id,aa.clothing_id 
 FROM b_stock aa (NOLOCK) 
 LEFT JOIN b_depot bb (NOLOCK) ON aa.depot_id=bb.id 
@@ -499,22 +499,22 @@ LEFT JOIN b_style dd (NOLOCK) ON cc.style_id=dd.id
 WHERE ISNULL(dd.ec_next_set,0)=1
 AND bb.ID IN({0});
 ",ToIdList(ids)));
-            return e2.Query(new { });
+            return se.Query(new { });
         }
         /// <summary>
         /// Returns the members attached to the given depots.
         /// </summary>
         public DbArray GetChangeDepotVip(DbBase db, CloudParamEntity p, string ids)
         {
-            SqlBuilderEntity e2 = new SqlBuilderEntity(db, p);
+            SqlBuilderEntity se = new SqlBuilderEntity(db, p);
 
-            e2.AppendLine(string.Format(@"
+            se.AppendLine(string.Format(@"
 SELECT aa.id
 FROM vip_user aa (NOLOCK) 
 LEFT JOIN b_depot bb (NOLOCK) ON aa.depot_id=bb.id 
 WHERE bb.ID IN({0});
 ", ToIdList(ids)));
-            return e2.Query(new { });
+            return se.Query(new { });
         }
         /// <summary>
         /// 修改店铺的同步标识
