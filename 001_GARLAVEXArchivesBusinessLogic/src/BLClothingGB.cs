@@ -135,7 +135,7 @@ namespace GARLAVEX.Archives.BusinessLogic {
 			using (DbBase db = this.self.GetDbBase())
 			{
 				DAClothingGB da = new DAClothingGB();
-				g.Data = da.getgb(db, this.self.Params).GetString("params_value"); ;
+				g.Data = da.getgb(db, this.self.Params).GetString("params_value");
 			}
 			return g;
 		}

@@ -390,12 +390,12 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         if (objck.Count > 0)
                             continue;
                         string id = this.self.NewId;
-                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = id, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = obj.GetValue("id"), num_id = id, num_type = obj.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
 
                         DbArray da4 = dao.GetColor(db, item.GetValue("num_value").ToString());
                         foreach (DbObject item1 in da4)
                         {
-                            dao.AddSub(db, new { parent_id = id, look_code = (objnum.GetValue("id")), num_id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item1.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item1.GetValue("cz_id") });
+                            dao.AddSub(db, new { parent_id = id, look_code = objnum.GetValue("id"), num_id = this.self.NewId, num_type = objnum.GetValue("num_type"), num_value = item1.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item1.GetValue("cz_id") });
 
                         }
 
@@ -409,7 +409,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbArray da1 = dao.Getnumid(db, parent_id);
                         foreach (DbObject item1 in da1)
                         {
-                            dao.AddSub(db, new { parent_id = item1.GetString("num_id"), look_code = (objnum.GetValue("id")), num_id = this.self.NewId, num_type = (objnum.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                            dao.AddSub(db, new { parent_id = item1.GetString("num_id"), look_code = objnum.GetValue("id"), num_id = this.self.NewId, num_type = objnum.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                         }
                     }
                 }
@@ -420,7 +420,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbObject objck = dao.Checksize(db, item.GetString("cz_id"));
                         if (objck.Count > 0)
                             continue;
-                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = obj.GetValue("id"), num_id = this.self.NewId, num_type = obj.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                     }
                 }
 
@@ -430,7 +430,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         DbObject objcksub = dao.CheckSub(db, item.GetString("cz_id"), parent_id);
                         if (objcksub.Count > 0)
                             continue;
-                        dao.AddSub(db, new { parent_id = parent_id, look_code = (obj.GetValue("id")), num_id = this.self.NewId, num_type = (obj.GetValue("num_type")), num_value = (item.GetValue("num_value")), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
+                        dao.AddSub(db, new { parent_id = parent_id, look_code = obj.GetValue("id"), num_id = this.self.NewId, num_type = obj.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                     }
                 }
             }

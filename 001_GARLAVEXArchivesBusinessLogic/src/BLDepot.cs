@@ -171,7 +171,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 string id = para.GetString("id");
 
                 //增加一个开关，判断是否有修改ec_depot_set，那么推送基础档案到PopStore
-                int oldecset = ((DbFactory)db).QueryItem("SELECT CAST(ec_depot_set AS INT) AS ec_depot_set "
+                int oldecset = db.QueryItem("SELECT CAST(ec_depot_set AS INT) AS ec_depot_set "
                     + "FROM B_DEPOT WHERE id=@id", new { id = id }).GetInt32("ec_depot_set");
                 // Both directions of an ec_depot_set change send the same BASE_ECSET_CANCEL notice
                 // with an empty key; no notice goes out when the flag stays the same. The old
@@ -362,7 +362,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // current code copied into plat_user.depotid, so a renamed store code shows up on
                 // its users. isnull maps a missing depot_id to 0 before the comparison.
                 string sql = "update plat_user set depotid = @depotid where isnull(depot_id,0) = @depot_id;";
-                ((DbFactory)db).Execute(sql, new { depotid = obj.depotid, depot_id = para.GetString("id") });
+                db.Execute(sql, new { depotid = obj.depotid, depot_id = para.GetString("id") });
 
                 //通讯商品档案推送
                 ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
@@ -390,7 +390,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DADepot query = new DADepot();
                 DbArray depot = query.PageQuery(db, self.Params);
 
-                returnValue.Data = JsonHelper.ModelTofastJSON(depot); ;
+                returnValue.Data = JsonHelper.ModelTofastJSON(depot);
             }
             /* 返回结果 */
             return returnValue;
@@ -498,7 +498,7 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (DbBase db = self.GetDbBase())
             {
                 DbArray d = self.GetDbArray;
-                ((DbFactory)db).BeginTransaction();
+                db.BeginTransaction();
                 DADepot da = new DADepot();
                 foreach (DbObject list in d)
                 {                    
@@ -520,7 +520,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     };
                     da.Edit(db, st_zmlockdate, list.GetString("id"));
                 }
-                ((DbFactory)db).Commit();
+                db.Commit();
             }
         }
 
@@ -534,7 +534,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         {
             using (DbBase db = self.GetDbBase())
             {
-                ((DbFactory)db).BeginTransaction();
+                db.BeginTransaction();
                 DbObject obj = self.GetDbObject;
                 DADepot da = new DADepot();
 
@@ -555,7 +555,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     modifieddate = self.GetDate
                 };
                 da.Edit(db, st_zmlockdate, obj.GetString("id"));
-                ((DbFactory)db).Commit();
+                db.Commit();
             }
         }
 
@@ -637,7 +637,7 @@ namespace GARLAVEX.Archives.BusinessLogic
             {
                 CloudDataEntity rs = new CloudDataEntity();
                 Cloud.Params.BusinessLogic.ArchivesDepotParamRegister ap = new Cloud.Params.BusinessLogic.ArchivesDepotParamRegister();
-                List<BusinessParamEntity> defaultdata = ap.GetParams((DbFactory)db);
+                List<BusinessParamEntity> defaultdata = ap.GetParams(db);
                 DbObject jsondata = new DbObject();
                 // Each registered parameter maps its field name to its default value. Adding the
                 // same field name twice depends on how DbObject.Add handles duplicates.
@@ -667,7 +667,7 @@ namespace GARLAVEX.Archives.BusinessLogic
             int fieldtype = filter_params.GetInt32("fieldtype");
             using (DbBase db = self.GetDbBase())
             {
-                SqlBuilderEntity sb = new SqlBuilderEntity((DbFactory)db, self.Params);
+                SqlBuilderEntity sb = new SqlBuilderEntity(db, self.Params);
                 // Only the stores the current user has rights to are loaded into the #dpt temp
                 // table. The join with b_depot then limits the update to those stores.
                 sb.AddPowerDepot(self.Params);
@@ -698,7 +698,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     if (fieldtype == 4) { paramjson.Set(key, filter_params.GetString("value"));}
                     if (fieldtype == 5) { paramjson.Set(key, filter_params.GetBoolean("value"));}
 
-                    ((DbFactory)db).Update("b_depot", new {paramjson = JsonHelper.AsJson(paramjson)},new { id = depot.GetString("id")});
+                    db.Update("b_depot", new {paramjson = JsonHelper.AsJson(paramjson)},new { id = depot.GetString("id")});
                 }
             }
         }

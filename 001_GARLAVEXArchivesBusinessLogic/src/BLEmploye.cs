@@ -77,7 +77,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DbPageTable pagingIndex = new DbPageTable();
                 // Only the page index is set here. Filters and any page size travel to PageQuery
                 // inside self.Params.
-                pagingIndex.PageIndex = (int)self.Get("pageindex").ToInt32();
+                pagingIndex.PageIndex = self.Get("pageindex").ToInt32();
                 pagingIndex = da.PageQuery(dbBase, pagingIndex, self.Params);
                 entityResult.Data = pagingIndex.ToJson();
                 entityResult.RecordCount = pagingIndex.RecordCount;

@@ -125,7 +125,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DbPageTable pagingIndex = new DbPageTable();
                 // Only the page index comes from the request directly. Other filters pass through
                 // self.Params.
-                pagingIndex.PageIndex = (int)self.Get("pageindex").ToInt32();
+                pagingIndex.PageIndex = self.Get("pageindex").ToInt32();
                 pagingIndex = da.Query(dbBase, pagingIndex, self.Params);
                 entityResult.Data = pagingIndex.ToJson();
                 entityResult.RecordCount = pagingIndex.RecordCount;

@@ -681,7 +681,7 @@ namespace GARLAVEX.Archives.BusinessLogic
 
                 //首先更新redis，以后如果为空的情况下就不读取数据库了
                 string r_key = "cloudstore.system.params:database."
-                          + (CloudHelper.BaseDB_Name)
+                          + CloudHelper.BaseDB_Name
                           + ".style:style_image_" + dbobj.GetString("styleid");
 
                 using (RedisHelper redisHelper = new RedisHelper())
@@ -733,7 +733,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                         // The key combines the style code and the colour code of the row found.
                         // One cache entry is kept per style and colour pair.
                         string r_key = "cloudstore.system.params:database."
-                           + (CloudHelper.BaseDB_Name)
+                           + CloudHelper.BaseDB_Name
                            + ".style:style_color_image_" + dbobj.GetString("styleid")
                            + "_" + dbobj.GetString("colorid");
                         redisHelper.Set<string>(r_key, imageurl, 2592000);
@@ -833,7 +833,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     
                     //首先更新redis，以后如果为空的情况下就不读取数据库了
                     string r_key = "cloudstore.system.params:database."
-                              + (CloudHelper.BaseDB_Name)
+                              + CloudHelper.BaseDB_Name
                               + ".style:style_image_" + styleid;
 
                     using (RedisHelper redisHelper = new RedisHelper())
