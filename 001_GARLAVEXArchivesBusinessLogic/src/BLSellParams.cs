@@ -63,32 +63,31 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // Fields absent from the request come through as whatever GetValue returns for a
                 // missing key and are still written, so the client must send the full parameter
                 // set.
-                object new_comment = dbo.GetValue("comment"); string new_update_user = self.UserName; DateTime new_update_time = self.GetDate; object new_p_xysums = dbo.GetValue("p_xysums"); object new_p_djsums = dbo.GetValue("p_djsums"); object new_p_pzsums = dbo.GetValue("p_pzsums"); object new_p_pfsums = dbo.GetValue("p_pfsums"); object new_p_pfdate = dbo.GetValue("p_pfdate"); object new_p_fhsums = dbo.GetValue("p_fhsums"); object new_p_sphksums = dbo.GetValue("p_sphksums"); object new_p_fhdate = dbo.GetValue("p_fhdate"); object new_p_htbegdate = dbo.GetValue("p_htbegdate"); object new_p_htenddate = dbo.GetValue("p_htenddate"); object new_p_zb_set = dbo.GetValue("p_zb_set"); object new_p_wt_th = dbo.GetValue("p_wt_th"); object new_p_lk_kc = dbo.GetValue("p_lk_kc"); object new_p_dh_backrate = dbo.GetValue("p_dh_backrate"); object new_p_bh_backrate = dbo.GetValue("p_bh_backrate"); object new_p_ph_backrate = dbo.GetValue("p_ph_backrate"); object new_p_dx_backrate = dbo.GetValue("p_dx_backrate"); object new_p_md_backrate = dbo.GetValue("p_md_backrate"); object new_p_th_day = dbo.GetValue("p_th_day"); object new_djkj_scale = dbo.GetValue("djkj_scale");
                 var args = new
                 {
-                    comment = new_comment,
-                    update_user = new_update_user,
-                    update_time = new_update_time,
-                    p_xysums = new_p_xysums,
-                    p_djsums = new_p_djsums,
-                    p_pzsums = new_p_pzsums,
-                    p_pfsums = new_p_pfsums,
-                    p_pfdate = new_p_pfdate,
-                    p_fhsums = new_p_fhsums,
-                    p_sphksums = new_p_sphksums,
-                    p_fhdate = new_p_fhdate,
-                    p_htbegdate = new_p_htbegdate,
-                    p_htenddate = new_p_htenddate,
-                    p_zb_set = new_p_zb_set,
-                    p_wt_th = new_p_wt_th,
-                    p_lk_kc = new_p_lk_kc,
-                    p_dh_backrate = new_p_dh_backrate,
-                    p_bh_backrate = new_p_bh_backrate,
-                    p_ph_backrate = new_p_ph_backrate,
-                    p_dx_backrate = new_p_dx_backrate,
-                    p_md_backrate = new_p_md_backrate,
-                    p_th_day = new_p_th_day,
-                    djkj_scale = new_djkj_scale,
+                    comment = dbo.GetValue("comment"),
+                    update_user = self.UserName,
+                    update_time = self.GetDate,
+                    p_xysums = dbo.GetValue("p_xysums"),
+                    p_djsums = dbo.GetValue("p_djsums"),
+                    p_pzsums = dbo.GetValue("p_pzsums"),
+                    p_pfsums = dbo.GetValue("p_pfsums"),
+                    p_pfdate = dbo.GetValue("p_pfdate"),
+                    p_fhsums = dbo.GetValue("p_fhsums"),
+                    p_sphksums = dbo.GetValue("p_sphksums"),
+                    p_fhdate = dbo.GetValue("p_fhdate"),
+                    p_htbegdate = dbo.GetValue("p_htbegdate"),
+                    p_htenddate = dbo.GetValue("p_htenddate"),
+                    p_zb_set = dbo.GetValue("p_zb_set"),
+                    p_wt_th = dbo.GetValue("p_wt_th"),
+                    p_lk_kc = dbo.GetValue("p_lk_kc"),
+                    p_dh_backrate = dbo.GetValue("p_dh_backrate"),
+                    p_bh_backrate = dbo.GetValue("p_bh_backrate"),
+                    p_ph_backrate = dbo.GetValue("p_ph_backrate"),
+                    p_dx_backrate = dbo.GetValue("p_dx_backrate"),
+                    p_md_backrate = dbo.GetValue("p_md_backrate"),
+                    p_th_day = dbo.GetValue("p_th_day"),
+                    djkj_scale = dbo.GetValue("djkj_scale"),
                 };
                 // update_user and update_time come from the session, not the request, so the
                 // client cannot set who or when.
@@ -127,22 +126,21 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // values and opttype 1 with the submitted ones.
                 if (!item.IsEmpty())
                 {
-                    object new_p_dh_dis = dbo.GetValue("p_dh_dis"); object new_p_bh_dis = dbo.GetValue("p_bh_dis"); object new_p_ph_dis = dbo.GetValue("p_ph_dis"); object new_p_dx_dis = dbo.GetValue("p_dx_dis"); object new_p_md_dis = dbo.GetValue("p_md_dis"); object new_p_th_day = dbo.GetValue("p_th_day"); object new_p_dh_backrate = dbo.GetValue("p_dh_backrate"); object new_p_bh_backrate = dbo.GetValue("p_bh_backrate"); object new_p_ph_backrate = dbo.GetValue("p_ph_backrate"); object new_p_dx_backrate = dbo.GetValue("p_dx_backrate"); object new_p_md_backrate = dbo.GetValue("p_md_backrate"); DateTime new_update_time = self.GetDate; string new_update_user = self.UserName;
                     var args = new
                     {
-                        p_dh_dis = new_p_dh_dis,
-                        p_bh_dis = new_p_bh_dis,
-                        p_ph_dis = new_p_ph_dis,
-                        p_dx_dis = new_p_dx_dis,
-                        p_md_dis = new_p_md_dis,
-                        p_th_day = new_p_th_day,
-                        p_dh_backrate = new_p_dh_backrate,
-                        p_bh_backrate = new_p_bh_backrate,
-                        p_ph_backrate = new_p_ph_backrate,
-                        p_dx_backrate = new_p_dx_backrate,
-                        p_md_backrate = new_p_md_backrate,
-                        update_date = new_update_time,
-                        update_name = new_update_user,
+                        p_dh_dis = dbo.GetValue("p_dh_dis"),
+                        p_bh_dis = dbo.GetValue("p_bh_dis"),
+                        p_ph_dis = dbo.GetValue("p_ph_dis"),
+                        p_dx_dis = dbo.GetValue("p_dx_dis"),
+                        p_md_dis = dbo.GetValue("p_md_dis"),
+                        p_th_day = dbo.GetValue("p_th_day"),
+                        p_dh_backrate = dbo.GetValue("p_dh_backrate"),
+                        p_bh_backrate = dbo.GetValue("p_bh_backrate"),
+                        p_ph_backrate = dbo.GetValue("p_ph_backrate"),
+                        p_dx_backrate = dbo.GetValue("p_dx_backrate"),
+                        p_md_backrate = dbo.GetValue("p_md_backrate"),
+                        update_date = self.GetDate,
+                        update_name = self.UserName,
                     };
                     s.updateDiscount(dbb, args, dbo.GetString("id"));
 
@@ -183,25 +181,24 @@ namespace GARLAVEX.Archives.BusinessLogic
                 else
                 {
 
-                    string new_id = dbo.GetString("id"); string new_code = dbo.GetString("code"); string new_brand_id = dbo.GetString("brand_id"); object new_p_dh_dis = dbo.GetValue("p_dh_dis"); object new_p_bh_dis = dbo.GetValue("p_bh_dis"); object new_p_ph_dis = dbo.GetValue("p_ph_dis"); object new_p_dx_dis = dbo.GetValue("p_dx_dis"); object new_p_md_dis = dbo.GetValue("p_md_dis"); object new_p_th_day = dbo.GetValue("p_th_day"); object new_p_dh_backrate = dbo.GetValue("p_dh_backrate"); object new_p_bh_backrate = dbo.GetValue("p_bh_backrate"); object new_p_ph_backrate = dbo.GetValue("p_ph_backrate"); object new_p_dx_backrate = dbo.GetValue("p_dx_backrate"); object new_p_md_backrate = dbo.GetValue("p_md_backrate"); DateTime new_update_time = self.GetDate; string new_update_user = self.UserName;
                     var args = new
                     {
-                        id = new_id,
-                        code = new_code,
-                        brand_id = new_brand_id,
-                        p_dh_dis = new_p_dh_dis,
-                        p_bh_dis = new_p_bh_dis,
-                        p_ph_dis = new_p_ph_dis,
-                        p_dx_dis = new_p_dx_dis,
-                        p_md_dis = new_p_md_dis,
-                        p_th_day = new_p_th_day,
-                        p_dh_backrate = new_p_dh_backrate,
-                        p_bh_backrate = new_p_bh_backrate,
-                        p_ph_backrate = new_p_ph_backrate,
-                        p_dx_backrate = new_p_dx_backrate,
-                        p_md_backrate = new_p_md_backrate,
-                        update_date = new_update_time,
-                        update_name = new_update_user,
+                        id = dbo.GetString("id"),
+                        code = dbo.GetString("code"),
+                        brand_id = dbo.GetString("brand_id"),
+                        p_dh_dis = dbo.GetValue("p_dh_dis"),
+                        p_bh_dis = dbo.GetValue("p_bh_dis"),
+                        p_ph_dis = dbo.GetValue("p_ph_dis"),
+                        p_dx_dis = dbo.GetValue("p_dx_dis"),
+                        p_md_dis = dbo.GetValue("p_md_dis"),
+                        p_th_day = dbo.GetValue("p_th_day"),
+                        p_dh_backrate = dbo.GetValue("p_dh_backrate"),
+                        p_bh_backrate = dbo.GetValue("p_bh_backrate"),
+                        p_ph_backrate = dbo.GetValue("p_ph_backrate"),
+                        p_dx_backrate = dbo.GetValue("p_dx_backrate"),
+                        p_md_backrate = dbo.GetValue("p_md_backrate"),
+                        update_date = self.GetDate,
+                        update_name = self.UserName,
                     };
                     s.insertDiscount(dbb, args);
 
