@@ -49,7 +49,6 @@ namespace GARLAVEX.Archives.BusinessLogic {
 						maxqy = n.ToString().PadLeft(4, '0');
 						string qi = CreatBit(qym, maxqy);
 						string thid = qym.ToString() + maxqy + qi;
-						string thcode = qym.ToString() + maxqy;
 
 						var tuple = new { new_id=self.NewId, clothing_id = i.GetString("clothing_id"), th_code=thid, editor= self.UserName, edit_time = self.GetDate };
                         da.Add(db, tuple);
@@ -169,7 +168,6 @@ namespace GARLAVEX.Archives.BusinessLogic {
 			int qsum = 0;
 			int hsum = 0;
 			char[] c = th_code.ToCharArray();
-			DbArray dbhashtable = th_code.JsonToDbArray();
 			for (int i = 0; i < c.Count(); i++)
 			{
 				if (i % 2 == 0) { qsum += int.Parse(c[i].ToString()); }

@@ -293,8 +293,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             CloudDataEntity result = new CloudDataEntity();
             using (DbBase db = self.GetDbBase())
             {
-                DACodingScheme dao = new DACodingScheme();
-                string billNo = this.self.NewId;
                 DbObject obj = self.GetDbObject;
                 int numtype = obj.GetInt32("numtype");
                 if (numtype == 1)
@@ -358,7 +356,6 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
             using (DbBase db = self.GetDbBase())
             {
                 DACodingScheme dao = new DACodingScheme();
-                string billNo = this.self.NewId;
                 string numtype = this.self.Get("numtype").Value;
                 string num_join = this.self.Get("num_join").Value;
                 dao.CodingSchemeUpdate(db, numtype, num_join);

@@ -111,10 +111,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             {
                 DAColor dc = new DAColor();
 
-                // filter_states is read but not passed on; filtering uses whatever PageQuery2
-                // takes from Params.
-                int states = self.Params["filter_states"].ToInt32();
-
                 DbArray arr = dc.PageQuery2(q, self.Params);
 
                 result.Data = JsonHelper.ModelTofastJSON(arr);
@@ -132,8 +128,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (DbBase q = self.GetDbBase())
             {
                 DAColor dc = new DAColor();
-
-                int states = self.Params["filter_states"].ToInt32();
 
                 DbArray arr = dc.QuerySysColor(q, self.Params);
 

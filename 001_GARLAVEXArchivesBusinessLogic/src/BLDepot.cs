@@ -384,7 +384,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (DbBase db = self.GetDbBase())
             {
                 // The id (the settlement party) reaches PageQuery through the full parameter set.
-                string condiction=self.Get("id").Value;                
 
                 /* 生成数据库操作对象*/
                 DADepot query = new DADepot();

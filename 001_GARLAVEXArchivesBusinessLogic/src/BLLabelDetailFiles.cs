@@ -149,7 +149,6 @@ namespace GARLAVEX.Archives.BusinessLogic
 				DbObject json = self.GetDbObject;
 				string styleid = json.GetString("styleid").ToString();
 				DbArray dbarr = json.GetString("dt").JsonToDbArray();
-				DbArray date = new DbArray();
 				var datalist = dbarr.Where(a => a.Count > 3).ToList();
 				db.BeginTransaction();
 				datalist.ForEach(s => {

@@ -55,7 +55,6 @@ namespace GARLAVEX.Archives.BusinessLogic
 			{
 
 				DASeatStyColCopy dao = new DASeatStyColCopy();
-				var data = this.self.GetDbObject;//获取数据
 
 				string depot_idY = this.self.Get("depot_idY").Value;
 				DbArray depot_idM = this.self.Get("depot_idM").Value.JsonToDbArray();
@@ -126,7 +125,6 @@ namespace GARLAVEX.Archives.BusinessLogic
 			{
 
 				DASeatStyColCopy dao = new DASeatStyColCopy();
-				var data = this.self.GetDbObject;//获取数据
 
 				string depot_idY = this.self.Get("depot_idY").Value;
 				DbArray depot_idM = this.self.Get("depot_idM").Value.JsonToDbArray();

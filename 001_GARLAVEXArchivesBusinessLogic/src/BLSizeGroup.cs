@@ -175,9 +175,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (var dbb = self.GetDbBase())
             {
                 DASizeGroup da = new DASizeGroup();
-                // The filter_states value is read but not passed to the query; filtering relies on
-                // self.Params.
-                int states = self.Params["filter_states"].ToInt32();
                 DbArray dba = da.PageQuery(dbb, self.Params);
                 ret.Data = JsonHelper.ModelTofastJSON(dba);
             }

@@ -629,10 +629,6 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DAStyle da = new DAStyle();
 
                 DbObject p = GetDbObject;
-                // The style is read before the update, but only the id from the request decides
-                // which row is changed.
-                DbObject dbobj = da.GetStyle(db, p.GetString("id"));
-
                 // Only the price fields, update date and user are written. Any price field missing
                 // from the request is passed on as read.
                 var p1 = new

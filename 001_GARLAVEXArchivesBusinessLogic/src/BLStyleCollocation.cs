@@ -292,7 +292,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             string id = dbo.GetString("id");
             int states = dbo.GetInt32("states");
             DateTime date = dbo.GetDateTime("date");
-            string comment = dbo.GetString("comment");
             bool ischeck = dbo.GetBoolean("check");
 
             this.self.CheckStringParams("单据编号", dbo.GetString("id"), true, 301);

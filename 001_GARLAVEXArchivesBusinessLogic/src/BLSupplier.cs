@@ -148,7 +148,6 @@ namespace GARLAVEX.Archives.BusinessLogic
             {
                 GARLAVEX.Archives.DataAccess.DASupplier da = new DataAccess.DASupplier();
 
-                int states = self.Params["filter_states"].ToInt32();
                 // Every request parameter goes to the query, so paging and filter values are read
                 // there.
                 DbArray dbArray = da.Query(db, self.Params);
