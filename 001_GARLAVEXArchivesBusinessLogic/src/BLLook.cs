@@ -124,9 +124,8 @@ namespace GARLAVEX.Archives.BusinessLogic
         [ApiAttr("archives.look.ext.get", "获取扩展属性类别")]
         public CloudDataEntity GetLookExt()
         {
-            // Only the EnumLookType item whose value is 11 is returned. This needs no database
-            // access.
-            var arr = EnumHelper.QueryEnumItemList<EnumLookType>().Where(j => j.value == 11);
+            // Only the EnumLookType item 扩展属性 is returned. This needs no database access.
+            var arr = EnumHelper.QueryEnumItemList<EnumLookType>().Where(j => j.value == (int)EnumLookType.扩展属性);
             CloudDataEntity entity = new CloudDataEntity();
             entity.Data = JsonHelper.ModelToJson(arr);
             return entity;
