@@ -109,18 +109,18 @@ namespace GARLAVEX.Archives.BusinessLogic
             {
                 DACodingScheme dao = new DACodingScheme();
                 string parsub =  self.GetDbObject.GetString("parent_id");
-                DbArray da = JsonHelper.JsonToDbArray(self.Get("items").Value);
-                DbArray da1 = JsonHelper.JsonToDbArray(self.Get("items1").Value);
+                DbArray items = JsonHelper.JsonToDbArray(self.Get("items").Value);
+                DbArray items1 = JsonHelper.JsonToDbArray(self.Get("items1").Value);
                 string type = self.Get("type").Value;
                 string csid = "";
 
-                if (da != null)
+                if (items != null)
                 {
-                    csid = string.Join(",", da.Select(x => ToSqlLiteral(x.GetString("cz_id"))));
+                    csid = string.Join(",", items.Select(x => ToSqlLiteral(x.GetString("cz_id"))));
                 }
-                if (da1!= null)
+                if (items1!= null)
                 {
-                    csid = string.Join(",", da1.Select(x => ToSqlLiteral(x.GetString("cz_id" ))));
+                    csid = string.Join(",", items1.Select(x => ToSqlLiteral(x.GetString("cz_id" ))));
                 }
                 if (type == "属性")
                 {
@@ -376,12 +376,12 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 string look_code = self.GetDbObject.GetString("ceng");
                 string parent_id = self.GetDbObject.GetString("parent_id");
                 int numtype = self.GetDbObject.GetInt32("numtype");
-                DbArray da = JsonHelper.JsonToDbArray(self.Get("items").Value);
+                DbArray items = JsonHelper.JsonToDbArray(self.Get("items").Value);
                 DbObject obj = dao.GetStynumber(db, look_code);
                 if (numtype == 7)
                 {
                     DbObject objnum = dao.GetStynumber(db, "颜色");
-                    foreach (DbObject item in da)
+                    foreach (DbObject item in items)
                     {
                         DbObject objck = dao.Checksize(db, item.GetString("cz_id"));
                         if (objck.Count > 0)
@@ -389,8 +389,8 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                         string id = this.self.NewId;
                         dao.AddSub(db, new { parent_id = parent_id, look_code = obj.GetValue("id"), num_id = id, num_type = obj.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
 
-                        DbArray da4 = dao.GetColor(db, item.GetValue("num_value").ToString());
-                        foreach (DbObject item1 in da4)
+                        DbArray colors = dao.GetColor(db, item.GetValue("num_value").ToString());
+                        foreach (DbObject item1 in colors)
                         {
                             dao.AddSub(db, new { parent_id = id, look_code = objnum.GetValue("id"), num_id = this.self.NewId, num_type = objnum.GetValue("num_type"), num_value = item1.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item1.GetValue("cz_id") });
 
@@ -401,10 +401,10 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 else if (numtype == 101)
                 {
                     DbObject objnum = dao.GetStynumber(db, "价格带");
-                    foreach (DbObject item in da)
+                    foreach (DbObject item in items)
                     {
-                        DbArray da1 = dao.Getnumid(db, parent_id);
-                        foreach (DbObject item1 in da1)
+                        DbArray numids = dao.Getnumid(db, parent_id);
+                        foreach (DbObject item1 in numids)
                         {
                             dao.AddSub(db, new { parent_id = item1.GetString("num_id"), look_code = objnum.GetValue("id"), num_id = this.self.NewId, num_type = objnum.GetValue("num_type"), num_value = item.GetValue("num_value"), cr_name = self.UserName, cr_date = self.GetDate, cz_id = item.GetValue("cz_id") });
                         }
@@ -412,7 +412,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 }
                 else if (numtype == 8)
                 {
-                    foreach (DbObject item in da)
+                    foreach (DbObject item in items)
                     {
                         DbObject objck = dao.Checksize(db, item.GetString("cz_id"));
                         if (objck.Count > 0)
@@ -422,7 +422,7 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 }
 
                 else {
-                    foreach (DbObject item in da)
+                    foreach (DbObject item in items)
                     {
                         DbObject objcksub = dao.CheckSub(db, item.GetString("cz_id"), parent_id);
                         if (objcksub.Count > 0)
@@ -492,8 +492,8 @@ values('{0}',1013,'{1}','尺码组',-1,'{2}','{3}');
                 }
                 else if (type == "100")
                 {
-                    DbArray da = dao.Getnumid(db, par);
-                    foreach (DbObject item1 in da)
+                    DbArray numids = dao.Getnumid(db, par);
+                    foreach (DbObject item1 in numids)
                     {
                         dao.CodingSchemeSubDeljg(db, type, item1.GetString("num_id"));
                     }

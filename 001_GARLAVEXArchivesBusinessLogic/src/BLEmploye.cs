@@ -111,17 +111,17 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     throw new ResultException("店铺编号不能为空！");
                 }
-                string vipcode = o.GetString("code");
+                string empcode = o.GetString("code");
                 // When system parameter P1002007 is on, the client's code is replaced by one
                 // generated for the target store.
                 if (self.SystemParams.GetBoolean("P1002007"))
                 {
                     //自动生成营业员编号时使用
-                    vipcode = da.getEmpCode(dbBase, o.GetString("depot_id"));
+                    empcode = da.getEmpCode(dbBase, o.GetString("depot_id"));
                 }
                 // The stored code is returned, so a caller that let the server generate it learns
                 // the final value.
-                entityResult.Data = vipcode;
+                entityResult.Data = empcode;
 
                 //必填校验
                 TableCheckEmpty checkTool = new TableCheckEmpty();
@@ -135,7 +135,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 {
                     id = o.GetValue("id"),
                     _states = 0,
-                    code = vipcode,
+                    code = empcode,
                     name = o.GetValue("name"),
                     helpid = o.GetValue("helpid"),
                     depot_id = o.GetValue("depot_id"),

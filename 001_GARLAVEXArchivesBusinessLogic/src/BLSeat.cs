@@ -305,7 +305,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 //判断一下是否已存在，如果存在执行编辑，否则执行新增
                 if (da.existsStySeat(db, dbitem.GetString("id")))
                 {
-                    var zucc = da.GetSeatStyleArchives(db, dbitem.GetString("id"));
+                    var seatstyle = da.GetSeatStyleArchives(db, dbitem.GetString("id"));
                     DSStyleSeat ds = new DSStyleSeat(self.Params);
                     // "覆盖当前仓位" removes only the detail row for the current default seat, read from
                     // the stored header, then adds the new seat if it is not already listed.
@@ -314,7 +314,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                         // This must run before EditSeatStyle below, because afterwards the header
                         // would already hold the new seat and the old default could no longer be
                         // found.
-                        da.delStySeat(db, dbitem.GetString("id"), zucc.GetString("defseat_id"));
+                        da.delStySeat(db, dbitem.GetString("id"), seatstyle.GetString("defseat_id"));
                         if (!ds.ExistsSeat(db, dbitem.GetString("id"), dbitem.GetString("seat_id")))
                         {
                             ds.AddSeatItem(db, dbitem.GetString("id"), dbitem.GetString("seat_id"));
@@ -675,17 +675,17 @@ namespace GARLAVEX.Archives.BusinessLogic
                 da.EditSeatStyleSub(db, item, dbitem.GetString("id"));
                 // The style is found through the detail's code, which points to its header. This
                 // works after the edit because the edit keeps the same detail id.
-                DbObject dbbase = db.QueryItem("select distinct a.style_id from b_seatstyle a where a.id in(select aa.code from b_seatstylesub aa where aa.id=@id)", 
+                DbObject dbstyle = db.QueryItem("select distinct a.style_id from b_seatstyle a where a.id in(select aa.code from b_seatstylesub aa where aa.id=@id)", 
                                                 new
                                                 {
                                                     id=dbitem.GetString("id")
                                                 });
                 // An empty result, meaning an unknown detail id, sends no message.
-                if(!dbbase.IsEmpty())
+                if(!dbstyle.IsEmpty())
                 {
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                 EnumProducterType.Upd_StyleSeat,
-                                                dbbase.GetString("style_id"),
+                                                dbstyle.GetString("style_id"),
                                                 null,
                                                 "id");
                 }
@@ -705,7 +705,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 self.CheckStringParams("id", id, true, 301);
                 // Looked up before the delete, because once the detail row is gone its header can
                 // no longer be reached.
-                DbObject dbbase = db.QueryItem("select distinct a.style_id from b_seatstyle a where a.id in(select aa.code from b_seatstylesub aa where aa.id=@id)",
+                DbObject dbstyle = db.QueryItem("select distinct a.style_id from b_seatstyle a where a.id in(select aa.code from b_seatstylesub aa where aa.id=@id)",
                                                 new
                                                 {
                                                     id = id
@@ -713,11 +713,11 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DASeat da = new DASeat();
                 
                 da.DelSeatStyleSub(db, id);
-                if (!dbbase.IsEmpty())
+                if (!dbstyle.IsEmpty())
                 {
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                 EnumProducterType.Upd_StyleSeat,
-                                                dbbase.GetString("style_id"),
+                                                dbstyle.GetString("style_id"),
                                                 null,
                                                 "id");
                 }
@@ -808,14 +808,14 @@ namespace GARLAVEX.Archives.BusinessLogic
                 }
                 // The style is read from the header after the edit; the edit above does not change
                 // style_id.
-                DbObject dbbase = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
+                DbObject dbstyle = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
                                                 new
                                                 {
                                                     id = dbitem.GetString("id")
                                                 });
                 ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                 EnumProducterType.Upd_StyleSeat,
-                                                dbbase.GetString("style_id"),
+                                                dbstyle.GetString("style_id"),
                                                 null,
                                                 "id");
             }
@@ -834,7 +834,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 self.CheckStringParams("id", id, true, 301);
                 // Read before the delete, because the header row and its style_id are gone
                 // afterwards.
-                DbObject dbbase = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
+                DbObject dbstyle = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
                                                 new
                                                 {
                                                     id = id
@@ -844,7 +844,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 da.DelSeatStyleColor(db, id);
                 ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                             EnumProducterType.Upd_StyleSeat,
-                                            dbbase.GetString("style_id"),
+                                            dbstyle.GetString("style_id"),
                                             null,
                                             "id");
             }
@@ -893,14 +893,14 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // item.
                 foreach (DbObject item in list)
                 {
-                    DbObject dbbase = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
+                    DbObject dbstyle = db.QueryItem("select a.style_id from b_seatstylec a where a.id=@id",
                                         new
                                         {
                                             id = self.Get("code").Value
                                         });
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                     EnumProducterType.Upd_StyleSeat,
-                                                    dbbase.GetString("style_id"),
+                                                    dbstyle.GetString("style_id"),
                                                     null,
                                                     "id");
                 }
@@ -928,14 +928,14 @@ namespace GARLAVEX.Archives.BusinessLogic
                 da.EditSeatStyleColorSub(db, item, dbitem.GetString("id"));
                 // The detail's code leads to its style-colour header, and the style is read from
                 // there.
-                DbObject dbbase = db.QueryItem("select distinct a.style_id from b_seatstylec a where a.id in(select aa.code from b_seatstylecsub aa where aa.id=@id)",
+                DbObject dbstyle = db.QueryItem("select distinct a.style_id from b_seatstylec a where a.id in(select aa.code from b_seatstylecsub aa where aa.id=@id)",
                                         new
                                         {
                                             id = dbitem.GetString("id")
                                         });
                 ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                 EnumProducterType.Upd_StyleSeat,
-                                                dbbase.GetString("style_id"),
+                                                dbstyle.GetString("style_id"),
                                                 null,
                                                 "id");
             }
@@ -954,7 +954,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 string id = dbitem.GetString("id");
                 // Queried before the delete so the header can still be reached through the detail
                 // row.
-                DbObject dbbase = db.QueryItem("select distinct a.style_id from b_seatstylec a where a.id in(select aa.code from b_seatstylecsub aa where aa.id=@id)",
+                DbObject dbstyle = db.QueryItem("select distinct a.style_id from b_seatstylec a where a.id in(select aa.code from b_seatstylecsub aa where aa.id=@id)",
                                         new
                                         {
                                             id = id
@@ -964,7 +964,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 da.DelSeatStyleColorSub(db, id);
                 ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson(self.Params)),
                                                 EnumProducterType.Upd_StyleSeat,
-                                                dbbase.GetString("style_id"),
+                                                dbstyle.GetString("style_id"),
                                                 null,
                                                 "id");
             }

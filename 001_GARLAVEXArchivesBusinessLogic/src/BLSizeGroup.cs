@@ -37,7 +37,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 string sg_id = self.Params["id"].Value;
                 DbObject dbo = self.GetDbObject;
 
-                var sgsList = new
+                var sgsItem = new
                 {
                     id = self.NewId,
                     code = sg_id,
@@ -53,23 +53,23 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // alias skips the check.
                 if (states == 1 || states == -3)
                 {
-                    if (!string.IsNullOrWhiteSpace(sgsList.size_help))
+                    if (!string.IsNullOrWhiteSpace(sgsItem.size_help))
                     {
                         // The current size_id is passed so that size's own row does not count as a
                         // duplicate of itself.
-                        DbArray db = da.getSizeHelpList(dbb, sg_id, sgsList.size_help, sgsList.size_id);
-                        if (db.Count > 0)
+                        DbArray helpList = da.getSizeHelpList(dbb, sg_id, sgsItem.size_help, sgsItem.size_id);
+                        if (helpList.Count > 0)
                             throw new ResultException("同一尺码组中尺码别名不能重复！");
                     }
                 }
 
                 // pm_nums must be zero or more; a negative value aborts before any write.
-                if (sgsList.pm_nums < 0)
+                if (sgsItem.pm_nums < 0)
                 {
                     throw new ResultException("齐码参考值不能小于零！");
                 }
 
-                da.UpdateStates(dbb, sgsList, states, new { code = sg_id, size_id = sgsList.size_id });
+                da.UpdateStates(dbb, sgsItem, states, new { code = sg_id, size_id = sgsItem.size_id });
                 // The size list is built after this size's status is written, in the same transaction.
                 DbArray dba = da.GetSizeArray(dbb, sg_id);
                 string sizestr = sfStringHelper.GetArrayJoinStr(dba, "sizeid", ",");

@@ -51,7 +51,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         }
 
         [ApiAttr("business.sms.param.item.add", "新增短信发送参数设置")]
-        public CloudDataEntity AddSmsParamSubInfo()
+        public CloudDataEntity AddSmsParamInfo()
         {
             CloudDataEntity en = new CloudDataEntity();
             using (var db = self.GetDbBase())
@@ -75,7 +75,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         }
 
         [ApiAttr("business.sms.param.item.edit", "保存短信发送参数设置")]
-        public CloudDataEntity EditSmsParamSubInfo()
+        public CloudDataEntity EditSmsParamInfo()
         {
             CloudDataEntity en = new CloudDataEntity();
             using (var db = self.GetDbBase())
@@ -100,7 +100,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         }
 
         [ApiAttr("business.sms.paramsub.item.add", "新增短信发送参数明细设置")]
-        public CloudDataEntity AddSmsParamSubSubInfo()
+        public CloudDataEntity AddSmsParamSubInfo()
         {
             CloudDataEntity en = new CloudDataEntity();
             using (var db = self.GetDbBase())
@@ -125,7 +125,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         }
 
         [ApiAttr("business.sms.paramsub.item.edit", "保存短信发送参数明细设置")]
-        public CloudDataEntity EditSmsParamSubSubInfo()
+        public CloudDataEntity EditSmsParamSubInfo()
         {
             CloudDataEntity en = new CloudDataEntity();
             using (var db = self.GetDbBase())

@@ -25,10 +25,10 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DbObject p = GetDbObject;
 
                 //检查字段非空验证
-                TableCheckEmpty pp = new TableCheckEmpty();
+                TableCheckEmpty checkTool = new TableCheckEmpty();
                 // Required fields for table code 100102 are checked against the request before any
                 // row is built.
-                pp.CheckEmpty(db, 100102, p);
+                checkTool.CheckEmpty(db, 100102, p);
 
                 var p1 = new
                 {
@@ -218,10 +218,10 @@ namespace GARLAVEX.Archives.BusinessLogic
                 }
 
                 //检查字段非空验证
-                TableCheckEmpty pp = new TableCheckEmpty();
+                TableCheckEmpty checkTool = new TableCheckEmpty();
                 // The same empty-field check as in Add, using table code 100102, so the two stay
                 // consistent.
-                pp.CheckEmpty(db, 100102, p);
+                checkTool.CheckEmpty(db, 100102, p);
 
                 var p1 = new
                 {
@@ -357,10 +357,10 @@ namespace GARLAVEX.Archives.BusinessLogic
 
                 //应用会更新款的SIZE。
                 //检查款信息的尺码，把用户-尺码信息添加到用户数据权限表中
-                Cloud.Public.BusinessLogic.system.BLUserDataPower pp = new Cloud.Public.BusinessLogic.system.BLUserDataPower(base.self.Params);
+                Cloud.Public.BusinessLogic.system.BLUserDataPower userpower = new Cloud.Public.BusinessLogic.system.BLUserDataPower(base.self.Params);
                 // This runs after the state update because applying changes the style's sizes. The
                 // user size rights are rebuilt from them in the same transaction.
-                pp.ApplyStyle(db,id);
+                userpower.ApplyStyle(db,id);
 
                 db.Commit();
 

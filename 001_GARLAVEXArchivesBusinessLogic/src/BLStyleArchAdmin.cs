@@ -93,7 +93,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 DAStyleArchAdmin styleArchAdmin = new DAStyleArchAdmin();
                 // Only field_name "ec_next_set" triggers any queue messages; any other field is
                 // just written by EditStyleSyncECSet.
-                string DateType = JsonHelper.JsonToDbObject(self.Params.Data).GetString("field_name");
+                string fieldName = JsonHelper.JsonToDbObject(self.Params.Data).GetString("field_name");
                 // The changed styles are read before EditStyleSyncECSet writes the new values, and
                 // every message below depends on this list. Keep this read ahead of the write.
                 DbArray changeData = styleArchAdmin.GetChangeStyle(db, self.Params);
@@ -105,7 +105,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 styleArchAdmin.EditStyleSyncECSet(db, self.Params);
                 // As in the depot edit, this step runs for ec_next_set even when no style was
                 // switched on, so switching one off clears its stock-share flag too.
-                if (DateType == "ec_next_set")//修改
+                if (fieldName == "ec_next_set")//修改
                 {
                     styleArchAdmin.EditStyleStockShare(db, self.Params);
                     // The params are serialized and read back as a new CloudParamEntity, so the
@@ -115,7 +115,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 }
                 // The follow-up sync runs only when st_ec is 1 and at least one style actually
                 // changed.
-                if (DateType == "ec_next_set" && JsonHelper.JsonToDbObject(self.Params.Data).GetInt32("st_ec") == 1 && changeData.Count > 0)//点击修改生效
+                if (fieldName == "ec_next_set" && JsonHelper.JsonToDbObject(self.Params.Data).GetInt32("st_ec") == 1 && changeData.Count > 0)//点击修改生效
                 {
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson<CloudParamEntity>(self.Params)), EnumProducterType.sysncStyleEc, "", changeData, "id");
                     // Waits one second after the style sync message before reading stock and
@@ -185,19 +185,19 @@ namespace GARLAVEX.Archives.BusinessLogic
             using (var db = self.GetDbBase())
             {
                 DAStyleArchAdmin styleArchAdmin = new DAStyleArchAdmin();
-                string DateType = JsonHelper.JsonToDbObject(self.Params.Data).GetString("field_name");
+                string fieldName = JsonHelper.JsonToDbObject(self.Params.Data).GetString("field_name");
                 DbArray changeData = styleArchAdmin.GetChangeDepot(db, self.Params);
                 List<string> items = changeData.Select(x => x.GetString("id")).ToList();
                 string item = string.Join(",", items.ToArray());
                 styleArchAdmin.EditDepotSyncECSet(db, self.Params);
                 // As in the style edit, this step runs for ec_next_set even when no depot
                 // changed.
-                if (DateType == "ec_next_set")//修改
+                if (fieldName == "ec_next_set")//修改
                 {
                     styleArchAdmin.EditDepotStockShare(db, self.Params);
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson<CloudParamEntity>(self.Params)), EnumProducterType.EcSynNextStyle, "", null, "id");  //刷新电商店铺下对应到NEXT的店铺
                 }
-                if (DateType == "ec_next_set" && JsonHelper.JsonToDbObject(self.Params.Data).GetInt32("st_ec") == 1 && changeData.Count > 0)//点击修改生效
+                if (fieldName == "ec_next_set" && JsonHelper.JsonToDbObject(self.Params.Data).GetInt32("st_ec") == 1 && changeData.Count > 0)//点击修改生效
                 {
                    
                     ProducterHelper.SendRabbitMQ(JsonHelper.JsonToModel<CloudParamEntity>(JsonHelper.ModelToJson<CloudParamEntity>(self.Params)), EnumProducterType.sysncDepotEc, "", changeData, "id");

@@ -20,7 +20,7 @@ namespace GARLAVEX.Archives.BusinessLogic
         {
             using (DbBase db = self.GetDbBase())
             {
-                DAStyleAttr dassstyleattr = new DAStyleAttr();
+                DAStyleAttr da = new DAStyleAttr();
 
                 // Creator and updater fields both take the current user and date. The data layer
                 // decides which of them it writes.
@@ -40,7 +40,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                 self.CheckStringParams("款式编码", arg.style_id, true, 301);
                 self.CheckStringParams("款式名称", arg.look_id, true, 301);
                             //保存
-               dassstyleattr.Edit(db, arg);
+               da.Edit(db, arg);
             }
         }
     }

@@ -22,8 +22,8 @@ namespace GARLAVEX.Archives.BusinessLogic
             {
                 DbObject dboarguments = self.GetDbObject;
                 // The data-access object serves both for the check and for the insert.
-                var arg = new DataAccess.DAStyleattrSet();
-                arg.checkData(db, dboarguments.GetString("code"), dboarguments.GetString("name"), dboarguments.GetString("id") ?? "");
+                var das = new DataAccess.DAStyleattrSet();
+                das.checkData(db, dboarguments.GetString("code"), dboarguments.GetString("name"), dboarguments.GetString("id") ?? "");
                 // sys is always 0 here, whatever the request sends. Creator and updater fields
                 // share the same user and timestamp.
                 var obj = new
@@ -43,7 +43,7 @@ namespace GARLAVEX.Archives.BusinessLogic
                     up_name = self.UserName,//varchar(max) NULL,-- 修改人
                     up_date = self.GetDate,//datetime NULL,-- 修改日期
                 };
-                arg.add(db, obj);
+                das.add(db, obj);
             }
         }
 

@@ -21,8 +21,8 @@ namespace GARLAVEX.Archives.BusinessLogic
                 // A single request adds one field rule. It links a code to a field name along with
                 // its edit, visible and not-null flags.
                 var dbItem = self.GetDbObject;
-                DATableEdit dADb = new DATableEdit();
-                dADb.add(db, new
+                DATableEdit da = new DATableEdit();
+                da.add(db, new
                 {
                     code = dbItem.GetInt32("code"),
                     fieldname = dbItem.GetValue("fieldname"),
