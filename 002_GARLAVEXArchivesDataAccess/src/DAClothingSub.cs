@@ -47,12 +47,11 @@ WHERE 1=1 ");
 
             // filter_states is always converted with ToInt32 and both values are always bound,
             // even when the matching condition was not appended.
-            pt = db.PageQuery(pt, new
+            return db.PageQuery(pt, new
             {
                 filter_states = p.Get("filter_states").ToInt32(),
                 filter_search = p.Get("filter_search").Value
             });
-            return pt;
         }
 
         //判断条码是否存在
@@ -197,8 +196,7 @@ WHERE a.style_id IN(SELECT id FROM #sty)");
 
             page.Sql = strSql.ToString();
             page.PrimaryKey = "recNo";
-            page = db.PageExecTempTable(page, new { filter_search = _filter_search });
-            return page;
+            return db.PageExecTempTable(page, new { filter_search = _filter_search });
         }
         #endregion
     }

@@ -79,14 +79,13 @@ WHERE a.states = 1");
             }
             pt.Sql = strSelect.ToString();
             pt.PrimaryKey = "depotid,code";
-            DbPageTable pageTable = db.PageQuery(pt, new
+            return db.PageQuery(pt, new
             {
                 filter_user_depot = p.Depot_Id,
                 filter_depot = p.Get("filter_depot").Value,
                 filter_states = p.Get("states").ToInt32(),
                 filter_search_text = p.Get("filter_search_text").Value
             });
-            return pageTable;
         }
         /// <summary>
         /// 获取员工工号
@@ -105,8 +104,7 @@ GROUP BY a.depotid";
                 
             DbObject obj = db.QueryItem(sql, new { depot_id = depot_id });
             // PadLeft keeps the suffix two digits wide, e.g. 3 becomes 03.
-            string code = obj.GetString("depotid") + obj.GetString("max_code").Trim().PadLeft(2, '0');
-            return code;
+            return obj.GetString("depotid") + obj.GetString("max_code").Trim().PadLeft(2, '0');
         }
 
         public void EditStates(DbBase db, int states, string id)

@@ -187,10 +187,9 @@ END;";
         /// <returns></returns>
         public DbObject getSkfsItem(DbBase db, string id)
         {
-            DbObject entity = db.QueryItem(
+            return db.QueryItem(
                 @"SELECT * FROM dbo.view_skfs WHERE id = @id",
                 new { id = id });
-            return entity;
         }
 
         /// <summary>

@@ -835,8 +835,7 @@ where a.brand_id = b.id;";
         /// </summary>
         public DbObject getStyleId(DbBase db,string styleid)
         {
-            var item = db.QueryItem("select id from b_style where styleid = @styleid", new { styleid = styleid });
-            return item;
+            return db.QueryItem("select id from b_style where styleid = @styleid", new { styleid = styleid });
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ where 1=1");
             // Sort used by the paging query, newest boxes first.
             pg.PrimaryKey = "cr_date desc";
 
-            pg = db.PageQuery(pg, new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value, filter_boxid = p.Get("filter_boxid").Value,filter_states=p.Get("filter_states").Value });
-            return pg;
+            return db.PageQuery(pg, new { filter_begdate = p.Get("filter_begdate").Value, filter_enddate = p.Get("filter_enddate").Value, filter_boxid = p.Get("filter_boxid").Value,filter_states=p.Get("filter_states").Value });
         }
 
         /// <summary>

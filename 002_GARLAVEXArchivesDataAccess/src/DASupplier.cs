@@ -59,12 +59,11 @@ namespace GARLAVEX.Archives.DataAccess
             sql.AppendLine("order by supplierid;");
 
             // Both parameters are passed even when the text clause is absent.
-            var result = db.Query(sql.ToString(), new
+            return db.Query(sql.ToString(), new
             {
                 filter_search_text = p.Get("filter_search_text").Value,
                 filter_states = p.Get("filter_states").Value
             });
-            return result;
         }
         //编辑启用状态
         public void EditStates(DbBase db, int states, string id)
