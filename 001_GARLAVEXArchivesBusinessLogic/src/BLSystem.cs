@@ -178,8 +178,7 @@ ORDER BY showorder,code;", new {formtype});
             private string sytemKey() {
                 // The key includes the base database name, so each database keeps its own cached
                 // menus under this prefix.
-                string key = "cloudstore.system.params:database." + CloudHelper.BaseDB() + ".pluginmenus.buttons.";
-                return key;
+                return "cloudstore.system.params:database." + CloudHelper.BaseDB() + ".pluginmenus.buttons.";
             }
         #endregion
         #region 检查数据
